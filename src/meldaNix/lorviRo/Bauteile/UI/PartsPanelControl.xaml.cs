@@ -1,0 +1,92 @@
+using System.Collections.Generic;
+using System.Web;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Forms;
+using meldaNix.lorviRo.Bauteile.DataElements;
+using meldaNix.pxRegistry;
+using frmsExtensions;
+using System.Reflection;
+using frmsACExtensions;
+
+namespace meldaNix.lorviRo.Bauteile.UI
+{
+    /// <summary>
+    /// Interaktionslogik für PartsPanelControl.xaml
+    /// </summary>
+    public partial class PartsPanelControl : System.Windows.Controls.UserControl
+    {
+        public static meldaNix.lorviRo.Bauteile.DataElements.Datas Datas;
+        public static string Language;
+        private List<BindingHelper> _Items;
+        
+        
+
+        public PartsPanelControl(PX_RegistryRead _reg)
+        {
+            InitializeComponent();
+            if (Language == "de-DE")
+            {
+                BindingObject.ResDic = this.Resources.MergedDictionaries[0];
+            }
+            if (Language == "en-US")
+            {
+                BindingObject.ResDic = this.Resources.MergedDictionaries[1];
+            }
+
+            Datas = Datas.Load(_reg.TREPPEDATASFILE);
+            _Items = new List<BindingHelper>();
+            _Items = AddPartCollections();
+            lstItems.DataContext = _Items;
+        }
+
+
+
+        private void btn_OpenXML_Click(object sender, RoutedEventArgs e)
+        {
+            string _file = StandardDialogs.dtOpenFileDialog(Assembly.GetExecutingAssembly(),StandardFileExtensions.XMLDatei, "");
+            if (_file != null && _file != "")
+            {
+
+                Datas = Datas.Load(_file);
+                _Items = new List<BindingHelper>();
+                _Items = AddPartCollections();
+                lstItems.DataContext = _Items;
+            }
+        }
+
+        private void btn_SaveXML_Click(object sender, RoutedEventArgs e)
+        {
+            Datas.Save();
+        }
+
+        private void btn_SaveAsXML_Click(object sender, RoutedEventArgs e)
+        {
+
+            string _file = StandardDialogs.dtSaveFileDialog(Assembly.GetExecutingAssembly(), StandardFileExtensions.XMLDatei, "");
+            if (_file != "")
+            {
+                Datas.SaveAs(_file);
+            }
+        }
+
+        private void btn_Refresh_Click(object sender, RoutedEventArgs e)
+        {
+        }
+
+        private List<BindingHelper> AddPartCollections()
+        {
+            return new List<BindingHelper>()
+            {
+                new BindingHelper(Datas.LeiterDefinitions),
+                new BindingHelper(Datas.TreppeDefinitions),
+                new BindingHelper(Datas.LaufStegDefinitions),
+                new BindingHelper(Datas.GeländerDefinitions)
+            };
+        }
+    }
+
+
+
+}
