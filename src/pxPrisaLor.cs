@@ -8,7 +8,7 @@ namespace meldaNix.PrisaLor
 
         public static EndpointAddress Address()
         {
-            return new EndpointAddress(new System.Uri(ServiceAddress));
+            return new EndpointAddress(new System.Uri(meldaNix.Properties.Settings.Default.LicenseServiceAddress));
         }
 
         public static System.ServiceModel.Channels.Binding ConfigBinding()

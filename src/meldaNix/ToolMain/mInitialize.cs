@@ -117,8 +117,8 @@ namespace meldaNix.ToolMain
                 _commands.Add(new CommandInfo("", "pipeXPRESS - unbekannte AutoCAD-Version!?!?", false));
             }
 
-            _commands.Add(new CommandInfo(commands.cmdpxTORRINOR, commands.cmdpxTORRINOR_Description, true, Resources.cmdIcon));
-            _commands.Add(new CommandInfo(commands.cmdpxTORRINORBatch, commands.cmdpxTORRINORBatch_Description, true, Resources.cmdIcon));
+            _commands.Add(new CommandInfo(commands.cmdpxTORRINOR, commands.cmdpxTORRINOR_Description, true, Properties.Resources.cmdIcon));
+            _commands.Add(new CommandInfo(commands.cmdpxTORRINORBatch, commands.cmdpxTORRINORBatch_Description, true, Properties.Resources.cmdIcon));
             _commands.Add(new CommandInfo(commands.cmdpxTORRINORStandardConfig, commands.cmdpxTORRINORStandardConfig_Description, false));
             _commands.Add(new CommandInfo("LizenzInfo-meldaNix", "Lizenzinformationen anzeigen", false));
             _commands.Add(new CommandInfo(commands.cmdpxTORRINORUnregister, commands.cmdpxTORRINORUnregister_Description, false));
@@ -198,6 +198,9 @@ namespace meldaNix.ToolMain
                new AddObjectSnapInfo(_pxInfo.SnapInfoBlockReference));
             _pxMode.ApplyToEntityType(RXObject.GetClass(typeof(Line)),
                new AddObjectSnapInfo(_pxInfo.SnapInfoLine));
+
+            _Application_Idle = new EventHandler(Application_Idle);
+            Autodesk.AutoCAD.ApplicationServices.Core.Application.Idle += _Application_Idle;
 
             _SVFlanschdatas = meldaNix.FlanschSVData.Flansch_SV_Datas.Load(_regObject);
             _SCEdatas = meldaNix.ScheibeData.Scheibe_Datas.Load(_regObject);
