@@ -174,6 +174,12 @@ namespace Autodesk.AutoCAD.ApplicationServices
         }
         public Document Add(string templateFileName) => Add(new Database(true, false), "Drawing" + (_documents.Count + 1) + ".dwg");
 
+        internal void RaiseActivated(Document doc)
+        {
+            DocumentBecameCurrent?.Invoke(this, new DocumentCollectionEventArgs(doc));
+            DocumentActivated?.Invoke(this, new DocumentCollectionEventArgs(doc));
+        }
+
         internal void Close(Document doc)
         {
             DocumentToBeDestroyed?.Invoke(this, new DocumentCollectionEventArgs(doc));

@@ -32,6 +32,8 @@ namespace meldaNix.Tests
             Assert.False(mInitialize._IsLizensiert);
             Assert.False(mInitialize._LizenzInProgress);
             Assert.Contains("pxOsnap", CustomObjectSnapMode.Registered);
+            Assert.Equal(1, Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("LAYOUTREGENCTL"));
+            Assert.Contains("\\Tool\\;", (string)Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("TRUSTEDPATHS"));
         }
 
         [Fact]
