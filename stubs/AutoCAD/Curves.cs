@@ -136,11 +136,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public override Point3d StartPoint { get => GetPointAtParameter(0); set { } }
         public override Point3d EndPoint { get => GetPointAtParameter(0); set { } }
         public override double EndParam => 2 * Math.PI;
-        public override Point3d GetPointAtParameter(double param)
+        public override Point3d GetPointAtParameter(double param) => PointAt(Center, Normal, Radius, param);
+
+        /// <summary>Point at an angle on a circle, measured from the x axis of the circle's plane (arbitrary axis algorithm).</summary>
+        internal static Point3d PointAt(Point3d center, Vector3d normal, double radius, double angle)
         {
-            var m = Matrix3d.PlaneToWorld(Normal);
+            var m = Matrix3d.PlaneToWorld(normal);
             var x = Vector3d.XAxis.TransformBy(m); var y = Vector3d.YAxis.TransformBy(m);
-            return Center + x * (Radius * Math.Cos(param)) + y * (Radius * Math.Sin(param));
+            return center + x * (radius * Math.Cos(angle)) + y * (radius * Math.Sin(angle));
         }
         public override double GetDistanceAtParameter(double param) => Radius * (param - StartParam);
         public override double GetParameterAtDistance(double dist) => StartParam + dist / Radius;
@@ -172,12 +175,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public override bool Closed => false;
         public override Point3d StartPoint { get => GetPointAtParameter(StartParam); set { } }
         public override Point3d EndPoint { get => GetPointAtParameter(EndParam); set { } }
-        public override Point3d GetPointAtParameter(double param)
-        {
-            var m = Matrix3d.PlaneToWorld(Normal);
-            var x = Vector3d.XAxis.TransformBy(m); var y = Vector3d.YAxis.TransformBy(m);
-            return Center + x * (Radius * Math.Cos(param)) + y * (Radius * Math.Sin(param));
-        }
+        public override Point3d GetPointAtParameter(double param) => Circle.PointAt(Center, Normal, Radius, param);
         public override double GetDistanceAtParameter(double param) => Radius * (param - StartParam);
         public override double GetParameterAtDistance(double dist) => StartParam + dist / Radius;
         internal override void Transform(Matrix3d m)
