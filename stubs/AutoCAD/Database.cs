@@ -313,10 +313,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             ViewportTableId = AddObject(new ViewportTable(), ObjectId.Null);
             UcsTableId = AddObject(new UcsTable(), ObjectId.Null);
             NamedObjectsDictionaryId = AddObject(new DBDictionary(), ObjectId.Null);
-            BuildDefaults();
+            DrawingDefaults.Build(this);
         }
 
-        internal virtual void BuildDefaults() => DrawingDefaults.Build(this);
 
         public TransactionManager TransactionManager { get; }
         public ObjectId BlockTableId { get; internal set; }

@@ -21,7 +21,7 @@ namespace Autodesk.AutoCAD.Host
             switch (o)
             {
                 case DBPoint _: return "POINT";
-                case BlockReference _: return o is MInsertBlock ? "INSERT" : "INSERT";
+                case BlockReference _: return "INSERT";
                 case AttributeDefinition _: return "ATTDEF";
                 case AttributeReference _: return "ATTRIB";
                 case DBText _: return "TEXT";
