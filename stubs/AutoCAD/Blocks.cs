@@ -103,7 +103,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId this[int index] => _owner._atts.Where(a => !a.IsErased).ElementAt(index).ObjectId;
         public ObjectId AppendAttribute(AttributeReference att)
         {
-            if (_owner._db != null) _owner.Database.RecordChange(_owner);
+            _owner.Changing();
             _owner._atts.Add(att);
             if (_owner._db != null) return _owner.Database.AddObject(att, _owner.ObjectId);
             return ObjectId.Null;
@@ -118,11 +118,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         Point3d _position;
 
         public BlockReference(Point3d position, ObjectId blockTableRecord) { _position = position; _btr = blockTableRecord; }
-        public Point3d Position { get => _position; set { if (_db != null) Database.RecordChange(this); _position = value; } }
+        public Point3d Position { get => _position; set { Changing(); _position = value; } }
         public double Rotation { get; set; }
         public Scale3d ScaleFactors { get; set; } = new Scale3d(1, 1, 1);
         public Vector3d Normal { get; set; } = Vector3d.ZAxis;
-        public ObjectId BlockTableRecord { get => _btr; set { if (_db != null) Database.RecordChange(this); _btr = value; } }
+        public ObjectId BlockTableRecord { get => _btr; set { Changing(); _btr = value; } }
         public ObjectId DynamicBlockTableRecord => _btr;
         public ObjectId AnonymousBlockTableRecord => _btr;
         public bool IsDynamicBlock => false;

@@ -89,8 +89,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Line() { }
         public Line(Point3d pointer1, Point3d pointer2) { _start = pointer1; _end = pointer2; }
         Point3d _start, _end;
-        public override Point3d StartPoint { get => _start; set { if (_db != null) Database.RecordChange(this); _start = value; } }
-        public override Point3d EndPoint { get => _end; set { if (_db != null) Database.RecordChange(this); _end = value; } }
+        public override Point3d StartPoint { get => _start; set { Changing(); _start = value; } }
+        public override Point3d EndPoint { get => _end; set { Changing(); _end = value; } }
         public Vector3d Delta => _start.GetVectorTo(_end);
         public new double Length => Delta.Length;
         public double Angle => new Vector2d(Delta.X, Delta.Y).Angle;

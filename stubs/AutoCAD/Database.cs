@@ -110,10 +110,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void Erase() => Erase(true);
         public virtual void Erase(bool erasing)
         {
-            Database.RecordChange(this);
+            Changing();
             _erased = erasing;
         }
-        public void UpgradeOpen() => Database.RecordChange(this);
+        public void UpgradeOpen() => Changing();
+        /// <summary>Records the object in the top transaction before a change, so that an abort restores it; nothing for objects not in a database.</summary>
+        internal void Changing() => _db?.RecordChange(this);
         public void DowngradeOpen() { }
         public void UpgradeFromNotify() { }
         public void DowngradeToNotify(bool wasWritten) { }
@@ -123,7 +125,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ResultBuffer XData
         {
             get => _xdata == null ? null : new ResultBuffer(_xdata.AsArray());
-            set { Database.RecordChange(this); _xdata = value == null ? null : new ResultBuffer(value.AsArray()); }
+            set { Changing(); _xdata = value == null ? null : new ResultBuffer(value.AsArray()); }
         }
 
         public ResultBuffer GetXDataForApplication(string appName)

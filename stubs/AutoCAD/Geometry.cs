@@ -821,51 +821,48 @@ namespace Autodesk.AutoCAD.Geometry
         public override string ToString() => "(" + _center + "," + _radius.ToString(CultureInfo.InvariantCulture) + ")";
     }
 
-    public class Point3dCollection : Collection<Point3d>, IDisposable
+    /// <summary>Common shape of the geometry collections: a list whose Add gives the new index.</summary>
+    public abstract class GeCollection<T> : Collection<T>, IDisposable
+    {
+        protected GeCollection() { }
+        protected GeCollection(T[] values) : base(new List<T>(values)) { }
+        public new int Add(T value) { base.Add(value); return Count - 1; }
+        public void Dispose() { }
+    }
+
+    public class Point3dCollection : GeCollection<Point3d>
     {
         public Point3dCollection() { }
-        public Point3dCollection(Point3d[] values) : base(new List<Point3d>(values)) { }
-        public new int Add(Point3d value) { base.Add(value); return Count - 1; }
-        public void Dispose() { }
+        public Point3dCollection(Point3d[] values) : base(values) { }
     }
 
-    public class Point2dCollection : Collection<Point2d>, IDisposable
+    public class Point2dCollection : GeCollection<Point2d>
     {
         public Point2dCollection() { }
-        public Point2dCollection(Point2d[] values) : base(new List<Point2d>(values)) { }
-        public new int Add(Point2d value) { base.Add(value); return Count - 1; }
-        public void Dispose() { }
+        public Point2dCollection(Point2d[] values) : base(values) { }
     }
 
-    public class Vector3dCollection : Collection<Vector3d>, IDisposable
+    public class Vector3dCollection : GeCollection<Vector3d>
     {
         public Vector3dCollection() { }
-        public Vector3dCollection(Vector3d[] values) : base(new List<Vector3d>(values)) { }
-        public new int Add(Vector3d value) { base.Add(value); return Count - 1; }
-        public void Dispose() { }
+        public Vector3dCollection(Vector3d[] values) : base(values) { }
     }
 
-    public class DoubleCollection : Collection<double>, IDisposable
+    public class DoubleCollection : GeCollection<double>
     {
         public DoubleCollection() { }
-        public DoubleCollection(double[] values) : base(new List<double>(values)) { }
-        public new int Add(double value) { base.Add(value); return Count - 1; }
-        public void Dispose() { }
+        public DoubleCollection(double[] values) : base(values) { }
     }
 
-    public class IntegerCollection : Collection<int>, IDisposable
+    public class IntegerCollection : GeCollection<int>
     {
         public IntegerCollection() { }
-        public IntegerCollection(int[] values) : base(new List<int>(values)) { }
-        public new int Add(int value) { base.Add(value); return Count - 1; }
-        public void Dispose() { }
+        public IntegerCollection(int[] values) : base(values) { }
     }
 
-    public class Curve2dCollection : Collection<Curve2d>, IDisposable
+    public class Curve2dCollection : GeCollection<Curve2d>
     {
         public Curve2dCollection() { }
-        public Curve2dCollection(Curve2d[] values) : base(new List<Curve2d>(values)) { }
-        public new int Add(Curve2d value) { base.Add(value); return Count - 1; }
-        public void Dispose() { }
+        public Curve2dCollection(Curve2d[] values) : base(values) { }
     }
 }

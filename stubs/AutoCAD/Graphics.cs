@@ -33,8 +33,8 @@ namespace Autodesk.AutoCAD.GraphicsInterface
     {
         internal readonly List<string> Lines = new List<string>();
         internal SubEntityTraits Traits;
-        static string F(double d) => Math.Round(d, 4).ToString("0.####", CultureInfo.InvariantCulture);
-        internal static string P(Point3d p) => "(" + F(p.X) + "," + F(p.Y) + "," + F(p.Z) + ")";
+        static string F(double d) => Host.Dump.N(d);
+        static string P(Point3d p) => Host.Dump.P(p);
         void Add(string s) => Lines.Add(s + " colour " + (Traits?.Color ?? 7));
         public bool Circle(Point3d center, double radius, Vector3d normal) { Add("circle " + P(center) + " r=" + F(radius)); return true; }
         public bool Polyline(Point3dCollection points, Vector3d normal, IntPtr subEntityMarker) { Add("polyline " + string.Join(" ", points.Cast<Point3d>().Select(P))); return true; }

@@ -29,7 +29,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
             if (string.IsNullOrEmpty(record._name)) throw new Runtime.Exception(ErrorStatus.InvalidInput);
             if (Has(record._name)) throw new Runtime.Exception(ErrorStatus.DuplicateRecordName);
-            Database.RecordChange(this);
+            Changing();
             _records.Add(record);
             return Database.AddObject(record, ObjectId);
         }
@@ -47,7 +47,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             get => _name;
             set
             {
-                if (_db != null) Database.RecordChange(this);
+                Changing();
                 _name = value;
             }
         }
@@ -82,7 +82,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class LayerTableRecord : SymbolTableRecord
     {
         internal Colors.Color _color = Colors.Color.FromColorIndex(Colors.ColorMethod.ByAci, 7);
-        public Colors.Color Color { get => _color; set { Database.RecordChange(this); _color = value; } }
+        public Colors.Color Color { get => _color; set { Changing(); _color = value; } }
         public bool IsFrozen { get; set; }
         public bool IsOff { get; set; }
         public bool IsLocked { get; set; }
@@ -117,7 +117,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId AppendEntity(Entity entity)
         {
             if (Database == null) throw new Runtime.Exception(ErrorStatus.NotInDatabase);
-            Database.RecordChange(this);
+            Changing();
             _entities.Add(entity);
             if (string.IsNullOrEmpty(entity._layerName)) entity.SetDatabaseDefaults(Database);
             return Database.AddObject(entity, ObjectId);
@@ -156,7 +156,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public ObjectId SetAt(string key, DBObject value)
         {
-            Database.RecordChange(this);
+            Changing();
             var old = Find(key);
             if (old != null)
             {
@@ -172,13 +172,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void Remove(string key)
         {
             var old = Find(key) ?? throw new Runtime.Exception(ErrorStatus.KeyNotFound);
-            Database.RecordChange(this);
+            Changing();
             _entries.RemoveAll(e => ReferenceEquals(e.Value, old));
         }
 
         public void Remove(ObjectId id)
         {
-            Database.RecordChange(this);
+            Changing();
             _entries.RemoveAll(e => e.Value.ObjectId == id);
         }
 
@@ -204,7 +204,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ResultBuffer Data
         {
             get => _data == null ? null : new ResultBuffer(_data.AsArray());
-            set { if (_db != null) Database.RecordChange(this); _data = value == null ? null : new ResultBuffer(value.AsArray()); }
+            set { Changing(); _data = value == null ? null : new ResultBuffer(value.AsArray()); }
         }
         public bool XlateReferences { get; set; } = true;
     }
