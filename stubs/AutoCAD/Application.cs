@@ -9,7 +9,7 @@ using Autodesk.AutoCAD.EditorInput;
 
 namespace Autodesk.AutoCAD.ApplicationServices.Core
 {
-    public static class Application
+    public static partial class Application
     {
         internal static readonly Dictionary<string, object> SystemVariables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
         {
@@ -53,7 +53,7 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
 
 namespace Autodesk.AutoCAD.ApplicationServices
 {
-    public static class Application
+    public static partial class Application
     {
         public static DocumentCollection DocumentManager => Core.Application.DocumentManager;
         public static object GetSystemVariable(string name) => Core.Application.GetSystemVariable(name);
@@ -73,7 +73,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
     public delegate void TabbedDialogAction();
 
-    public class TabbedDialogExtension
+    public partial class TabbedDialogExtension
     {
         public TabbedDialogExtension(System.Windows.Forms.Control control, TabbedDialogAction onOk) : this(control, onOk, null, null, null) { }
         public TabbedDialogExtension(System.Windows.Forms.Control control, TabbedDialogAction onOk, TabbedDialogAction onCancel, TabbedDialogAction onHelp, TabbedDialogAction onApply)
@@ -85,7 +85,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public TabbedDialogAction OnApply { get; }
     }
 
-    public class TabbedDialogEventArgs : EventArgs
+    public partial class TabbedDialogEventArgs : EventArgs
     {
         internal readonly List<string> Tabs = new List<string>();
         internal readonly List<TabbedDialogExtension> Extensions = new List<TabbedDialogExtension>();
@@ -98,9 +98,9 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
     public enum DocumentLockMode { NotLocked = 0, AutoWrite = 1, NotLockedAutoWrite = 2, Read = 4, ProtectedAutoWrite = 8, Write = 16, ExclusiveWrite = 32 }
 
-    public class DocumentLock : IDisposable { public void Dispose() { } }
+    public partial class DocumentLock : IDisposable { public void Dispose() { } }
 
-    public class Document
+    public partial class Document
     {
         internal Document(Database db, string name)
         {
@@ -130,7 +130,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
         internal void RaiseCommandEnded() => CommandEnded?.Invoke(this, EventArgs.Empty);
     }
 
-    public class DocumentCollectionEventArgs : EventArgs
+    public partial class DocumentCollectionEventArgs : EventArgs
     {
         public DocumentCollectionEventArgs(Document document) { Document = document; }
         public Document Document { get; }
@@ -138,7 +138,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
     public delegate void DocumentCollectionEventHandler(object sender, DocumentCollectionEventArgs e);
 
-    public class DocumentCollection : IEnumerable
+    public partial class DocumentCollection : IEnumerable
     {
         readonly List<Document> _documents = new List<Document>();
         public Document MdiActiveDocument { get; set; }

@@ -28,7 +28,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public enum TextVerticalMode { TextBase = 0, TextBottom = 1, TextVerticalMid = 2, TextTop = 3 }
     public enum AttachmentPoint { TopLeft = 1, TopCenter = 2, TopRight = 3, MiddleLeft = 4, MiddleCenter = 5, MiddleRight = 6, BottomLeft = 7, BottomCenter = 8, BottomRight = 9, BaseLeft = 10, BaseCenter = 11, BaseRight = 12 }
 
-    public class DBText : Entity
+    public partial class DBText : Entity
     {
         public Point3d Position { get; set; }
         public Point3d AlignmentPoint { get; set; }
@@ -62,7 +62,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class AttributeDefinition : DBText
+    public partial class AttributeDefinition : DBText
     {
         public AttributeDefinition() { }
         public AttributeDefinition(Point3d position, string text, string tag, string prompt, ObjectId style)
@@ -76,7 +76,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool LockPositionInBlock { get; set; }
     }
 
-    public class AttributeReference : DBText
+    public partial class AttributeReference : DBText
     {
         public string Tag { get; set; } = "";
         public bool Invisible { get; set; }
@@ -95,7 +95,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class AttributeCollection : IEnumerable
+    public partial class AttributeCollection : IEnumerable
     {
         readonly BlockReference _owner;
         internal AttributeCollection(BlockReference owner) { _owner = owner; }
@@ -111,7 +111,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public IEnumerator GetEnumerator() => _owner._atts.Where(a => !a.IsErased).Select(a => a.ObjectId).ToList().GetEnumerator();
     }
 
-    public class BlockReference : Entity
+    public partial class BlockReference : Entity
     {
         internal ObjectId _btr;
         internal List<AttributeReference> _atts = new List<AttributeReference>();
@@ -189,7 +189,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class DynamicBlockReferencePropertyCollection : IEnumerable
+    public partial class DynamicBlockReferencePropertyCollection : IEnumerable
     {
         public int Count => 0;
         public IEnumerator GetEnumerator() { yield break; }

@@ -5,7 +5,7 @@ namespace Autodesk.AutoCAD.Colors
 {
     public enum ColorMethod { ByBlock = 193, ByLayer = 192, ByColor = 194, ByAci = 195, ByPen = 196, Foreground = 197, None = 200 }
 
-    public sealed class Color
+    public sealed partial class Color
     {
         Color(ColorMethod method, short index, byte r, byte g, byte b) { ColorMethod = method; ColorIndex = index; Red = r; Green = g; Blue = b; }
         public ColorMethod ColorMethod { get; }
@@ -35,7 +35,7 @@ namespace Autodesk.AutoCAD.Colors
         public override string ToString() => ColorNameForDisplay;
     }
 
-    public struct EntityColor
+    public partial struct EntityColor
     {
         internal EntityColor(ColorMethod method, short index) { ColorMethod = method; ColorIndex = index; }
         public ColorMethod ColorMethod { get; }

@@ -7,7 +7,7 @@ using Autodesk.AutoCAD.Runtime;
 
 namespace Autodesk.AutoCAD.DatabaseServices
 {
-    public abstract class Curve : Entity
+    public abstract partial class Curve : Entity
     {
         public abstract Point3d StartPoint { get; set; }
         public abstract Point3d EndPoint { get; set; }
@@ -84,7 +84,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class Line : Curve
+    public partial class Line : Curve
     {
         public Line() { }
         public Line(Point3d pointer1, Point3d pointer2) { _start = pointer1; _end = pointer2; }
@@ -121,7 +121,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class Circle : Curve
+    public partial class Circle : Curve
     {
         public Circle() { }
         public Circle(Point3d center, Vector3d normal, double radius) { Center = center; Normal = normal; Radius = radius; }
@@ -156,7 +156,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class Arc : Curve
+    public partial class Arc : Curve
     {
         public Arc() { }
         public Arc(Point3d center, double radius, double startAngle, double endAngle) { Center = center; Radius = radius; StartAngle = startAngle; EndAngle = endAngle; }

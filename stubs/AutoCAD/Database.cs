@@ -13,7 +13,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 {
     public enum OpenMode { ForRead = 0, ForWrite = 1, ForNotify = 2 }
 
-    public struct Handle : IEquatable<Handle>
+    public partial struct Handle : IEquatable<Handle>
     {
         public Handle(long value) { Value = value; }
         public long Value { get; }
@@ -25,7 +25,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public static bool operator !=(Handle a, Handle b) => a.Value != b.Value;
     }
 
-    public struct ObjectId : IEquatable<ObjectId>, IComparable<ObjectId>
+    public partial struct ObjectId : IEquatable<ObjectId>, IComparable<ObjectId>
     {
         internal readonly DBObject Target;
         internal ObjectId(DBObject target) { Target = target; }
@@ -52,7 +52,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public static bool operator >(ObjectId a, ObjectId b) => a.CompareTo(b) > 0;
     }
 
-    public class ObjectIdCollection : IEnumerable
+    public partial class ObjectIdCollection : IEnumerable
     {
         readonly List<ObjectId> _ids = new List<ObjectId>();
         public ObjectIdCollection() { }
@@ -70,7 +70,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public IEnumerator GetEnumerator() => _ids.GetEnumerator();
     }
 
-    public class DBObjectCollection : IEnumerable, IDisposable
+    public partial class DBObjectCollection : IEnumerable, IDisposable
     {
         readonly List<DBObject> _items = new List<DBObject>();
         public int Count => _items.Count;
@@ -85,7 +85,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void Dispose() { }
     }
 
-    public abstract class DBObject : Drawable
+    public abstract partial class DBObject : Drawable
     {
         internal Database _db;
         internal long _handle;
@@ -167,7 +167,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal virtual void OnAddedToDatabase() { }
     }
 
-    public class IdMapping : IEnumerable, IDisposable
+    public partial class IdMapping : IEnumerable, IDisposable
     {
         readonly Dictionary<ObjectId, ObjectId> _map = new Dictionary<ObjectId, ObjectId>();
         public IdPair this[ObjectId key] => new IdPair(key, _map[key], true);
@@ -177,7 +177,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void Dispose() { }
     }
 
-    public struct IdPair
+    public partial struct IdPair
     {
         public IdPair(ObjectId key, ObjectId value, bool isCloned) { Key = key; Value = value; IsCloned = isCloned; IsPrimary = true; IsOwnerXlated = true; }
         public ObjectId Key { get; }
@@ -189,7 +189,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public enum DuplicateRecordCloning { NotApplicable = 0, Ignore = 1, Replace = 2, XrefMangleName = 3, MangleName = 4, Merge = 5 }
 
-    public class TransactionManager
+    public partial class TransactionManager
     {
         readonly Database _db;
         internal readonly List<Transaction> Stack = new List<Transaction>();
@@ -216,7 +216,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void EnableGraphicsFlush(bool doEnable) { }
     }
 
-    public class Transaction : RXObject
+    public partial class Transaction : RXObject
     {
         readonly Database _db;
         readonly TransactionManager _tm;
@@ -429,7 +429,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public enum UnitsValue { Undefined = 0, Inches = 1, Feet = 2, Millimeters = 4, Centimeters = 5, Meters = 6 }
 
-    public abstract class HostApplicationServices
+    public abstract partial class HostApplicationServices
     {
         public static HostApplicationServices Current { get; set; }
         public static Database WorkingDatabase { get; set; }

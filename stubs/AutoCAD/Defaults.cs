@@ -38,13 +38,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class PlotSettings : DBObject
+    public partial class PlotSettings : DBObject
     {
         public string PlotSettingsName { get; set; } = "";
         public bool ModelType => false;
     }
 
-    public class Layout : PlotSettings
+    public partial class Layout : PlotSettings
     {
         public string LayoutName { get; set; }
         public int TabOrder { get; set; }
@@ -60,7 +60,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class Viewport : Entity
+    public partial class Viewport : Entity
     {
         public Point3d CenterPoint { get; set; }
         public double Width { get; set; }

@@ -10,7 +10,7 @@ using Autodesk.AutoCAD.GraphicsInterface;
 
 namespace Autodesk.AutoCAD.Host
 {
-    public static class Dump
+    public static partial class Dump
     {
         internal static string N(double d) => Math.Round(d, 4).ToString("0.####", CultureInfo.InvariantCulture);
         internal static string P(Point3d p) => "(" + N(p.X) + "," + N(p.Y) + "," + N(p.Z) + ")";

@@ -13,7 +13,7 @@ namespace Autodesk.AutoCAD.EditorInput
 {
     public enum PromptStatus { None = 5000, Modeless = 5027, Other = 5028, OK = 5100, Keyword = -5005, Cancel = -5002, Error = -5001 }
 
-    public class Keyword
+    public partial class Keyword
     {
         internal Keyword(string global, string local, string display) { GlobalName = global; LocalName = local; DisplayName = display; }
         public string GlobalName { get; set; }
@@ -24,7 +24,7 @@ namespace Autodesk.AutoCAD.EditorInput
         public bool IsReadOnly => false;
     }
 
-    public class KeywordCollection : IEnumerable
+    public partial class KeywordCollection : IEnumerable
     {
         readonly List<Keyword> _items = new List<Keyword>();
         public void Add(string globalName) => Add(globalName, globalName, globalName);
@@ -46,7 +46,7 @@ namespace Autodesk.AutoCAD.EditorInput
         }
     }
 
-    public abstract class PromptOptions
+    public abstract partial class PromptOptions
     {
         protected PromptOptions(string message) { Message = message; }
         protected PromptOptions(string messageAndKeywords, string globalKeywords) { SetMessageAndKeywords(messageAndKeywords, globalKeywords); }
@@ -66,7 +66,7 @@ namespace Autodesk.AutoCAD.EditorInput
         internal string FullMessage => AppendKeywordsToMessage && Keywords.Count > 0 ? Message + " " + Keywords.GetDisplayString(true) + ": " : Message;
     }
 
-    public class PromptStringOptions : PromptOptions
+    public partial class PromptStringOptions : PromptOptions
     {
         public PromptStringOptions(string message) : base(message) { }
         public bool AllowSpaces { get; set; }
@@ -74,7 +74,7 @@ namespace Autodesk.AutoCAD.EditorInput
         public bool UseDefaultValue { get; set; }
     }
 
-    public abstract class PromptNumericalOptions : PromptOptions
+    public abstract partial class PromptNumericalOptions : PromptOptions
     {
         protected PromptNumericalOptions(string message) : base(message) { }
         protected PromptNumericalOptions(string messageAndKeywords, string globalKeywords) : base(messageAndKeywords, globalKeywords) { }
@@ -85,7 +85,7 @@ namespace Autodesk.AutoCAD.EditorInput
         public bool UseDefaultValue { get; set; }
     }
 
-    public class PromptIntegerOptions : PromptNumericalOptions
+    public partial class PromptIntegerOptions : PromptNumericalOptions
     {
         public PromptIntegerOptions(string message) : base(message) { }
         public PromptIntegerOptions(string messageAndKeywords, string globalKeywords) : base(messageAndKeywords, globalKeywords) { }
@@ -95,14 +95,14 @@ namespace Autodesk.AutoCAD.EditorInput
         public int UpperLimit { get; set; } = int.MaxValue;
     }
 
-    public class PromptDoubleOptions : PromptNumericalOptions
+    public partial class PromptDoubleOptions : PromptNumericalOptions
     {
         public PromptDoubleOptions(string message) : base(message) { }
         public PromptDoubleOptions(string messageAndKeywords, string globalKeywords) : base(messageAndKeywords, globalKeywords) { }
         public double DefaultValue { get; set; }
     }
 
-    public class PromptDistanceOptions : PromptDoubleOptions
+    public partial class PromptDistanceOptions : PromptDoubleOptions
     {
         public PromptDistanceOptions(string message) : base(message) { }
         public Point3d BasePoint { get; set; }
@@ -111,7 +111,7 @@ namespace Autodesk.AutoCAD.EditorInput
         public bool Only2d { get; set; }
     }
 
-    public class PromptAngleOptions : PromptDoubleOptions
+    public partial class PromptAngleOptions : PromptDoubleOptions
     {
         public PromptAngleOptions(string message) : base(message) { }
         public Point3d BasePoint { get; set; }
@@ -119,7 +119,7 @@ namespace Autodesk.AutoCAD.EditorInput
         public bool UseDashedLine { get; set; }
     }
 
-    public class PromptPointOptions : PromptOptions
+    public partial class PromptPointOptions : PromptOptions
     {
         public PromptPointOptions(string message) : base(message) { }
         public PromptPointOptions(string messageAndKeywords, string globalKeywords) : base(messageAndKeywords, globalKeywords) { }
@@ -131,12 +131,12 @@ namespace Autodesk.AutoCAD.EditorInput
         public bool LimitsChecked { get; set; }
     }
 
-    public class PromptCornerOptions : PromptPointOptions
+    public partial class PromptCornerOptions : PromptPointOptions
     {
         public PromptCornerOptions(string message, Point3d basePoint) : base(message) { BasePoint = basePoint; UseBasePoint = true; }
     }
 
-    public class PromptKeywordOptions : PromptOptions
+    public partial class PromptKeywordOptions : PromptOptions
     {
         public PromptKeywordOptions(string message) : base(message) { }
         public PromptKeywordOptions(string messageAndKeywords, string globalKeywords) : base(messageAndKeywords, globalKeywords) { }
@@ -144,7 +144,7 @@ namespace Autodesk.AutoCAD.EditorInput
         public bool AllowArbitraryInput { get; set; }
     }
 
-    public class PromptEntityOptions : PromptOptions
+    public partial class PromptEntityOptions : PromptOptions
     {
         readonly List<Type> _allowed = new List<Type>();
         public PromptEntityOptions(string message) : base(message) { }
@@ -158,7 +158,7 @@ namespace Autodesk.AutoCAD.EditorInput
         internal bool Allows(DBObject o) => _allowed.Count == 0 || _allowed.Any(t => t.IsInstanceOfType(o));
     }
 
-    public class PromptNestedEntityOptions : PromptOptions
+    public partial class PromptNestedEntityOptions : PromptOptions
     {
         public PromptNestedEntityOptions(string message) : base(message) { }
         public bool AllowNone { get; set; }
@@ -166,7 +166,7 @@ namespace Autodesk.AutoCAD.EditorInput
         public bool UseNonInteractivePickPoint { get; set; }
     }
 
-    public class PromptSelectionOptions
+    public partial class PromptSelectionOptions
     {
         public string MessageForAdding { get; set; } = "";
         public string MessageForRemoval { get; set; } = "";
@@ -178,7 +178,7 @@ namespace Autodesk.AutoCAD.EditorInput
         public KeywordCollection Keywords { get; } = new KeywordCollection();
     }
 
-    public class PromptResult
+    public partial class PromptResult
     {
         internal PromptResult(PromptStatus status, string text) { Status = status; StringResult = text; }
         public PromptStatus Status { get; }
@@ -186,32 +186,32 @@ namespace Autodesk.AutoCAD.EditorInput
         public override string ToString() => "(" + Status + "," + StringResult + ")";
     }
 
-    public class PromptIntegerResult : PromptResult
+    public partial class PromptIntegerResult : PromptResult
     {
         internal PromptIntegerResult(PromptStatus status, string text, int value) : base(status, text) { Value = value; }
         public int Value { get; }
     }
 
-    public class PromptDoubleResult : PromptResult
+    public partial class PromptDoubleResult : PromptResult
     {
         internal PromptDoubleResult(PromptStatus status, string text, double value) : base(status, text) { Value = value; }
         public double Value { get; }
     }
 
-    public class PromptPointResult : PromptResult
+    public partial class PromptPointResult : PromptResult
     {
         internal PromptPointResult(PromptStatus status, string text, Point3d value) : base(status, text) { Value = value; }
         public Point3d Value { get; }
     }
 
-    public class PromptEntityResult : PromptResult
+    public partial class PromptEntityResult : PromptResult
     {
         internal PromptEntityResult(PromptStatus status, string text, ObjectId id, Point3d picked) : base(status, text) { ObjectId = id; PickedPoint = picked; }
         public ObjectId ObjectId { get; }
         public Point3d PickedPoint { get; }
     }
 
-    public class PromptNestedEntityResult : PromptEntityResult
+    public partial class PromptNestedEntityResult : PromptEntityResult
     {
         readonly ObjectId[] _containers;
         internal PromptNestedEntityResult(PromptStatus status, string text, ObjectId id, Point3d picked, ObjectId[] containers, Matrix3d transform)
@@ -220,7 +220,7 @@ namespace Autodesk.AutoCAD.EditorInput
         public Matrix3d Transform { get; }
     }
 
-    public class SelectedObject
+    public partial class SelectedObject
     {
         internal SelectedObject(ObjectId id) { ObjectId = id; }
         public ObjectId ObjectId { get; }
@@ -229,7 +229,7 @@ namespace Autodesk.AutoCAD.EditorInput
 
     public enum SelectionMethod { NonGraphical = 0, PickPoint = 1, Window = 2, Crossing = 3 }
 
-    public class SelectionSet : IEnumerable
+    public partial class SelectionSet : IEnumerable
     {
         readonly List<ObjectId> _ids;
         internal SelectionSet(IEnumerable<ObjectId> ids) { _ids = ids.ToList(); }
@@ -240,7 +240,7 @@ namespace Autodesk.AutoCAD.EditorInput
         public static SelectionSet FromObjectIds(ObjectId[] ids) => new SelectionSet(ids);
     }
 
-    public class PromptSelectionResult : PromptResult
+    public partial class PromptSelectionResult : PromptResult
     {
         internal PromptSelectionResult(PromptStatus status, SelectionSet value) : base(status, "") { Value = value; }
         public SelectionSet Value { get; }

@@ -10,7 +10,7 @@ using Autodesk.AutoCAD.Host;
 
 namespace Autodesk.AutoCAD.EditorInput
 {
-    public class SelectionFilter
+    public partial class SelectionFilter
     {
         readonly TypedValue[] _values;
         public SelectionFilter(TypedValue[] value) { _values = value; }
@@ -312,7 +312,7 @@ namespace Autodesk.AutoCAD.EditorInput
 
 namespace Autodesk.AutoCAD.Internal
 {
-    public static class Utils
+    public static partial class Utils
     {
         public static bool WcMatch(string str, string pattern) => WcMatchEx(str, pattern, true);
 

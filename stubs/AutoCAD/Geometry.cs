@@ -55,7 +55,7 @@ namespace Autodesk.AutoCAD.Geometry
         }
     }
 
-    public struct Tolerance
+    public partial struct Tolerance
     {
         static Tolerance _global = new Tolerance(1e-12, 1e-10);
 
@@ -72,7 +72,7 @@ namespace Autodesk.AutoCAD.Geometry
         public override string ToString() => GeMath.Format(null, EqualVector, EqualPoint);
     }
 
-    public struct Point2d : IEquatable<Point2d>
+    public partial struct Point2d : IEquatable<Point2d>
     {
         readonly double _x, _y;
 
@@ -114,7 +114,7 @@ namespace Autodesk.AutoCAD.Geometry
         public string ToString(IFormatProvider provider) => GeMath.Format(provider, _x, _y);
     }
 
-    public struct Vector2d : IEquatable<Vector2d>
+    public partial struct Vector2d : IEquatable<Vector2d>
     {
         readonly double _x, _y;
 
@@ -189,7 +189,7 @@ namespace Autodesk.AutoCAD.Geometry
         public string ToString(IFormatProvider provider) => GeMath.Format(provider, _x, _y);
     }
 
-    public struct Point3d : IEquatable<Point3d>
+    public partial struct Point3d : IEquatable<Point3d>
     {
         readonly double _x, _y, _z;
 
@@ -249,7 +249,7 @@ namespace Autodesk.AutoCAD.Geometry
         public string ToString(IFormatProvider provider) => GeMath.Format(provider, _x, _y, _z);
     }
 
-    public struct Vector3d : IEquatable<Vector3d>
+    public partial struct Vector3d : IEquatable<Vector3d>
     {
         readonly double _x, _y, _z;
 
@@ -359,7 +359,7 @@ namespace Autodesk.AutoCAD.Geometry
         public string ToString(IFormatProvider provider) => GeMath.Format(provider, _x, _y, _z);
     }
 
-    public struct Scale3d : IEquatable<Scale3d>
+    public partial struct Scale3d : IEquatable<Scale3d>
     {
         readonly double _x, _y, _z;
 
@@ -394,7 +394,7 @@ namespace Autodesk.AutoCAD.Geometry
         public string ToString(IFormatProvider provider) => GeMath.Format(provider, _x, _y, _z);
     }
 
-    public struct CoordinateSystem3d : IEquatable<CoordinateSystem3d>
+    public partial struct CoordinateSystem3d : IEquatable<CoordinateSystem3d>
     {
         readonly Point3d _origin;
         readonly Vector3d _x, _y, _z;
@@ -420,7 +420,7 @@ namespace Autodesk.AutoCAD.Geometry
     }
 
     // 4x4, row-major, acting on column vectors (p' = M * p). default(Matrix3d) is the zero matrix.
-    public struct Matrix3d : IEquatable<Matrix3d>
+    public partial struct Matrix3d : IEquatable<Matrix3d>
     {
         readonly double[] _m;
 
@@ -642,7 +642,7 @@ namespace Autodesk.AutoCAD.Geometry
         }
     }
 
-    public abstract class Entity3d : ICloneable
+    public abstract partial class Entity3d : ICloneable
     {
         public abstract Entity3d TransformBy(Matrix3d transformationMatrix);
         public Entity3d TranslateBy(Vector3d translateVector) => TransformBy(Matrix3d.Displacement(translateVector));
@@ -652,7 +652,7 @@ namespace Autodesk.AutoCAD.Geometry
     }
 
     // Kept orthonormal: origin, unit U axis, unit V axis perpendicular to U, Normal = U x V.
-    public abstract class PlanarEntity : Entity3d
+    public abstract partial class PlanarEntity : Entity3d
     {
         Point3d _origin;
         Vector3d _u, _v, _n;
@@ -699,7 +699,7 @@ namespace Autodesk.AutoCAD.Geometry
         }
     }
 
-    public class Plane : PlanarEntity
+    public partial class Plane : PlanarEntity
     {
         public Plane() { SetFrame(Point3d.Origin, Vector3d.XAxis, Vector3d.YAxis); }
         public Plane(Point3d origin, Vector3d normal) { SetFrame(origin, normal); }
@@ -717,7 +717,7 @@ namespace Autodesk.AutoCAD.Geometry
         public override string ToString() => "(" + PointOnPlane + "," + Normal + ")";
     }
 
-    public abstract class Curve2d : ICloneable
+    public abstract partial class Curve2d : ICloneable
     {
         public abstract Point2d StartPoint { get; }
         public abstract Point2d EndPoint { get; }
@@ -726,7 +726,7 @@ namespace Autodesk.AutoCAD.Geometry
         public virtual object Clone() => MemberwiseClone();
     }
 
-    public class LineSegment2d : Curve2d
+    public partial class LineSegment2d : Curve2d
     {
         Point2d _start, _end;
 
@@ -752,7 +752,7 @@ namespace Autodesk.AutoCAD.Geometry
     }
 
     // Parameter = angle in radians from ReferenceVector, measured in the arc's direction (counter-clockwise unless IsClockWise).
-    public class CircularArc2d : Curve2d
+    public partial class CircularArc2d : Curve2d
     {
         Point2d _center;
         double _radius, _start, _end;
@@ -822,7 +822,7 @@ namespace Autodesk.AutoCAD.Geometry
     }
 
     /// <summary>Common shape of the geometry collections: a list whose Add gives the new index.</summary>
-    public abstract class GeCollection<T> : Collection<T>, IDisposable
+    public abstract partial class GeCollection<T> : Collection<T>, IDisposable
     {
         protected GeCollection() { }
         protected GeCollection(T[] values) : base(new List<T>(values)) { }
@@ -830,37 +830,37 @@ namespace Autodesk.AutoCAD.Geometry
         public void Dispose() { }
     }
 
-    public class Point3dCollection : GeCollection<Point3d>
+    public partial class Point3dCollection : GeCollection<Point3d>
     {
         public Point3dCollection() { }
         public Point3dCollection(Point3d[] values) : base(values) { }
     }
 
-    public class Point2dCollection : GeCollection<Point2d>
+    public partial class Point2dCollection : GeCollection<Point2d>
     {
         public Point2dCollection() { }
         public Point2dCollection(Point2d[] values) : base(values) { }
     }
 
-    public class Vector3dCollection : GeCollection<Vector3d>
+    public partial class Vector3dCollection : GeCollection<Vector3d>
     {
         public Vector3dCollection() { }
         public Vector3dCollection(Vector3d[] values) : base(values) { }
     }
 
-    public class DoubleCollection : GeCollection<double>
+    public partial class DoubleCollection : GeCollection<double>
     {
         public DoubleCollection() { }
         public DoubleCollection(double[] values) : base(values) { }
     }
 
-    public class IntegerCollection : GeCollection<int>
+    public partial class IntegerCollection : GeCollection<int>
     {
         public IntegerCollection() { }
         public IntegerCollection(int[] values) : base(values) { }
     }
 
-    public class Curve2dCollection : GeCollection<Curve2d>
+    public partial class Curve2dCollection : GeCollection<Curve2d>
     {
         public Curve2dCollection() { }
         public Curve2dCollection(Curve2d[] values) : base(values) { }

@@ -10,13 +10,13 @@ using Autodesk.AutoCAD.Runtime;
 
 namespace Autodesk.AutoCAD.GraphicsInterface
 {
-    public abstract class Drawable : RXObject
+    public abstract partial class Drawable : RXObject
     {
         public virtual ObjectId Id => ObjectId.Null;
         public virtual bool IsPersistent => !Id.IsNull;
     }
 
-    public class SubEntityTraits
+    public partial class SubEntityTraits
     {
         public short Color { get; set; } = 7;
         public Colors.EntityColor TrueColor { get; set; }
@@ -26,10 +26,10 @@ namespace Autodesk.AutoCAD.GraphicsInterface
         public Transparency Transparency { get; set; }
     }
 
-    public struct Transparency { public Transparency(byte alpha) { Alpha = alpha; } public byte Alpha { get; } }
+    public partial struct Transparency { public Transparency(byte alpha) { Alpha = alpha; } public byte Alpha { get; } }
     public enum FillType { FillAlways = 1, FillNever = 2 }
 
-    public class Geometry
+    public partial class Geometry
     {
         internal readonly List<string> Lines = new List<string>();
         internal SubEntityTraits Traits;
@@ -49,19 +49,19 @@ namespace Autodesk.AutoCAD.GraphicsInterface
         public void PopModelTransform() { }
     }
 
-    public class WorldGeometry : Geometry { }
-    public class ViewportGeometry : Geometry { }
+    public partial class WorldGeometry : Geometry { }
+    public partial class ViewportGeometry : Geometry { }
 
-    public class TextStyle
+    public partial class TextStyle
     {
         public double TextSize { get; set; } = 1;
         public double XScale { get; set; } = 1;
         public string FileName { get; set; } = "txt";
     }
 
-    public class Context { public Database Database => HostApplicationServices.WorkingDatabase; public bool IsPlotGeneration => false; }
+    public partial class Context { public Database Database => HostApplicationServices.WorkingDatabase; public bool IsPlotGeneration => false; }
 
-    public class WorldDraw
+    public partial class WorldDraw
     {
         internal WorldDraw() { Geometry = new WorldGeometry(); Geometry.Traits = SubEntityTraits; }
         public WorldGeometry Geometry { get; }
@@ -75,7 +75,7 @@ namespace Autodesk.AutoCAD.GraphicsInterface
 
     public enum RegenType { StandardDisplay = 2, HideOrShadeCommand = 3, RenderCommand = 4, ForExplode = 5 }
 
-    public class Viewport
+    public partial class Viewport
     {
         public Vector3d ViewDirection => Vector3d.ZAxis;
         public Matrix3d EyeToWorldTransform => Matrix3d.Identity;
@@ -85,7 +85,7 @@ namespace Autodesk.AutoCAD.GraphicsInterface
         public Point3d CameraTarget => Point3d.Origin;
     }
 
-    public class ViewportDraw
+    public partial class ViewportDraw
     {
         internal ViewportDraw() { Geometry = new ViewportGeometry(); Geometry.Traits = SubEntityTraits; }
         public Viewport Viewport { get; } = new Viewport();
@@ -95,7 +95,7 @@ namespace Autodesk.AutoCAD.GraphicsInterface
         internal IEnumerable<string> Output => Geometry.Lines;
     }
 
-    public abstract class Glyph : Drawable
+    public abstract partial class Glyph : Drawable
     {
         public abstract void SetLocation(Point3d point);
         protected abstract void SubViewportDraw(ViewportDraw vd);
@@ -108,7 +108,7 @@ namespace Autodesk.AutoCAD.GraphicsInterface
         }
     }
 
-    public abstract class Overrule : RXObject
+    public abstract partial class Overrule : RXObject
     {
         internal static readonly List<KeyValuePair<RXClass, Overrule>> Registered = new List<KeyValuePair<RXClass, Overrule>>();
         public static bool Overruling { get; set; }
@@ -135,21 +135,21 @@ namespace Autodesk.AutoCAD.GraphicsInterface
         }
     }
 
-    public abstract class DrawableOverrule : Overrule
+    public abstract partial class DrawableOverrule : Overrule
     {
         public virtual bool WorldDraw(Drawable drawable, WorldDraw wd) => true;
         public virtual void ViewportDraw(Drawable drawable, ViewportDraw vd) { }
         public virtual int SetAttributes(Drawable drawable, DrawableTraits traits) => 0;
     }
 
-    public class DrawableTraits { }
+    public partial class DrawableTraits { }
 }
 
 namespace Autodesk.AutoCAD.DatabaseServices
 {
     using Autodesk.AutoCAD.GraphicsInterface;
 
-    public class ObjectSnapContext
+    public partial class ObjectSnapContext
     {
         internal ObjectSnapContext(Entity picked, Point3d pickPoint, Point3d lastPoint) { PickedObject = picked; PickPoint = pickPoint; LastPoint = lastPoint; }
         public Entity PickedObject { get; }
@@ -159,7 +159,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool Bounded => true;
     }
 
-    public class ObjectSnapInfo
+    public partial class ObjectSnapInfo
     {
         public Point3dCollection SnapPoints { get; } = new Point3dCollection();
         public Vector3dCollection SnapVectors { get; } = new Vector3dCollection();
@@ -167,7 +167,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public delegate void AddObjectSnapInfo(ObjectSnapContext context, ObjectSnapInfo result);
 
-    public class CustomObjectSnapMode : IDisposable
+    public partial class CustomObjectSnapMode : IDisposable
     {
         internal static readonly List<CustomObjectSnapMode> All = new List<CustomObjectSnapMode>();
         internal readonly List<KeyValuePair<Type, AddObjectSnapInfo>> Callbacks = new List<KeyValuePair<Type, AddObjectSnapInfo>>();
@@ -197,12 +197,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
 namespace Autodesk.AutoCAD.AcInfoCenterConn
 {
-    public class InfoCenterManager
+    public partial class InfoCenterManager
     {
         public PaletteManager PaletteManager { get; } = new PaletteManager();
     }
 
-    public class PaletteManager
+    public partial class PaletteManager
     {
         public void ShowBalloon(Autodesk.Internal.InfoCenter.ResultItem item) => Console.WriteLine("[InfoCenter] " + item.Category + ": " + item.Title + " (" + item.TooltipText + ")");
     }
@@ -210,9 +210,9 @@ namespace Autodesk.AutoCAD.AcInfoCenterConn
 
 namespace Autodesk.Internal.InfoCenter
 {
-    public class ResultClickEventArgs : EventArgs { }
+    public partial class ResultClickEventArgs : EventArgs { }
 
-    public class ResultItem
+    public partial class ResultItem
     {
         public string Category { get; set; }
         public string Title { get; set; }

@@ -7,7 +7,7 @@ using Autodesk.AutoCAD.Runtime;
 
 namespace Autodesk.AutoCAD.DatabaseServices
 {
-    public class Polyline : Curve
+    public partial class Polyline : Curve
     {
         internal List<Point2d> _pts = new List<Point2d>();
         internal List<double> _bulges = new List<double>();
@@ -109,7 +109,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public enum SegmentType { Line = 0, Arc = 1, Coincident = 2, Point = 3, Empty = 4 }
 
-    public class MInsertBlock : BlockReference
+    public partial class MInsertBlock : BlockReference
     {
         public MInsertBlock(Point3d position, ObjectId blockTableRecord, int columns, int rows, double colSpacing, double rowSpacing)
             : base(position, blockTableRecord) { Columns = columns; Rows = rows; ColumnSpacing = colSpacing; RowSpacing = rowSpacing; }
@@ -128,5 +128,5 @@ namespace Autodesk.AutoCAD.DatabaseServices
     }
 
     public enum FileOpenMode { OpenForReadAndReadShare = 1, OpenForReadAndWriteNoShare = 2, OpenForReadAndAllShare = 3, OpenTryForReadShare = 4 }
-    public class SecurityParameters { }
+    public partial class SecurityParameters { }
 }

@@ -3,36 +3,36 @@ using System.Collections.Generic;
 
 namespace Autodesk.Windows
 {
-    public static class ComponentManager
+    public static partial class ComponentManager
     {
         public static RibbonControl Ribbon { get; } = new RibbonControl();
     }
 
-    public class RibbonControl
+    public partial class RibbonControl
     {
         public List<RibbonTab> Tabs { get; } = new List<RibbonTab>();
     }
 
-    public class RibbonTab
+    public partial class RibbonTab
     {
         public string Id { get; set; }
         public string Title { get; set; }
         public List<RibbonPanel> Panels { get; } = new List<RibbonPanel>();
     }
 
-    public class RibbonPanel
+    public partial class RibbonPanel
     {
         public RibbonPanelSource Source { get; set; }
     }
 
-    public class RibbonPanelSource
+    public partial class RibbonPanelSource
     {
         public string Id { get; set; }
         public string Title { get; set; }
         public List<RibbonItem> Items { get; } = new List<RibbonItem>();
     }
 
-    public class RibbonItem
+    public partial class RibbonItem
     {
         public string Id { get; set; }
         public string Text { get; set; }
@@ -40,7 +40,7 @@ namespace Autodesk.Windows
         public bool ShowText { get; set; }
     }
 
-    public class RibbonButton : RibbonItem
+    public partial class RibbonButton : RibbonItem
     {
         public object CommandParameter { get; set; }
         public System.Windows.Input.ICommand CommandHandler { get; set; }

@@ -11,14 +11,14 @@ namespace Autodesk.AutoCAD.Runtime
     }
 
     [AttributeUsage(AttributeTargets.Assembly)]
-    public sealed class ExtensionApplicationAttribute : Attribute
+    public sealed partial class ExtensionApplicationAttribute : Attribute
     {
         public ExtensionApplicationAttribute(Type type) { Type = type; }
         public Type Type { get; }
     }
 
     [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class CommandClassAttribute : Attribute
+    public sealed partial class CommandClassAttribute : Attribute
     {
         public CommandClassAttribute(Type type) { Type = type; }
         public Type Type { get; }
@@ -35,7 +35,7 @@ namespace Autodesk.AutoCAD.Runtime
     }
 
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
-    public sealed class CommandMethodAttribute : Attribute
+    public sealed partial class CommandMethodAttribute : Attribute
     {
         public CommandMethodAttribute(string globalName) : this(null, globalName, null, CommandFlags.Modal) { }
         public CommandMethodAttribute(string globalName, CommandFlags flags) : this(null, globalName, null, flags) { }
@@ -53,7 +53,7 @@ namespace Autodesk.AutoCAD.Runtime
     }
 
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
-    public sealed class LispFunctionAttribute : Attribute
+    public sealed partial class LispFunctionAttribute : Attribute
     {
         public LispFunctionAttribute(string globalName) { GlobalName = globalName; }
         public LispFunctionAttribute(string globalName, string localizedNameId) { GlobalName = globalName; LocalizedNameId = localizedNameId; }
@@ -61,7 +61,7 @@ namespace Autodesk.AutoCAD.Runtime
         public string LocalizedNameId { get; }
     }
 
-    public class RXClass
+    public partial class RXClass
     {
         static readonly Dictionary<Type, RXClass> _classes = new Dictionary<Type, RXClass>();
         RXClass(Type type) { Type = type; }
@@ -79,13 +79,13 @@ namespace Autodesk.AutoCAD.Runtime
         }
     }
 
-    public abstract class RXObject : DisposableWrapper
+    public abstract partial class RXObject : DisposableWrapper
     {
         public static RXClass GetClass(Type type) => RXClass.Of(type);
         public virtual RXClass GetRXClass() => RXClass.Of(GetType());
     }
 
-    public abstract class DisposableWrapper : MarshalByRefObject, IDisposable
+    public abstract partial class DisposableWrapper : MarshalByRefObject, IDisposable
     {
         public bool IsDisposed { get; private set; }
         public void Dispose() { if (!IsDisposed) { IsDisposed = DisposeWrapper(); } }
@@ -100,7 +100,7 @@ namespace Autodesk.AutoCAD.Runtime
         InvalidIndex = 49, NullPtr = 8, GeneralModelingFailure = 1, BadDwgFile = 30
     }
 
-    public class Exception : System.Exception
+    public partial class Exception : System.Exception
     {
         public Exception(ErrorStatus status) : base(status.ToString()) { ErrorStatus = status; }
         public Exception(ErrorStatus status, string message) : base(message) { ErrorStatus = status; }

@@ -8,7 +8,7 @@ using Autodesk.AutoCAD.Runtime;
 
 namespace Autodesk.AutoCAD.DatabaseServices
 {
-    public abstract class SymbolTable : DBObject, IEnumerable
+    public abstract partial class SymbolTable : DBObject, IEnumerable
     {
         internal List<SymbolTableRecord> _records = new List<SymbolTableRecord>();
 
@@ -39,7 +39,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal override IEnumerable<DBObject> OwnedObjects() => _records;
     }
 
-    public abstract class SymbolTableRecord : DBObject
+    public abstract partial class SymbolTableRecord : DBObject
     {
         internal string _name;
         public string Name
@@ -55,31 +55,31 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool IsResolved => true;
     }
 
-    public class BlockTable : SymbolTable { }
-    public class LayerTable : SymbolTable { }
-    public class TextStyleTable : SymbolTable { }
-    public class LinetypeTable : SymbolTable { }
-    public class RegAppTable : SymbolTable { }
-    public class DimStyleTable : SymbolTable { }
-    public class ViewTable : SymbolTable { }
-    public class ViewportTable : SymbolTable { }
-    public class UcsTable : SymbolTable { }
+    public partial class BlockTable : SymbolTable { }
+    public partial class LayerTable : SymbolTable { }
+    public partial class TextStyleTable : SymbolTable { }
+    public partial class LinetypeTable : SymbolTable { }
+    public partial class RegAppTable : SymbolTable { }
+    public partial class DimStyleTable : SymbolTable { }
+    public partial class ViewTable : SymbolTable { }
+    public partial class ViewportTable : SymbolTable { }
+    public partial class UcsTable : SymbolTable { }
 
-    public class RegAppTableRecord : SymbolTableRecord { }
-    public class DimStyleTableRecord : SymbolTableRecord { }
-    public class UcsTableRecord : SymbolTableRecord { }
-    public class LinetypeTableRecord : SymbolTableRecord
+    public partial class RegAppTableRecord : SymbolTableRecord { }
+    public partial class DimStyleTableRecord : SymbolTableRecord { }
+    public partial class UcsTableRecord : SymbolTableRecord { }
+    public partial class LinetypeTableRecord : SymbolTableRecord
     {
         public string AsciiDescription { get; set; } = "";
     }
-    public class TextStyleTableRecord : SymbolTableRecord
+    public partial class TextStyleTableRecord : SymbolTableRecord
     {
         public string FileName { get; set; } = "txt";
         public double TextSize { get; set; }
         public double XScale { get; set; } = 1;
     }
 
-    public class LayerTableRecord : SymbolTableRecord
+    public partial class LayerTableRecord : SymbolTableRecord
     {
         internal Colors.Color _color = Colors.Color.FromColorIndex(Colors.ColorMethod.ByAci, 7);
         public Colors.Color Color { get => _color; set { Changing(); _color = value; } }
@@ -96,7 +96,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool IsErasedLayer => IsErased;
     }
 
-    public class BlockTableRecord : SymbolTableRecord, IEnumerable
+    public partial class BlockTableRecord : SymbolTableRecord, IEnumerable
     {
         public const string ModelSpace = "*Model_Space";
         public const string PaperSpace = "*Paper_Space";
@@ -144,7 +144,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class DBDictionary : DBObject, IEnumerable
+    public partial class DBDictionary : DBObject, IEnumerable
     {
         internal List<KeyValuePair<string, DBObject>> _entries = new List<KeyValuePair<string, DBObject>>();
         public int Count => _entries.Count(e => !e.Value.IsErased);
@@ -190,7 +190,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal override IEnumerable<DBObject> OwnedObjects() => _entries.Select(e => e.Value);
     }
 
-    public struct DBDictionaryEntry
+    public partial struct DBDictionaryEntry
     {
         public DBDictionaryEntry(string key, ObjectId value) { Key = key; Value = value; }
         public string Key { get; }
@@ -198,7 +198,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId m_value => Value;
     }
 
-    public class Xrecord : DBObject
+    public partial class Xrecord : DBObject
     {
         ResultBuffer _data;
         public ResultBuffer Data
@@ -234,7 +234,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         ExtendedDataWorldXCoordinate = 1011, ExtendedDataScale = 1042, ExtendedDataDist = 1041
     }
 
-    public struct TypedValue : IEquatable<TypedValue>
+    public partial struct TypedValue : IEquatable<TypedValue>
     {
         public TypedValue(int typeCode) { TypeCode = (short)typeCode; Value = null; }
         public TypedValue(int typeCode, object value) { TypeCode = (short)typeCode; Value = value; }
@@ -248,7 +248,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public static bool operator !=(TypedValue a, TypedValue b) => !a.Equals(b);
     }
 
-    public class ResultBuffer : DisposableWrapper, IEnumerable
+    public partial class ResultBuffer : DisposableWrapper, IEnumerable
     {
         readonly List<TypedValue> _values = new List<TypedValue>();
         public ResultBuffer() { }

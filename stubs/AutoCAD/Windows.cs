@@ -12,14 +12,14 @@ namespace Autodesk.AutoCAD.Windows
     [Flags]
     public enum DockSides { None = 0, Left = 4096, Right = 8192, Top = 16384, Bottom = 32768 }
 
-    public class Palette
+    public partial class Palette
     {
         internal Palette(string name, Control control) { Name = name; Control = control; }
         public string Name { get; set; }
         internal Control Control { get; }
     }
 
-    public class PaletteSet : IDisposable
+    public partial class PaletteSet : IDisposable
     {
         Form _window;
         readonly TabControl _tabs = new TabControl { Dock = DockStyle.Fill };
@@ -79,7 +79,7 @@ namespace Autodesk.AutoCAD.Windows
         public void Dispose() { _window?.Dispose(); }
     }
 
-    public class MenuItem
+    public partial class MenuItem
     {
         public MenuItem(string value) { Text = value; }
         public MenuItem(string value, Icon icon) { Text = value; Icon = icon; }
@@ -93,7 +93,7 @@ namespace Autodesk.AutoCAD.Windows
         internal void PerformClick() => Click?.Invoke(this, EventArgs.Empty);
     }
 
-    public class ContextMenuExtension
+    public partial class ContextMenuExtension
     {
         public string Title { get; set; }
         public List<MenuItem> MenuItems { get; } = new List<MenuItem>();
