@@ -57,6 +57,7 @@ namespace Autodesk.AutoCAD.Host
                     return "block=" + br.Name + " at " + P(br.Position) + " rot=" + N(br.Rotation * 180 / Math.PI) + " scale=" + N(br.ScaleFactors.X) + "," + N(br.ScaleFactors.Y) + "," + N(br.ScaleFactors.Z)
                         + " normal=" + V(br.Normal) + (atts.Any() ? " " + string.Join(" ", atts) : "");
                 default:
+                    if (e.DumpGeometry() is string own) return own;
                     try { var x = e.GeometricExtents; return "extents=" + P(x.MinPoint) + "-" + P(x.MaxPoint); }
                     catch (Runtime.Exception) { return ""; }
             }
