@@ -10,8 +10,6 @@ using AcObjectExtensions;
 
 namespace AcObjectExtensions
 {
-    using AcObjectExtensions;
-    using AcMain = global::Application;
     using Autodesk.AutoCAD.EditorInput;
     using Autodesk.AutoCAD.Internal.DatabaseServices;
     using Autodesk.AutoCAD.Runtime;

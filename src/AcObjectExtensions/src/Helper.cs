@@ -8,7 +8,7 @@ namespace AcObjectExtensions
 {
     static class Helper
     {
-        internal static Xrecord MakeXRecord(object[] _datas)
+        internal static Xrecord MakeXRecord(params object[] _datas)
         {
             Xrecord _result = new Xrecord();
             ResultBuffer _resbuf = new ResultBuffer();

@@ -1,8 +1,6 @@
 using TENUMUnits = Autodesk.AutoCAD.DatabaseServices.PlotPaperUnit;
 
 using csExtensions;
-using csExtensions._mmInch;
-using csExtensions.DWG;
 
 using System.Windows.Controls;
 
