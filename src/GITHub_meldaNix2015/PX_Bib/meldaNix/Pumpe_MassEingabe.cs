@@ -28,8 +28,8 @@ namespace meldaNix.pxPumpe
             Button _ok = new Button { Text = "OK", DialogResult = DialogResult.OK }, _cancel = new Button { Text = "Abbrechen", DialogResult = DialogResult.Cancel };
             FlowLayoutPanel _buttons = new FlowLayoutPanel { AutoSize = true, Anchor = AnchorStyles.Right };
             _buttons.Controls.Add(_ok); _buttons.Controls.Add(_cancel);
-            _tbl.Controls.Add(_buttons, 4, 5);
-            _tbl.SetColumnSpan(_buttons, 2);
+            _tbl.Controls.Add(_buttons, 0, 5);
+            _tbl.SetColumnSpan(_buttons, 6);
             Controls.Add(_tbl);
             AcceptButton = _ok; CancelButton = _cancel;
             _ok.Click += (sender, e) =>
