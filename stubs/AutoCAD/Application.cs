@@ -16,16 +16,47 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
             { "TRUSTEDPATHS", "" }, { "LAYOUTREGENCTL", 2 }, { "APERTURE", (short)10 }, { "CLAYER", "0" }, { "OSMODE", 0 },
             { "CMDECHO", (short)1 }, { "FILEDIA", (short)1 }, { "CVPORT", (short)2 }, { "TILEMODE", (short)1 },
             { "LOCALE", "DEU" }, { "ACADVER", "20.0s (LMS Tech)" }, { "DWGPREFIX", "" }, { "DWGNAME", "Drawing1.dwg" },
-            { "INSUNITS", (short)4 }, { "PDMODE", 0 }, { "PDSIZE", 0.0 }, { "USERI1", 0 }, { "VIEWDIR", new Geometry.Point3d(0, 0, 1) }
+            { "INSUNITS", (short)4 }, { "PDMODE", 0 }, { "PDSIZE", 0.0 }, { "USERI1", 0 }, { "VIEWDIR", new Geometry.Point3d(0, 0, 1) },
+            { "CTAB", "Model" }, { "VIEWSIZE", 210.0 }, { "SCREENSIZE", new Geometry.Point2d(1600, 900) } // the host's drawing area: 210 units high, 1600 x 900 pixels
         };
 
         public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
 
-        public static object GetSystemVariable(string name) => SystemVariables.TryGetValue(name, out object v) ? v : null;
+        /// <summary>CTAB, TILEMODE, CVPORT and VIEWSIZE come from the active drawing's current layout and viewport; the others are stored here.</summary>
+        public static object GetSystemVariable(string name)
+        {
+            var db = DocumentManager.MdiActiveDocument?.Database;
+            switch (db == null ? "" : name.ToUpperInvariant())
+            {
+                case "CTAB": return db.CurrentLayoutName;
+                case "TILEMODE": return (short)(db.TileMode ? 1 : 0);
+                case "CVPORT": return db.CurrentViewportNumber;
+                case "VIEWSIZE": if (db._activeViewport.IsValid) return ((Viewport)db._activeViewport.Target).ViewHeight; break;
+            }
+            return SystemVariables.TryGetValue(name, out object v) ? v : null;
+        }
+
+        /// <summary>Setting CTAB or TILEMODE switches the current layout and space, CVPORT the current viewport of the layout.</summary>
         public static void SetSystemVariable(string name, object value)
         {
             if (!SystemVariables.ContainsKey(name)) throw new Runtime.Exception(Runtime.ErrorStatus.InvalidInput, "Unknown system variable " + name);
+            var db = DocumentManager.MdiActiveDocument?.Database;
+            switch (db == null ? "" : name.ToUpperInvariant())
+            {
+                case "CTAB": db.SetCurrentLayout((string)value); return;
+                case "TILEMODE": db.SetTileMode(Convert.ToInt32(value) != 0); return;
+                case "CVPORT": db.CurrentViewportNumber = Convert.ToInt16(value); return;
+            }
             SystemVariables[name] = value;
+        }
+
+        /// <summary>The COM application object, as far as the plug-in reads it: Preferences.Files.TempFilePath.</summary>
+        public static object AcadApplication { get; } = new AcadApplicationObject();
+        internal partial class AcadApplicationObject
+        {
+            public PreferencesObject Preferences { get; } = new PreferencesObject();
+            internal partial class PreferencesObject { public FilesObject Files { get; } = new FilesObject(); }
+            internal partial class FilesObject { public string TempFilePath => System.IO.Path.GetTempPath(); }
         }
 
         public static void ShowAlertDialog(string message) => Console.WriteLine("** " + message);
@@ -63,6 +94,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public static System.Windows.Forms.DialogResult ShowModalDialog(System.Windows.Forms.IWin32Window owner, System.Windows.Forms.Form formToShow) => Core.Application.ShowModalDialog(owner, formToShow);
         public static System.Windows.Forms.DialogResult ShowModalDialog(System.Windows.Forms.IWin32Window owner, System.Windows.Forms.Form formToShow, bool persist) => Core.Application.ShowModalDialog(owner, formToShow, persist);
         public static System.Windows.Forms.IWin32Window MainWindow => null;
+        public static object AcadApplication => Core.Application.AcadApplication;
         public static event EventHandler Idle { add => Core.Application.Idle += value; remove => Core.Application.Idle -= value; }
         public static event EventHandler<TabbedDialogEventArgs> DisplayingOptionDialog
         {

@@ -34,56 +34,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
             layouts.SetAt("Layout1", layout1);
             layout1.BlockTableRecordId = ps.ObjectId;
             ps.LayoutId = layout1.ObjectId;
+            // Layout1 as AutoCAD shows it: the paper-space viewport (number 1) over the sheet and one floating viewport at 1:1.
+            ps.AppendEntity(new Viewport { CenterPoint = new Point3d(148.5, 105, 0), Width = 297, Height = 210, ViewCenter = new Point2d(148.5, 105), ViewHeight = 210 });
+            ps.AppendEntity(new Viewport { CenterPoint = new Point3d(148.5, 105, 0), Width = 277, Height = 190, ViewHeight = 190 });
+            db._paperLayout = layout1.ObjectId;
             db.CurrentSpaceId = bt[BlockTableRecord.ModelSpace];
         }
     }
-
-    public partial class PlotSettings : DBObject
-    {
-        public string PlotSettingsName { get; set; } = "";
-        public bool ModelType => false;
-    }
-
-    public partial class Layout : PlotSettings
-    {
-        public string LayoutName { get; set; }
-        public int TabOrder { get; set; }
-        public ObjectId BlockTableRecordId { get; set; }
-        public bool TabSelected { get; set; }
-        public new bool ModelType => LayoutName == "Model";
-        public ObjectIdCollection GetViewports()
-        {
-            var ids = new ObjectIdCollection();
-            foreach (ObjectId id in (BlockTableRecord)BlockTableRecordId.Target)
-                if (id.Target is Viewport) ids.Add(id);
-            return ids;
-        }
-    }
-
-    public partial class Viewport : Entity
-    {
-        public Point3d CenterPoint { get; set; }
-        public double Width { get; set; }
-        public double Height { get; set; }
-        public Vector3d ViewDirection { get; set; } = Vector3d.ZAxis;
-        public Point2d ViewCenter { get; set; }
-        public Point3d ViewTarget { get; set; }
-        public double ViewHeight { get; set; } = 1;
-        public double CustomScale { get => ViewHeight == 0 ? 1 : Height / ViewHeight; set => ViewHeight = Height / value; }
-        public double TwistAngle { get; set; }
-        public int Number { get; internal set; } = 2;
-        public bool On { get; set; } = true;
-        public bool Locked { get; set; }
-        internal System.Collections.Generic.List<ObjectId> _frozen = new System.Collections.Generic.List<ObjectId>();
-        public void FreezeLayersInViewport(System.Collections.IEnumerator layerIds) { while (layerIds.MoveNext()) { var id = (ObjectId)layerIds.Current; if (!_frozen.Contains(id)) _frozen.Add(id); } }
-        public void ThawLayersInViewport(System.Collections.IEnumerator layerIds) { while (layerIds.MoveNext()) _frozen.Remove((ObjectId)layerIds.Current); }
-        public bool IsLayerFrozenInViewport(ObjectId layerId) => _frozen.Contains(layerId);
-        internal override System.Collections.Generic.IEnumerable<Point3d> ExtentPoints()
-        {
-            yield return CenterPoint - new Vector3d(Width / 2, Height / 2, 0);
-            yield return CenterPoint + new Vector3d(Width / 2, Height / 2, 0);
-        }
-        internal override void Transform(Matrix3d m) => CenterPoint = CenterPoint.TransformBy(m);
-    }
-
 }
