@@ -66,14 +66,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return ids;
         }
 
-        public ObjectId AddToLayoutDictionary(Database database, ObjectId blockTableRecordId)
+        public void AddToLayoutDictionary(Database database, ObjectId blockTableRecordId)
         {
             var dict = (DBDictionary)database.LayoutDictionaryId.Target;
             TabOrder = dict.Count;
             BlockTableRecordId = blockTableRecordId;
-            var id = dict.SetAt(_name, this);
-            ((BlockTableRecord)blockTableRecordId.Target).LayoutId = id;
-            return id;
+            ((BlockTableRecord)blockTableRecordId.Target).LayoutId = dict.SetAt(_name, this);
         }
     }
 
