@@ -145,6 +145,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
             var x = Vector3d.XAxis.TransformBy(m); var y = Vector3d.YAxis.TransformBy(m);
             return center + x * (radius * Math.Cos(angle)) + y * (radius * Math.Sin(angle));
         }
+        /// <summary>Tangent at an angle: the derivative of the point on the circle by its angle.</summary>
+        internal static Vector3d TangentAt(Vector3d normal, double radius, double angle)
+            => PointAt(Point3d.Origin, normal, radius, angle + Math.PI / 2).GetAsVector();
+        public override Vector3d GetFirstDerivative(double param) => TangentAt(Normal, Radius, param);
         public override double GetDistanceAtParameter(double param) => Radius * (param - StartParam);
         public override double GetParameterAtDistance(double dist) => StartParam + dist / Radius;
         internal override void Transform(Matrix3d m)
@@ -176,6 +180,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public override Point3d StartPoint { get => GetPointAtParameter(StartParam); set { } }
         public override Point3d EndPoint { get => GetPointAtParameter(EndParam); set { } }
         public override Point3d GetPointAtParameter(double param) => Circle.PointAt(Center, Normal, Radius, param);
+        public override Vector3d GetFirstDerivative(double param) => Circle.TangentAt(Normal, Radius, param);
         public override double GetDistanceAtParameter(double param) => Radius * (param - StartParam);
         public override double GetParameterAtDistance(double dist) => StartParam + dist / Radius;
         internal override void Transform(Matrix3d m)

@@ -1,4 +1,4 @@
-// Stand-in for AutoCAD's IntersectWith (not Autodesk's code): curves as fine polylines, segment against segment in 3D.
+// Stand-in for AutoCAD's IntersectWith (not Autodesk's code): curves as fine polylines, segment against segment in 3D; other entities as their box.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,10 +13,31 @@ namespace Autodesk.AutoCAD.DatabaseServices
             bool extA = type == Intersect.ExtendThis || type == Intersect.ExtendBoth;
             bool extB = type == Intersect.ExtendArgument || type == Intersect.ExtendBoth;
             var sa = Segments(a, extA); var sb = Segments(b, extB);
+            void Put(Point3d x) { if (!points.Cast<Point3d>().Any(y => y.DistanceTo(x) < 1e-6)) points.Add(x); }
+            // What is no curve is its box: the other's segments cross the box's faces.
+            if (!(b is Curve)) foreach (var p in sa) foreach (var x in Faces(b, p.Key, p.Value)) Put(x);
+            if (!(a is Curve)) foreach (var q in sb) foreach (var x in Faces(a, q.Key, q.Value)) Put(x);
+            if (!(a is Curve) || !(b is Curve)) return;
             foreach (var p in sa)
                 foreach (var q in sb)
-                    if (Cross(p.Key, p.Value, q.Key, q.Value, out Point3d x) && !points.Cast<Point3d>().Any(y => y.DistanceTo(x) < 1e-6))
-                        points.Add(x);
+                    if (Cross(p.Key, p.Value, q.Key, q.Value, out Point3d x)) Put(x);
+        }
+
+        /// <summary>Where a segment crosses the faces of an entity's box.</summary>
+        static IEnumerable<Point3d> Faces(Entity e, Point3d p, Point3d q)
+        {
+            var x = e.GeometricExtents; var d = p.GetVectorTo(q);
+            for (int axis = 0; axis < 3; axis++)
+                foreach (double level in new[] { x.MinPoint[axis], x.MaxPoint[axis] })
+                {
+                    if (d[axis] == 0) continue;
+                    double t = (level - p[axis]) / d[axis];
+                    if (t < -1e-9 || t > 1 + 1e-9) continue;
+                    var c = p + d * t;
+                    bool inside = true;
+                    for (int k = 0; k < 3; k++) if (k != axis && (c[k] < x.MinPoint[k] - 1e-9 || c[k] > x.MaxPoint[k] + 1e-9)) inside = false;
+                    if (inside) yield return c;
+                }
         }
 
         static List<KeyValuePair<Point3d, Point3d>> Segments(Entity e, bool extend)
@@ -42,10 +63,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 }
                 return list;
             }
-            var x = e.GeometricExtents;
-            var pts = x.Corners().ToList();
-            foreach (var i in new[] { 0, 1, 3, 2 })
-                foreach (var j in new[] { 0, 1, 3, 2 }) if (i < j) list.Add(new KeyValuePair<Point3d, Point3d>(pts[i], pts[j]));
+            var pts = e.GeometricExtents.Corners().ToList();
+            for (int i = 0; i < 8; i++)
+                foreach (int j in new[] { i ^ 4, i ^ 2, i ^ 1 }) if (i < j) list.Add(new KeyValuePair<Point3d, Point3d>(pts[i], pts[j]));
             return list;
         }
 
