@@ -24,7 +24,7 @@ namespace Autodesk.AutoCAD.EditorInput
         public Document Document => _doc;
         public Matrix3d CurrentUserCoordinateSystem { get; set; } = Matrix3d.Identity;
         public bool IsQuiescent => true;
-        public bool IsDragging => false;
+        public bool IsDragging { get; private set; }
         public bool UseCommandLineInterface => true;
 
         public void WriteMessage(string message) => Session.Write(message);

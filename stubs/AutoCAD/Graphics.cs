@@ -47,7 +47,13 @@ namespace Autodesk.AutoCAD.GraphicsInterface
         public bool Draw(Drawable value) { Add("drawable " + value.GetType().Name); return true; }
         public void PushModelTransform(Matrix3d matrix) { }
         public void PopModelTransform() { }
+        // The stand-in draws in world coordinates (its eye is the world): these pushes leave positions and directions as they are.
+        public bool PushOrientationTransform(OrientationBehavior behavior) => true;
+        public bool PushPositionTransform(PositionBehavior behavior, Point3d offset) => true;
     }
+
+    public enum OrientationBehavior { DoNotOrient = 0, Screen = 1, Eye = 2, World = 3 }
+    public enum PositionBehavior { Screen = 0, Eye = 1, World = 2 }
 
     public partial class WorldGeometry : Geometry { }
     public partial class ViewportGeometry : Geometry { }
