@@ -91,7 +91,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Normal = copy.Normal; WidthFactor = copy.WidthFactor; TextStyleId = def.TextStyleId; Tag = def.Tag;
             TextString = def.TextString; Invisible = def.Invisible; IsConstant = def.Constant;
             HorizontalMode = def.HorizontalMode; VerticalMode = def.VerticalMode; Justify = def.Justify;
-            _layerName = def._layerName; _color = def._color;
+            _layerName = def._layerName; _color = def._color; _fieldCode = def._fieldCode;
         }
     }
 
@@ -108,13 +108,17 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (_owner._db != null) return _owner.Database.AddObject(att, _owner.ObjectId);
             return ObjectId.Null;
         }
-        public IEnumerator GetEnumerator() => _owner._atts.Where(a => !a.IsErased).Select(a => a.ObjectId).ToList().GetEnumerator();
+        public IEnumerator<ObjectId> GetEnumerator() => _owner._atts.Where(a => !a.IsErased).Select(a => a.ObjectId).ToList().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public partial class BlockReference : Entity
     {
         internal ObjectId _btr;
         internal List<AttributeReference> _atts = new List<AttributeReference>();
+        internal List<DynamicBlockReferenceProperty> _dynProps = new List<DynamicBlockReferenceProperty>();
+        /// <summary>The dynamic block this reference shows through an anonymous block (Null: it shows its own block).</summary>
+        internal ObjectId _dynBtr;
         Point3d _position;
 
         public BlockReference(Point3d position, ObjectId blockTableRecord) { _position = position; _btr = blockTableRecord; }
@@ -123,13 +127,28 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Scale3d ScaleFactors { get; set; } = new Scale3d(1, 1, 1);
         public Vector3d Normal { get; set; } = Vector3d.ZAxis;
         public ObjectId BlockTableRecord { get => _btr; set { Changing(); _btr = value; } }
-        public ObjectId DynamicBlockTableRecord => _btr;
-        public ObjectId AnonymousBlockTableRecord => _btr;
-        public bool IsDynamicBlock => false;
+        public ObjectId DynamicBlockTableRecord => _dynBtr.IsNull ? _btr : _dynBtr;
+        public ObjectId AnonymousBlockTableRecord => _dynBtr.IsNull ? ObjectId.Null : _btr;
+        public bool IsDynamicBlock => DynamicBlockTableRecord.Target is BlockTableRecord b && b.IsDynamicBlock;
         public string Name => _btr.IsNull ? "" : ((BlockTableRecord)_btr.Target).Name;
         public AttributeCollection AttributeCollection => new AttributeCollection(this);
-        public DynamicBlockReferencePropertyCollection DynamicBlockReferencePropertyCollection => new DynamicBlockReferencePropertyCollection();
+        public DynamicBlockReferencePropertyCollection DynamicBlockReferencePropertyCollection => new DynamicBlockReferencePropertyCollection(this);
         public void ResetBlock() { }
+
+        internal override void OnAddedToDatabase()
+        {
+            foreach (var a in _atts) if (a._db == null) _db.AddObject(a, ObjectId);
+        }
+
+        /// <summary>A copy with copies of its attributes and dynamic properties.</summary>
+        public override DBObject Clone()
+        {
+            var c = (BlockReference)base.Clone();
+            c._atts = _atts.Where(a => !a.IsErased).Select(a => (AttributeReference)a.Clone()).ToList();
+            c._dynProps = _dynProps.Select(p => new DynamicBlockReferenceProperty(c, p.PropertyName, p.PropertyTypeCode, p.Value)
+                { Description = p.Description, ReadOnly = p.ReadOnly, Show = p.Show, VisibleInCurrentVisibilityState = p.VisibleInCurrentVisibilityState }).ToList();
+            return c;
+        }
 
         public Matrix3d BlockTransform
         {
@@ -189,9 +208,37 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
+    /// <summary>The dynamic properties a block reference holds (none unless something puts them there).</summary>
     public partial class DynamicBlockReferencePropertyCollection : IEnumerable
     {
-        public int Count => 0;
-        public IEnumerator GetEnumerator() { yield break; }
+        readonly BlockReference _owner;
+        internal DynamicBlockReferencePropertyCollection(BlockReference owner) { _owner = owner; }
+        public int Count => _owner._dynProps.Count;
+        public DynamicBlockReferenceProperty this[int index] => _owner._dynProps[index];
+        public IEnumerator<DynamicBlockReferenceProperty> GetEnumerator() => _owner._dynProps.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public partial class DynamicBlockReferenceProperty
+    {
+        readonly BlockReference _owner;
+        object _value;
+        internal DynamicBlockReferenceProperty(BlockReference owner, string name, short typeCode, object value) { _owner = owner; PropertyName = name; PropertyTypeCode = typeCode; _value = value; }
+        public string PropertyName { get; }
+        public short PropertyTypeCode { get; }
+        public string Description { get; internal set; } = "";
+        public bool ReadOnly { get; internal set; }
+        public bool Show { get; internal set; } = true;
+        public bool VisibleInCurrentVisibilityState { get; internal set; } = true;
+        public object Value
+        {
+            get => _value;
+            set
+            {
+                if (ReadOnly) throw new Runtime.Exception(ErrorStatus.NotApplicable);
+                _owner.Changing();
+                _value = value;
+            }
+        }
     }
 }

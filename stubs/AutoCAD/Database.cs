@@ -41,6 +41,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public DBObject GetObject(OpenMode mode) => Database.TransactionManager.GetObject(this, mode);
         public DBObject GetObject(OpenMode mode, bool openErased) => GetObject(mode);
         public DBObject Open(OpenMode mode) => GetObject(mode);
+        public DBObject Open(OpenMode mode, bool openErased) => GetObject(mode);
+        public DBObject Open(OpenMode mode, bool openErased, bool forceOpenOnLockedLayer) => GetObject(mode);
         public bool Equals(ObjectId other) => ReferenceEquals(Target, other.Target);
         public override bool Equals(object obj) => obj is ObjectId o && Equals(o);
         public override int GetHashCode() => Target == null ? 0 : Target.GetHashCode();
@@ -67,7 +69,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void Insert(int index, ObjectId id) => _ids.Insert(index, id);
         public void Clear() => _ids.Clear();
         public void CopyTo(ObjectId[] array, int index) => _ids.CopyTo(array, index);
-        public IEnumerator GetEnumerator() => _ids.GetEnumerator();
+        public IEnumerator<ObjectId> GetEnumerator() => _ids.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public partial class DBObjectCollection : IEnumerable, IDisposable
@@ -81,7 +84,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public bool Contains(DBObject o) => _items.Contains(o);
         public int IndexOf(DBObject o) => _items.IndexOf(o);
         public void Clear() => _items.Clear();
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
+        public IEnumerator<DBObject> GetEnumerator() => _items.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public void Dispose() { }
     }
 

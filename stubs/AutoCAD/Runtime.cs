@@ -44,8 +44,6 @@ namespace Autodesk.AutoCAD.Runtime
         { GroupName = groupName; GlobalName = globalName; LocalizedNameId = localizedNameId; Flags = flags; }
         public CommandMethodAttribute(string groupName, string globalName, string localizedNameId, CommandFlags flags, Type contextMenuExtensionType)
             : this(groupName, globalName, localizedNameId, flags) { }
-        public CommandMethodAttribute(string groupName, string globalName, string localizedNameId, CommandFlags flags, string helpTopic)
-            : this(groupName, globalName, localizedNameId, flags) { }
         public string GroupName { get; }
         public string GlobalName { get; }
         public string LocalizedNameId { get; }

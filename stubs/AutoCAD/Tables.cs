@@ -34,7 +34,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return Database.AddObject(record, ObjectId);
         }
 
-        public IEnumerator GetEnumerator() => _records.Where(r => !r.IsErased).Select(r => r.ObjectId).ToList().GetEnumerator();
+        public IEnumerator<ObjectId> GetEnumerator() => _records.Where(r => !r.IsErased).Select(r => r.ObjectId).ToList().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public SymbolTable IncludingErased => this;
         internal override IEnumerable<DBObject> OwnedObjects() => _records;
     }
@@ -109,9 +110,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ObjectId LayoutId { get; set; }
         public bool IsLayout => !LayoutId.IsNull || string.Equals(Name, ModelSpace, StringComparison.OrdinalIgnoreCase);
         public bool IsAnonymous => Name != null && Name.StartsWith("*") && !IsLayout;
-        public bool IsFromExternalReference => false;
+        internal string _xrefPath;
+        public bool IsFromExternalReference => _xrefPath != null;
         public bool IsFromOverlayReference => false;
-        public bool IsDynamicBlock => false;
+        public string PathName => _xrefPath ?? "";
+        public bool IsAProxy => false;
+        /// <summary>A dynamic block keeps its parameter graph under ACAD_ENHANCEDBLOCK in its extension dictionary.</summary>
+        public bool IsDynamicBlock => !_extDict.IsNull && _extDict.Target is DBDictionary d && d.Contains("ACAD_ENHANCEDBLOCK");
         public bool HasAttributeDefinitions => _entities.Any(e => !e.IsErased && e is AttributeDefinition);
 
         public ObjectId AppendEntity(Entity entity)
@@ -123,7 +128,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return Database.AddObject(entity, ObjectId);
         }
 
-        public IEnumerator GetEnumerator() => _entities.Where(e => !e.IsErased).Select(e => e.ObjectId).ToList().GetEnumerator();
+        public IEnumerator<ObjectId> GetEnumerator() => _entities.Where(e => !e.IsErased).Select(e => e.ObjectId).ToList().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public BlockTableRecord IncludingErased => this;
 
         public ObjectIdCollection GetBlockReferenceIds(bool directOnly, bool forceValidity)
@@ -134,7 +140,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
                     ids.Add(br.ObjectId);
             return ids;
         }
-        public ObjectIdCollection GetAnonymousBlockIds() => new ObjectIdCollection();
+        /// <summary>The anonymous blocks that references of this dynamic block use.</summary>
+        public ObjectIdCollection GetAnonymousBlockIds()
+        {
+            var ids = new ObjectIdCollection();
+            foreach (var o in Database.AllObjects)
+                if (o is BlockReference br && !br.IsErased && br._dynBtr == ObjectId && br._btr != ObjectId && !ids.Contains(br._btr)) ids.Add(br._btr);
+            return ids;
+        }
         public void UpdateAnonymousBlocks() { }
         internal override IEnumerable<DBObject> OwnedObjects() => _entities;
 
@@ -184,8 +197,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public string NameAt(ObjectId id) => _entries.FirstOrDefault(e => e.Value.ObjectId == id).Key;
 
-        public IEnumerator GetEnumerator() =>
+        public IEnumerator<DBDictionaryEntry> GetEnumerator() =>
             _entries.Where(e => !e.Value.IsErased).Select(e => new DBDictionaryEntry(e.Key, e.Value.ObjectId)).ToList().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         internal IEnumerable<KeyValuePair<string, DBObject>> Live => _entries.Where(e => !e.Value.IsErased);
         internal override IEnumerable<DBObject> OwnedObjects() => _entries.Select(e => e.Value);
     }
@@ -256,7 +270,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void Add(TypedValue value) => _values.Add(value);
         public void Add(object value) => _values.Add((TypedValue)value);
         public TypedValue[] AsArray() => _values.ToArray();
-        public IEnumerator GetEnumerator() => _values.GetEnumerator();
+        public IEnumerator<TypedValue> GetEnumerator() => _values.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         public override string ToString() => string.Join("", _values);
     }
 }
