@@ -83,15 +83,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 var v = f.GetValue(copy);
                 if (v is DBObject o) f.SetValue(copy, Own(copy, o));
                 else if (v is IList l && !(v is Array))
-                    for (int i = l.Count - 1; i >= 0; i--)
+                {
+                    var items = l.Cast<object>().ToList();
+                    l.Clear();
+                    foreach (var x in items)
                     {
-                        if (l[i] is DBObject e) { if (e.IsErased) l.RemoveAt(i); else l[i] = Own(copy, e); }
-                        else if (l[i] is KeyValuePair<string, DBObject> kv)
-                        {
-                            if (kv.Value.IsErased) l.RemoveAt(i);
-                            else l[i] = new KeyValuePair<string, DBObject>(kv.Key, Own(copy, kv.Value));
-                        }
+                        if (x is DBObject e) { if (!e.IsErased) l.Add(Own(copy, e)); }
+                        else if (x is KeyValuePair<string, DBObject> kv) { if (!kv.Value.IsErased) l.Add(new KeyValuePair<string, DBObject>(kv.Key, Own(copy, kv.Value))); }
+                        else l.Add(x);
                     }
+                }
             }
             return copy;
         }

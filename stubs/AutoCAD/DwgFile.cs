@@ -21,6 +21,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             var root = new XElement("drawing");
             foreach (var r in Roots)
                 root.SetAttributeValue(r, ((ObjectId)typeof(Database).GetProperty(r).GetValue(db)).Handle.Value);
+            root.Add(new XElement("insbase", Write(db.Insbase)));
             foreach (var o in db.AllObjects.Where(o => !o.IsErased).OrderBy(o => o._handle))
             {
                 var e = new XElement("object", new XAttribute("type", o.GetType().AssemblyQualifiedName), new XAttribute("handle", o._handle));
@@ -77,6 +78,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 o._handle = (long)e.Attribute("handle");
             }
             db.Load(objects);
+            if (root.Element("insbase") is XElement ib) db.Insbase = (Geometry.Point3d)ReadValue(ib.Elements().First(), objects, db);
             foreach (var r in Roots)
             {
                 long h = (long?)root.Attribute(r) ?? 0;
