@@ -1,4 +1,5 @@
-// Stand-in for AutoCAD (not Autodesk's code): draw order, clip filters, dynamic-block parameters, the progress meter.
+// Stand-in for AutoCAD (not Autodesk's code): draw order, clip filters, dynamic-block parameters, fields, the current view, the progress meter,
+// and the few application and document members the plug-in's helpers call.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -40,7 +41,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             get
             {
-                if (_drawOrder.IsNull || _drawOrder.IsErased)
+                if (_drawOrder.IsNull || _drawOrder.IsErased || _drawOrder.Target.OwnerId != ObjectId)
                 {
                     Changing();
                     _drawOrder = Database.AddObject(new DrawOrderTable(), ObjectId);
