@@ -235,6 +235,5 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public static partial class SymbolUtilityServices
     {
         public static ObjectId GetBlockModelSpaceId(Database database) => ((BlockTable)database.BlockTableId.Target)[BlockTableRecord.ModelSpace];
-        public static ObjectId GetBlockPaperSpaceId(Database database) => ((BlockTable)database.BlockTableId.Target)[BlockTableRecord.PaperSpace];
     }
 }

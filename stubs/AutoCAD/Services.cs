@@ -214,52 +214,5 @@ namespace Autodesk.AutoCAD.ApplicationServices
         internal static readonly List<KeyValuePair<RXClass, Windows.ContextMenuExtension>> ContextMenus = new List<KeyValuePair<RXClass, Windows.ContextMenuExtension>>();
         public static void AddDefaultContextMenuExtension(Windows.ContextMenuExtension extension) => ContextMenus.Add(new KeyValuePair<RXClass, Windows.ContextMenuExtension>(null, extension));
         public static void AddObjectContextMenuExtension(RXClass runtimeClass, Windows.ContextMenuExtension extension) => ContextMenus.Add(new KeyValuePair<RXClass, Windows.ContextMenuExtension>(runtimeClass, extension));
-
-        /// <summary>The application's automation object: only its Preferences.Files paths, which the plug-in reads through reflection.</summary>
-        public static object AcadApplication { get; } = new AcadApplicationObject();
-    }
-
-    internal sealed class AcadApplicationObject
-    {
-        public PreferencesObject Preferences { get; } = new PreferencesObject();
-        internal sealed class PreferencesObject { public FilesObject Files { get; } = new FilesObject(); }
-        internal sealed class FilesObject { public string TempFilePath => System.IO.Path.GetTempPath(); }
-    }
-}
-
-namespace Autodesk.AutoCAD.DatabaseServices
-{
-    public partial class ViewTableRecord : SymbolTableRecord
-    {
-        public Point3d Target { get; set; }
-        public Vector3d ViewDirection { get; set; } = Vector3d.ZAxis;
-        public CoordinateSystem3d Ucs { get; set; } = CoordinateSystem3d.Identity;
-    }
-}
-
-namespace Autodesk.AutoCAD.EditorInput
-{
-    public partial class Editor
-    {
-        /// <summary>The current view: looking along VIEWDIR at the origin, with the current UCS.</summary>
-        public DatabaseServices.ViewTableRecord GetCurrentView() => new DatabaseServices.ViewTableRecord
-        {
-            ViewDirection = Point3d.Origin.GetVectorTo((Point3d)ApplicationServices.Core.Application.GetSystemVariable("VIEWDIR")),
-            Ucs = CurrentUserCoordinateSystem.CoordinateSystem3d
-        };
-    }
-}
-
-namespace Autodesk.AutoCAD.GraphicsSystem
-{
-    /// <summary>A document's graphics system; the stand-in draws nothing.</summary>
-    public partial class Manager { }
-}
-
-namespace Autodesk.AutoCAD.ApplicationServices
-{
-    public partial class Document
-    {
-        public GraphicsSystem.Manager GraphicsManager { get; } = new GraphicsSystem.Manager();
     }
 }
