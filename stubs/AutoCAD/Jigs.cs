@@ -28,8 +28,8 @@ namespace Autodesk.AutoCAD.EditorInput
         public bool UseBasePoint { get; set; }
     }
 
-    public partial class JigPromptPointOptions : JigPromptGeometryOptions { }
-    public partial class JigPromptAngleOptions : JigPromptGeometryOptions { }
+    public partial class JigPromptPointOptions : JigPromptGeometryOptions { public JigPromptPointOptions() { } public JigPromptPointOptions(string message) { Message = message; } }
+    public partial class JigPromptAngleOptions : JigPromptGeometryOptions { public JigPromptAngleOptions() { } public JigPromptAngleOptions(string message) { Message = message; } }
     public partial class JigPromptDistanceOptions : JigPromptGeometryOptions { }
 
     /// <summary>What a jig's Sampler asks for; each Acquire takes the next script line. The last result ends the drag.</summary>

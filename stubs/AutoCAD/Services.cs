@@ -216,3 +216,33 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public static void AddObjectContextMenuExtension(RXClass runtimeClass, Windows.ContextMenuExtension extension) => ContextMenus.Add(new KeyValuePair<RXClass, Windows.ContextMenuExtension>(runtimeClass, extension));
     }
 }
+
+namespace Autodesk.AutoCAD.DatabaseServices
+{
+    public partial class Database
+    {
+        /// <summary>Leaves in the collection only the ids that nothing uses: layers no entity is on (not 0, Defpoints or the
+        /// current one), blocks no reference inserts (not layouts or xrefs), linetypes no entity or layer names.</summary>
+        public void Purge(ObjectIdCollection ids)
+        {
+            var live = AllObjects.Where(o => !o.IsErased).ToList();
+            var ents = live.OfType<Entity>().Where(e => !e.OwnerId.IsNull).ToList();
+            bool Used(DBObject o)
+            {
+                switch (o)
+                {
+                    case LayerTableRecord l:
+                        return l.ObjectId == Clayer || l.Name == "0" || string.Equals(l.Name, "Defpoints", StringComparison.OrdinalIgnoreCase)
+                            || ents.Any(e => string.Equals(e.Layer, l.Name, StringComparison.OrdinalIgnoreCase));
+                    case BlockTableRecord b:
+                        return b.IsLayout || b.IsFromExternalReference || live.OfType<BlockReference>().Any(r => r._btr == b.ObjectId && !r.OwnerId.IsNull);
+                    case LinetypeTableRecord t:
+                        return new[] { "ByLayer", "ByBlock", "Continuous" }.Any(n => string.Equals(n, t.Name, StringComparison.OrdinalIgnoreCase))
+                            || ents.Any(e => string.Equals(e.Linetype, t.Name, StringComparison.OrdinalIgnoreCase)) || live.OfType<LayerTableRecord>().Any(l => l.LinetypeObjectId == t.ObjectId);
+                    default: return true;
+                }
+            }
+            foreach (ObjectId id in ids.Cast<ObjectId>().Where(i => Used(i.Target)).ToList()) ids.Remove(id);
+        }
+    }
+}

@@ -33,7 +33,7 @@ namespace AcObjectExtensions
             while (true)
             {
                 PromptNestedEntityResult _res = _ed.GetNestedEntity(new PromptNestedEntityOptions(_Message));
-                if (_res.Status != PromptStatus.OK || _res.ObjectId.ObjectClass.IsDerivedFrom(RXObject.GetClass(_Type))) return _res;
+                if (_res.Status != PromptStatus.OK || _res.ObjectId.ObjectClass.IsDerivedFrom(Autodesk.AutoCAD.Runtime.RXObject.GetClass(_Type))) return _res;
                 _ed.WriteMessage("\nFalscher Objekttyp.");
             }
         }
