@@ -22,7 +22,7 @@ namespace meldaNix
             {
                 //path settings
                 string _DllPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                string _logPath = _DllPath + "\\" + @"pipeXPRESS_LOG_" + DateTime.Now.ToLongDateString().Replace(".", "") + "_" + DateTime.Now.ToLongTimeString().Replace(":", "") + ".txt";
+                string _logPath = _DllPath + Path.DirectorySeparatorChar + @"pipeXPRESS_LOG_" + DateTime.Now.ToLongDateString().Replace(".", "") + "_" + DateTime.Now.ToLongTimeString().Replace(":", "") + ".txt";
                 StreamWriter _logWriter = new StreamWriter(_logPath);
 
                 List<string> _dwgFullPaths = _dwgDirs.DwgFiles;

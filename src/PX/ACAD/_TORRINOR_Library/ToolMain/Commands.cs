@@ -45,6 +45,7 @@ namespace meldaNix.ToolMain
                 Application.ShowAlertDialog("pipeXPRESS\n" + meldaNix.Resources.Res.LicenseInProgress);
             else if (!ToolMain.mInitialize._IsLizensiert)
                 meldaNix.PrisaLor.License.showLicenseError("pipeXPRESS");
+            else BatchTool.RunToolBatch();
         }
 
         [CommandMethod("meldaNix", "_meldaNix-CreateStandardConfig", "cmdpxTORRINORStandardConfig", CommandFlags.Modal)]

@@ -12,7 +12,7 @@ using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.Geometry;
 using AcObjectExtensions;
 using frmsExtensions;
-using Interop;
+using meldaNix.Interop;
 
 namespace meldaNix
 {
@@ -203,7 +203,7 @@ namespace meldaNix
                 FileInfo info = new FileInfo(ex.Location);
                 if(info.DirectoryName.EndsWith(@"\") != true)
                 {
-                    return info.DirectoryName + @"\";
+                    return info.DirectoryName + Path.DirectorySeparatorChar;
                 } else { return info.DirectoryName; }
             }
         #endregion
