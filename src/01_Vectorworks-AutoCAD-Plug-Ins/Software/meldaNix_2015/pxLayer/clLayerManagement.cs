@@ -17,7 +17,6 @@ using Autodesk.AutoCAD.Geometry;
 using acMain;
 using AcObjectExtensions;
 
-using meldaNix.Cls;
 
 namespace meldaNix.pxLayer
 {

@@ -14,9 +14,7 @@ using System.Windows.Forms;
 using meldaNix.ToolMain;
 using meldaNix.pxRegistry;
 
-using meldaNix.ToolDataReader;
 using meldaNix.pxHelper;
-using meldaNix.Sys_Funktionen;
 
 
 namespace meldaNix.pxLayer {
