@@ -35,6 +35,12 @@ namespace Autodesk.AutoCAD.Colors
         public override string ToString() => ColorNameForDisplay;
     }
 
+    public sealed partial class Color
+    {
+        public static bool operator ==(Color a, Color b) => ReferenceEquals(a, b) || (!ReferenceEquals(a, null) && a.Equals(b));
+        public static bool operator !=(Color a, Color b) => !(a == b);
+    }
+
     public partial struct EntityColor
     {
         internal EntityColor(ColorMethod method, short index) { ColorMethod = method; ColorIndex = index; }

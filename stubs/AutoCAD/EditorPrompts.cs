@@ -116,10 +116,10 @@ namespace Autodesk.AutoCAD.EditorInput
                     if (options.UseDefaultValue) return new PromptIntegerResult(PromptStatus.OK, "", options.DefaultValue);
                     return new PromptIntegerResult(PromptStatus.None, "", 0);
                 }
-                if (TryKeyword(options, a, out PromptResult kr)) return new PromptIntegerResult(PromptStatus.Keyword, kr.StringResult, 0);
                 if (int.TryParse(a, NumberStyles.Integer, CultureInfo.InvariantCulture, out int v) && v >= options.LowerLimit && v <= options.UpperLimit
                     && (options.AllowZero || v != 0) && (options.AllowNegative || v >= 0))
                     return new PromptIntegerResult(PromptStatus.OK, "", v);
+                if (TryKeyword(options, a, out PromptResult kr)) return new PromptIntegerResult(PromptStatus.Keyword, kr.StringResult, 0);
                 Session.WriteLine("Eine ganze Zahl ist erforderlich.");
             }
         }

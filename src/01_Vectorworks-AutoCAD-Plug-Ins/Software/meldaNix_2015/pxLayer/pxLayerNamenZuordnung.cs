@@ -30,7 +30,7 @@ namespace meldaNix.LayerHandling.UI
             _grid.EditingControlShowing += _grid_EditingControlShowing;
 
             foreach (clLeitungLayer _ll in clLayerManagement.GetLayerSettingsFromDrawing(_DictKey).OrderBy(_l => _l.PXLeitungNummer))
-                _grid.Rows.Add(_ll.PXLeitungNummer, _ll.LayerName, _ll.Color, _ll.LayerDescription);
+                _grid.Rows.Add(_ll.PXLeitungNummer, _ll.LayerName, meldaNix.pxHelper.PipeHelperClass.GetColorIndexByARGB(_ll.Color), _ll.LayerDescription);
 
             Button _ok = new Button { Text = "OK" }, _cancel = new Button { Text = "Abbrechen", DialogResult = DialogResult.Cancel };
             _ok.Click += _ok_Click;
