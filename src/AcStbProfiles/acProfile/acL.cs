@@ -5,7 +5,6 @@ using Autodesk.AutoCAD.Geometry;
 using System.Reflection;
 using meldaNix.lorviRo;
 using AcObjectExtensions;
-using meldaNix.pxStahlbauprofile.acProfileData;
 
 namespace AcStbProfiles.acProfile
 {

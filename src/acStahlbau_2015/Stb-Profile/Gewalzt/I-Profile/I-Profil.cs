@@ -7,7 +7,6 @@ using AcObjectExtensions;
 using meldaNix;
 using meldaNix.lorviRo;
 using meldaNix.pxStahlbauprofile;
-using meldaNix.pxStahlbauprofile.acProfileData;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
