@@ -14,6 +14,7 @@ using Autodesk.AutoCAD.BoundaryRepresentation;
 using Autodesk.AutoCAD.Colors;
 
 using System.Reflection;
+using AcObjectExtensions;
 
 namespace meldaNix.lorviRo
 {

@@ -9,8 +9,8 @@ using System.Reflection;
 namespace meldaNix.lorviRo
 {
     using acMain;
-    using ACad;
-    using static meldaNix.lorviRo.Bauteile.DataElements;
+    using AcObjectExtensions;
+    using meldaNix.lorviRo.Bauteile.DataElements;
 
     class Geländer : acStbProfile
     {

@@ -8,7 +8,6 @@ using meldaNix.lorviRo.Bauteile.DataElements;
 using meldaNix.pxRegistry;
 using frmsExtensions;
 using System.Reflection;
-using frmsACExtensions;
 
 namespace meldaNix.lorviRo.Bauteile.UI
 {
@@ -75,8 +74,35 @@ namespace meldaNix.lorviRo.Bauteile.UI
         {
         }
 
+        //Schaltflächen je Bauteildefinition (Vorlage in PartsPanelControl.xaml)
+        private void btn_Draw_Click(object sender, RoutedEventArgs e)
+        {
+            ((BindingObject)((FrameworkElement)sender).DataContext).Draw(BindingObject.GewähltesGeländer);
+        }
+
+        private void btn_Add_Click(object sender, RoutedEventArgs e)
+        {
+            Datas.Add(System.Activator.CreateInstance(((FrameworkElement)sender).DataContext.GetType(), true));
+            _Items = AddPartCollections();
+            lstItems.DataContext = _Items;
+        }
+
+        private void btn_Delete_Click(object sender, RoutedEventArgs e)
+        {
+            Datas.Remove(((FrameworkElement)sender).DataContext);
+            _Items = AddPartCollections();
+            lstItems.DataContext = _Items;
+        }
+
+        private void lst_Part_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (e.AddedItems.Count > 0 && e.AddedItems[0] is GeländerData)
+                BindingObject.GewähltesGeländer = (GeländerData)e.AddedItems[0];
+        }
+
         private List<BindingHelper> AddPartCollections()
         {
+            BindingObject.GewähltesGeländer = System.Linq.Enumerable.FirstOrDefault(Datas.GeländerDefinitions);
             return new List<BindingHelper>()
             {
                 new BindingHelper(Datas.LeiterDefinitions),
