@@ -63,6 +63,14 @@ namespace Autodesk.AutoCAD.GraphicsInterface
         public double TextSize { get; set; } = 1;
         public double XScale { get; set; } = 1;
         public string FileName { get; set; } = "txt";
+        public FontDescriptor Font { get; set; }
+    }
+
+    public partial struct FontDescriptor
+    {
+        public FontDescriptor(string typeFace, bool bold, bool italic, int characterSet, int pitchAndFamily)
+        { TypeFace = typeFace; Bold = bold; Italic = italic; CharacterSet = characterSet; PitchAndFamily = pitchAndFamily; }
+        public string TypeFace { get; } public bool Bold { get; } public bool Italic { get; } public int CharacterSet { get; } public int PitchAndFamily { get; }
     }
 
     public partial class Context { public Database Database => HostApplicationServices.WorkingDatabase; public bool IsPlotGeneration => false; }
