@@ -10,7 +10,6 @@ namespace meldaNix.Schraubverbindung
         public string Name { get; set; }
         public ObjectIdCollection Oids { get; set; }
         public Point3d TextPosition { get; set; }
-        public bool IsMark { get; set; }
 
         public acSvData(string _name, ObjectIdCollection _oids, Point3d _pos)
         {

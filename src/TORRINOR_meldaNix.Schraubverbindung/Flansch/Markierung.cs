@@ -239,7 +239,7 @@ namespace meldaNix.Schraubverbindung
 			bool retVal = false;
 			Entity _dimObj = overruledSubject as Entity;
 			if (_dimObj != null)
-				retVal = _svs.Where(s => s.Oids.Contains(_dimObj.ObjectId)) != null;
+				retVal = _svs.Any(s => s.Oids.Contains(_dimObj.ObjectId));
 			return (retVal);
 		}
 
@@ -262,15 +262,8 @@ namespace meldaNix.Schraubverbindung
 
 		private bool IsMark(ObjectId _tvs)
 		{
-			if (_svs.Where(s => s.Oids.Contains(_tvs)).FirstOrDefault().IsMark == false)
-			{
-				_svs.Where(s => s.Oids.Contains(_tvs)).FirstOrDefault().IsMark = true;
-				return false;
-			}
-			else
-			{
-				return true;
-			}
+			// der erste Block der Schraubverbindung schreibt den Namen, bei jeder Regenerierung
+			return _svs.Where(s => s.Oids.Contains(_tvs)).FirstOrDefault().Oids[0] != _tvs;
 		}
 
 		private static Markierung _usedInstance;
