@@ -614,7 +614,7 @@ namespace meldaNix.Daten
 
                 BlockReference _blkRef = new BlockReference(new Point3d(0, 0, 0), _btrId);
 
-                BlockRefAlignedPositionJig _BRAPJig = new BlockRefAlignedPositionJig(_blkRef, this);
+                var _BRAPJig = new Jigs.BlockRefAlignedPositionJig(_blkRef, this);
                 _editor.Drag(_BRAPJig);
 
                 if (pxBlockRefOsnapInfo.CurrentSnap == null || pxBlockRefOsnapInfo.CurrentSnap.GetType() == typeof(SnapPXLineResult)

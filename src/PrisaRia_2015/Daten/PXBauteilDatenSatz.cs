@@ -5,11 +5,8 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Windows;
 using Autodesk.AutoCAD.Runtime;
 
-using pxGUI.Wpf;
 
-using meldaNix.pxLine;
 using meldaNix.pxLayer;
-using pxUtil;
 
 using System;
 using System.Collections.Generic;
@@ -18,7 +15,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Shapes;
 using meldaNix.ToolMain;
-using pxLines;
 using System.Reflection;
 using System.Xml.Serialization;
 

@@ -1,8 +1,5 @@
 using System;
 using System.Collections;
-using meldaNix.pxProject;
-using meldaNix.pxHelperClass;
-using meldaNix.pxArmatur;
 
 namespace meldaNix.pxPumpe
 {

@@ -115,6 +115,8 @@ namespace meldaNix.pxRegistry
             }
         }
 
+        public string GetAttributNameValue(UseForAttributAttribute _attribut) { return GetAttributNameValue(_attribut._UseFor); }
+
         /// <summary>Attributname (Tag) für eine Verwendung aus den Einstellungen.</summary>
         public string GetAttributNameValue(UseForAttributAttribute.UseForAttributName _fuer)
         {

@@ -6,7 +6,6 @@ using meldaNix.pxLayer;
 using meldaNix.ToolMain;
 using meldaNix.pxRegistry;
 using System.Reflection;
-using meldaNix.pxSteigungsBeschriftung;
 
 namespace meldaNix.Daten
 {
