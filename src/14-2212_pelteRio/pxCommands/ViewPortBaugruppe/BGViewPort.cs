@@ -11,6 +11,7 @@ using AcObjectExtensions;
 
 using AcMain;
 using meldaNix;
+using ToolMain = meldaNix.ToolMain;
 
 namespace pxCommands.ViewPortBaugruppe
 {

@@ -11,6 +11,11 @@ namespace AcObjectExtensions
             return Color.FromColorIndex(ColorMethod.ByAci, (short)_col);
         }
 
+        internal static Color dtConvertToAcColor(this short _col)
+        {
+            return ((int)_col).dtConvertToAcColor();
+        }
+
         internal static Color dtConvertToAcColor(this System.Drawing.Color _col)
         {
             return Color.FromColorIndex(ColorMethod.ByAci, EntityColor.LookUpAci(_col.R, _col.G, _col.B));

@@ -45,6 +45,12 @@ namespace AcObjectExtensions
             return _ed.GetSelection(_pso, new SelectionFilter(new[] { new TypedValue((int)DxfCode.Start, _DxfNames) }));
         }
 
+        /// <summary>Ids der gewählten Objekte (leer, wenn nichts gewählt wurde).</summary>
+        internal static ObjectIdCollection dtToObjectIdCollection(this PromptSelectionResult _res)
+        {
+            return _res.Status == PromptStatus.OK ? new ObjectIdCollection(_res.Value.GetObjectIds()) : new ObjectIdCollection();
+        }
+
         /// <summary>Objekte im Fenster (oder kreuzend); null, wenn keins gefunden wurde.</summary>
         internal static ObjectIdCollection dtSelectWindow(this Editor _ed, Point3d _p1, Point3d _p2, bool _Crossing)
         {
