@@ -349,8 +349,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public UnitsValue Insunits { get; set; } = UnitsValue.Millimeters;
         public bool Measurement => true;
         public Point3d Insbase { get; set; }
-        public Point3d Extmin { get; internal set; }
-        public Point3d Extmax { get; internal set; }
+        Point3d _extmin, _extmax;
+        /// <summary>EXTMIN/EXTMAX: the extents of model space's entities (as AutoCAD keeps them while entities are added); the stored value while model space is empty.</summary>
+        public Point3d Extmin { get => ModelExtents()?.MinPoint ?? _extmin; internal set => _extmin = value; }
+        public Point3d Extmax { get => ModelExtents()?.MaxPoint ?? _extmax; internal set => _extmax = value; }
+        Extents3d? ModelExtents()
+        {
+            var pts = ((BlockTableRecord)((BlockTable)BlockTableId.Target)[BlockTableRecord.ModelSpace].Target)._entities.Where(e => !e.IsErased).SelectMany(e => e.ExtentPoints()).ToList();
+            return pts.Count == 0 ? (Extents3d?)null : Extents3d.Of(pts);
+        }
 
         internal ObjectId AddObject(DBObject obj, ObjectId owner)
         {

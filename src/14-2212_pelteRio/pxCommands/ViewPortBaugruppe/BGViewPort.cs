@@ -351,7 +351,7 @@ namespace pxCommands.ViewPortBaugruppe
                 /// <param name="_maxMsZ"></param>
                 public void SetScale(double _maxMsX, double _maxMsY, double _maxMsZ)
                 {
-                    SetScale(_maxMsY, _maxMsZ);
+                    SetScale(_maxMsX, _maxMsZ);
                 }
         #endregion
     }
@@ -400,7 +400,7 @@ namespace pxCommands.ViewPortBaugruppe
             /// <param name="_maxMsZ"></param>
             public void SetScale(double _maxMsX, double _maxMsY, double _maxMsZ)
             {
-                SetScale(_maxMsY, _maxMsZ);
+                SetScale(_maxMsX, _maxMsZ);
             }
         #endregion
     }
