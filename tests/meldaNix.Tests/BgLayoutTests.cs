@@ -100,6 +100,8 @@ namespace meldaNix.Tests
                 // A second run: BG_0002 at the stored offset, frozen in all earlier viewports.
                 _host.Run("pxBgToLout", "20,20", "290,200", _box);
                 Assert.True(_bt.Has("BG_0002") && _lt.Has("BG_0002"));
+                Assert.Equal(new Point3d(300, 75, 120), ((BlockTableRecord)_bt[BlockTableRecord.ModelSpace].GetObject(OpenMode.ForRead)).Cast<ObjectId>()
+                    .Select(i => i.GetObject(OpenMode.ForRead)).OfType<BlockReference>().Single(r => r.Name == "BG_0002").Position);
                 Assert.True(Viewports(_db).Take(11).All(v => v.IsLayerFrozenInViewport(_lt["BG_0002"])));
                 Assert.Equal(20, Viewports(_db).Length);
             });
