@@ -11,6 +11,7 @@ using AcObjectExtensions;
 
 using AcMain;
 using meldaNix;
+using ToolMain = meldaNix.ToolMain;
 
 namespace pxCommands.ViewPortBaugruppe
 {
@@ -350,7 +351,7 @@ namespace pxCommands.ViewPortBaugruppe
                 /// <param name="_maxMsZ"></param>
                 public void SetScale(double _maxMsX, double _maxMsY, double _maxMsZ)
                 {
-                    SetScale(_maxMsY, _maxMsZ);
+                    SetScale(_maxMsX, _maxMsZ);
                 }
         #endregion
     }
@@ -399,7 +400,7 @@ namespace pxCommands.ViewPortBaugruppe
             /// <param name="_maxMsZ"></param>
             public void SetScale(double _maxMsX, double _maxMsY, double _maxMsZ)
             {
-                SetScale(_maxMsY, _maxMsZ);
+                SetScale(_maxMsX, _maxMsZ);
             }
         #endregion
     }
