@@ -17,7 +17,14 @@ namespace meldaNix.Tests
 
         public HostFixture()
         {
-            _service = RefusingService.Open(meldaNix.Properties.Settings.Default.LicenseServiceAddress, Licence);
+            // A free port of this machine for this run's service, so that runs side by side do not meet on one port.
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var settings = meldaNix.Properties.Settings.Default;
+            settings["LicenseServiceAddress"] = new UriBuilder(settings.LicenseServiceAddress) { Port = port }.Uri.ToString();
+            _service = RefusingService.Open(settings.LicenseServiceAddress, Licence);
             var output = new StringWriter();
             var old = Console.Out;
             Console.SetOut(output);
