@@ -5,8 +5,7 @@ using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
-using acProfileData;
-using acProfileMgd;
+using static meldaNix.pxStahlbauprofile.acProfileData;
 using acMain;
 
 namespace meldaNix.pxStahlbauprofile {
@@ -27,9 +26,9 @@ namespace meldaNix.pxStahlbauprofile {
       Matrix3d finalCs = Matrix3d.AlignCoordinateSystem(new Point3d(0, 0, 0), Vector3d.XAxis, Vector3d.YAxis, Vector3d.ZAxis, new Point3d(0, 0, 0), viewXaxis, viewYaxis, viewZaxis);
       finalCs = finalCs.Inverse();
 
-      PromptEntityResult bRefRS1 = Autodesk.AutoCAD.EditorInput.AcObjectExtensions._Editor.dtEntsel(ToolMain.mInitialize._ed, "\nStahlbauprofil (1) w" + ((Char)(228)).ToString() + "hlen: ", typeof(BlockReference));
+      PromptEntityResult bRefRS1 = AcObjectExtensions._Editor.dtEntsel(ToolMain.mInitialize._ed, "\nStahlbauprofil (1) w" + ((Char)(228)).ToString() + "hlen: ", typeof(BlockReference));
       if (bRefRS1.Status != PromptStatus.OK) return;
-      PromptEntityResult bRefRS2 = Autodesk.AutoCAD.EditorInput.AcObjectExtensions._Editor.dtEntsel(ToolMain.mInitialize._ed, "\nStahlbauprofil (2) w" + ((Char)(228)).ToString() + "hlen: ", typeof(BlockReference));
+      PromptEntityResult bRefRS2 = AcObjectExtensions._Editor.dtEntsel(ToolMain.mInitialize._ed, "\nStahlbauprofil (2) w" + ((Char)(228)).ToString() + "hlen: ", typeof(BlockReference));
       if (bRefRS2.Status != PromptStatus.OK) return;
 
       String profileName = "";
@@ -44,7 +43,7 @@ namespace meldaNix.pxStahlbauprofile {
           m1 = bRef.BlockTransform;
           btrId1 = bRef.BlockTableRecord;
           String btrName1 = bRef.Name;
-          Dictionary<String, String> atts1 = Autodesk.AutoCAD.DatabaseServices.AcObjectExtensions._BlockReference.dtGetAttributes(bRef, tR);
+          Dictionary<String, String> atts1 = AcObjectExtensions._BlockReference.dtGetAttributes(bRef, tR);
           if (atts1.ContainsKey("BENENNUNG"))
             profileName = atts1["BENENNUNG"];
         }
@@ -52,7 +51,7 @@ namespace meldaNix.pxStahlbauprofile {
           m2 = bRef.BlockTransform;
           btrId2 = bRef.BlockTableRecord;
           String btrName2 = bRef.Name;
-          Dictionary<String, String> atts2 = Autodesk.AutoCAD.DatabaseServices.AcObjectExtensions._BlockReference.dtGetAttributes(bRef, tR);
+          Dictionary<String, String> atts2 = AcObjectExtensions._BlockReference.dtGetAttributes(bRef, tR);
           if (atts2.ContainsKey("BENENNUNG"))
             profileName = atts2["BENENNUNG"];
         }
@@ -263,7 +262,7 @@ namespace meldaNix.pxStahlbauprofile {
       Matrix3d finalCs = Matrix3d.AlignCoordinateSystem(new Point3d(0, 0, 0), Vector3d.XAxis, Vector3d.YAxis, Vector3d.ZAxis, new Point3d(0, 0, 0), viewXaxis, viewYaxis, viewZaxis);
       finalCs = finalCs.Inverse();
 
-      PromptEntityResult bRefRS = Autodesk.AutoCAD.EditorInput.AcObjectExtensions._Editor.dtEntsel(ToolMain.mInitialize._ed, "\nStahlbauprofil w" + ((Char)(228)).ToString() + "hlen: ", typeof(BlockReference));
+      PromptEntityResult bRefRS = AcObjectExtensions._Editor.dtEntsel(ToolMain.mInitialize._ed, "\nStahlbauprofil w" + ((Char)(228)).ToString() + "hlen: ", typeof(BlockReference));
       if (bRefRS.Status != PromptStatus.OK) return;
 
       String profileName = "";
@@ -283,7 +282,7 @@ namespace meldaNix.pxStahlbauprofile {
           m = bRef.BlockTransform;
           btrId = bRef.BlockTableRecord;
           String btrName = bRef.Name;
-          Dictionary<String, String> atts = Autodesk.AutoCAD.DatabaseServices.AcObjectExtensions._BlockReference.dtGetAttributes(bRef, tR);
+          Dictionary<String, String> atts = AcObjectExtensions._BlockReference.dtGetAttributes(bRef, tR);
           if (atts.ContainsKey("BENENNUNG"))
             profileName = atts["BENENNUNG"];
         }

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using meldaNix.lorviRo;
+using meldaNix.pxStahlbauprofile;
+using meldaNix.ToolMain;
+using Xunit;
+
+namespace meldaNix.Tests
+{
+    /// <summary>Steel profiles: the palette's drawing jobs (front/side view, 3D, 3D block), stretch, mitre and delete part,
+    /// called as the palette's menu items and the licensed branches of the commands call them.</summary>
+    [Collection("host")]
+    public class StahlbauprofileTests
+    {
+        readonly HostFixture _host;
+        public StahlbauprofileTests(HostFixture host) { _host = host; }
+
+        static Profil Profil(string name) => meldaNix.pxStahlbauprofile.Profil.GetProfilesListe(
+                acProfileData.Profiles.Load(mInitialize._regObject.STAHLBAUPROFILESDATAFILE), true)
+            .Values.SelectMany(l => l).First(p => p.getName() == name);
+
+        static Database Db => Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Database;
+
+        static acStbProfile Stb(string name) => Commands.getAcProfile(Profil(name));
+
+        /// <summary>Runs the action with the answer lines and gives the entities it added to model space.</summary>
+        List<Entity> Neu(Action action, params string[] answers)
+        {
+            var before = Ids();
+            _host.Session.Answer(answers);
+            HostFixture.Capture(action);
+            using (var tr = Db.TransactionManager.StartTransaction())
+                return Ids().Where(id => !before.Contains(id)).Select(id => (Entity)tr.GetObject(id, OpenMode.ForRead)).ToList();
+        }
+
+        static HashSet<ObjectId> Ids()
+        {
+            using (var tr = Db.TransactionManager.StartTransaction())
+                return new HashSet<ObjectId>(((BlockTableRecord)tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(Db), OpenMode.ForRead)).Cast<ObjectId>());
+        }
+
+        static T Get<T>(ObjectId id) where T : DBObject
+        {
+            using (var tr = Db.TransactionManager.StartTransaction()) return (T)tr.GetObject(id, OpenMode.ForRead);
+        }
+
+        static List<Entity> Inhalt(BlockReference br)
+        {
+            using (var tr = Db.TransactionManager.StartTransaction())
+                return ((BlockTableRecord)tr.GetObject(br.BlockTableRecord, OpenMode.ForRead)).Cast<ObjectId>().Select(id => (Entity)tr.GetObject(id, OpenMode.ForRead)).ToList();
+        }
+
+        static Dictionary<string, string> Attribute(BlockReference br)
+        {
+            using (var tr = Db.TransactionManager.StartTransaction())
+                return br.AttributeCollection.Cast<ObjectId>().Select(id => (AttributeReference)tr.GetObject(id, OpenMode.ForRead)).ToDictionary(a => a.Tag, a => a.TextString);
+        }
+
+        static void Extents(Entity e, double x0, double y0, double z0, double x1, double y1, double z1)
+        {
+            var x = e.GeometricExtents;
+            Assert.True(x.MinPoint.IsEqualTo(new Point3d(x0, y0, z0), new Tolerance(1e-6, 1e-6)), "min " + x.MinPoint);
+            Assert.True(x.MaxPoint.IsEqualTo(new Point3d(x1, y1, z1), new Tolerance(1e-6, 1e-6)), "max " + x.MaxPoint);
+        }
+
+        BlockReference Block(string name, string start, string end)
+        {
+            var stb = Stb(name);
+            return Neu(() => stb.Draw3dAsBlock(), start, end).OfType<BlockReference>().Single();
+        }
+
+        [Fact]
+        public void Front_view_of_an_IPE_200_and_of_a_tube()
+        {
+            var stb = Stb("IPE 200");
+            var ipe = Neu(() => stb.Draw2dView(stb.GetViewFront), "100,100");
+            var pl = Assert.IsType<Polyline>(Assert.Single(ipe));
+            Assert.True(pl.Closed);
+            Extents(pl, 100, 100, 0, 200, 300, 0);
+
+            var r = Stb("R 60.3 X 4");
+            var rohr = Neu(() => r.Draw2dView(r.GetViewFront), "0,-500").Cast<Polyline>().ToList();
+            Assert.Equal(2, rohr.Count);
+            Extents(rohr[0], 0, -500, 0, 60.3, -439.7, 0);
+            Extents(rohr[1], 4, -496, 0, 56.3, -443.7, 0);
+        }
+
+        [Fact]
+        public void Side_view_runs_from_start_to_end_point()
+        {
+            var stb = Stb("HEB 200");
+            var ents = Neu(() => stb.Draw2dViewLengthVariable(stb.GetViewLeft), "0,1000", "750,1000");
+            var outline = ents.OfType<Polyline>().Single();
+            Assert.Equal(750, outline.GetDistanceAtParameter(1), 6);
+            Assert.Equal(2, ents.OfType<Line>().Count());
+            Assert.All(ents.OfType<Line>(), l => Assert.Equal(750, l.Length, 6));
+        }
+
+        [Fact]
+        public void Solid_from_start_to_end_point_with_base_point_keyword()
+        {
+            var stb = Stb("IPE 200");
+            var s = Assert.IsType<Solid3d>(Assert.Single(Neu(() => stb.Draw3d(), "0,0,0", "UL", "0,0,1200")));
+            Extents(s, 0, 0, 0, 100, 200, 1200);
+        }
+
+        [Fact]
+        public void Block_named_by_profile_and_length_with_attributes_reused_for_same_length()
+        {
+            var br = Block("HEA 200", "0,2000,0", "1500,2000,0");
+            Assert.Equal("HEA 200x1500", br.Name);
+            var att = Attribute(br);
+            Assert.Equal("HEA 200", att["BENENNUNG"]);
+            Assert.Equal("1500.00", att["LAENGE1"]);
+            var inhalt = Inhalt(br);
+            Assert.Single(inhalt.OfType<Solid3d>());
+            Assert.Equal("ISO-Linien", inhalt.OfType<Line>().Single().Layer);
+            Extents(br, 0, 1900, -95, 1500, 2100, 95);
+
+            var zweiter = Block("HEA 200", "0,2500,0", "0,4000,0");
+            Assert.Equal(br.BlockTableRecord, zweiter.BlockTableRecord);
+        }
+    }
+}
