@@ -123,5 +123,64 @@ namespace meldaNix.Tests
             var zweiter = Block("HEA 200", "0,2500,0", "0,4000,0");
             Assert.Equal(br.BlockTableRecord, zweiter.BlockTableRecord);
         }
+   
+        [Fact]
+        public void Stretch_draws_the_profile_again_from_its_fixed_end_and_erases_the_old()
+        {
+            var alt = Block("HEA 200", "0,5000,0", "1000,5000,0");
+            var neu = Neu(() => StbTool.StretchProfile(mInitialize._regObject), alt.Handle + " 900,5000,0", "2000,5000,0").OfType<BlockReference>().Single();
+            Assert.True(alt.ObjectId.IsErased);
+            Assert.Equal("HEA 200x2000", neu.Name);
+            Assert.Equal("2000.00", Attribute(neu)["LAENGE1"]);
+            var x = neu.GeometricExtents;
+            Assert.Equal(0, x.MinPoint.X, 6);
+            Assert.Equal(2000, x.MaxPoint.X, 6);
+        }
+
+        [Fact]
+        public void Mitre_slices_both_profiles_and_leaves_the_other_reference()
+        {
+            var b1 = Block("HEA 200", "0,6000,0", "1200,6000,0");
+            var b2 = Block("HEA 200", "1000,5800,0", "1000,7000,0");
+            var b3 = Block("HEA 200", "0,9000,0", "1200,9000,0");
+            Assert.Equal(b1.BlockTableRecord, b3.BlockTableRecord);
+            _host.Session.Answer(b1.Handle.ToString(), b2.Handle.ToString());
+            HostFixture.Capture(() => StbTool.CutProfiles(mInitialize._regObject));
+
+            b1 = Get<BlockReference>(b1.ObjectId); b2 = Get<BlockReference>(b2.ObjectId); b3 = Get<BlockReference>(b3.ObjectId);
+            Assert.Equal("HEA 200x1200_g001", b1.Name);
+            Assert.Equal("HEA 200x1200_g002", b2.Name);
+            Assert.Equal("HEA 200x1200", b3.Name);
+            // the solids in block coordinates (length along block Z): each cut back to the mitre plane, the other one whole
+            Extents(Inhalt(b1).OfType<Solid3d>().Single(), 0, 0, 0, 200, 190, 1100);
+            Extents(Inhalt(b2).OfType<Solid3d>().Single(), 0, 0, 100, 200, 190, 1200);
+            Extents(Inhalt(b3).OfType<Solid3d>().Single(), 0, 0, 0, 200, 190, 1200);
+        }
+
+        [Fact]
+        public void Delete_part_gives_the_picked_reference_its_own_definition_without_the_solid()
+        {
+            var b1 = Block("IPE 200", "0,12000,0", "800,12000,0");
+            var b2 = Block("IPE 200", "0,13000,0", "800,13000,0");
+            var solid = Inhalt(b1).OfType<Solid3d>().Single();
+            _host.Session.Answer(b1.Handle + "/" + solid.Handle);
+            HostFixture.Capture(() => meldaNix.lorviRo.Bauteile.acComponentFunctions.DeleteNestedComponent());
+
+            b1 = Get<BlockReference>(b1.ObjectId); b2 = Get<BlockReference>(b2.ObjectId);
+            Assert.Equal("IPE 200x800_d001", b1.Name);
+            Assert.Empty(Inhalt(b1).OfType<Solid3d>());
+            Assert.Equal("IPE 200x800", b2.Name);
+            Assert.Single(Inhalt(b2).OfType<Solid3d>());
+        }
+
+        [Fact]
+        public void Cancelled_drag_draws_nothing_and_a_missing_table_loads_nothing()
+        {
+            var stb = Stb("U 80");
+            Assert.Empty(Neu(() => stb.Draw3d(), "0,0,0", "*CANCEL*"));
+            Assert.Empty(Neu(() => stb.Draw3dAsBlock(), "0,0,0", "*CANCEL*"));
+            string alert = HostFixture.Capture(() => Assert.Null(acProfileData.Profiles.Load("/nicht/da.xml")));
+            Assert.Contains("Datendatei wurde nicht gefunden", alert);
+        }
     }
 }
