@@ -16,7 +16,12 @@ namespace meldaNix.Tests
     public class StahlbauprofileTests
     {
         readonly HostFixture _host;
-        public StahlbauprofileTests(HostFixture host) { _host = host; }
+        public StahlbauprofileTests(HostFixture host)
+        {
+            _host = host;
+            // the basic layers of the drawing (ISO-Linien for the axis line), as pipeXPRESS's menu sets them up
+            Assert.Contains("\"PX-ISO-Linien\"", _host.Run("(pxGetBasicLayer \"ISO-Linien\")"));
+        }
 
         static Profil Profil(string name) => meldaNix.pxStahlbauprofile.Profil.GetProfilesListe(
                 acProfileData.Profiles.Load(mInitialize._regObject.STAHLBAUPROFILESDATAFILE), true)
@@ -117,7 +122,7 @@ namespace meldaNix.Tests
             Assert.Equal("1500.00", att["LAENGE1"]);
             var inhalt = Inhalt(br);
             Assert.Single(inhalt.OfType<Solid3d>());
-            Assert.Equal("ISO-Linien", inhalt.OfType<Line>().Single().Layer);
+            Assert.Equal("PX-ISO-Linien", inhalt.OfType<Line>().Single().Layer);
             Extents(br, 0, 1900, -95, 1500, 2100, 95);
 
             var zweiter = Block("HEA 200", "0,2500,0", "0,4000,0");
