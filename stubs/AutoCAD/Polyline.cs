@@ -54,6 +54,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
             {
                 double a = 0;
                 for (int i = 0; i < _pts.Count; i++) { var p = _pts[i]; var q = _pts[(i + 1) % _pts.Count]; a += p.X * q.Y - q.X * p.Y; }
+                // each arc segment adds (or takes) its circular segment: r^2/2 (t - sin t), t = 4 atan(bulge)
+                for (int i = 0; i < Segments; i++)
+                {
+                    double t = 4 * Math.Atan(_bulges[i]), c = _pts[i].GetDistanceTo(_pts[(i + 1) % _pts.Count]);
+                    if (t != 0) a += c * c / (4 * Math.Pow(Math.Sin(t / 2), 2)) * (t - Math.Sin(t));
+                }
                 return Math.Abs(a) / 2;
             }
         }

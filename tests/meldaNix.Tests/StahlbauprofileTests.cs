@@ -110,6 +110,10 @@ namespace meldaNix.Tests
             var stb = Stb("IPE 200");
             var s = Assert.IsType<Solid3d>(Assert.Single(Neu(() => stb.Draw3d(), "0,0,0", "UL", "0,0,1200")));
             Extents(s, 0, 0, 0, 100, 200, 1200);
+
+            var r = Stb("R 60.3 X 4");   // tube: outer circle extruded, inner one subtracted; default base point Z (centre)
+            var rohr = Assert.IsType<Solid3d>(Assert.Single(Neu(() => r.Draw3d(), "0,-2000,0", "0,-2000,500")));
+            Extents(rohr, -30.15, -2030.15, 0, 30.15, -1969.85, 500);
         }
 
         [Fact]
