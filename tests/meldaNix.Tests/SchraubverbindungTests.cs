@@ -80,5 +80,75 @@ namespace meldaNix.Tests
             Markierung.GetInstance.ResetOverrule(true);
             Assert.DoesNotContain("text", _host.Run("REGEN"));
         }
+
+        [Fact]
+        public void SvGet_gives_the_bolting_of_DN100_PN16_and_nothing_for_an_unknown_DN()
+        {
+            var flansch = mInitialize._SVFlanschdatas.GetBy_DN_PN(100, 16);
+            Assert.Equal(("M16", 8, 180.0), (flansch.Name, flansch.Anzahl, flansch.LockkreisDRM));
+            var sv = mInitialize._SVdatas.GetBy_Name(flansch.Name);
+            Assert.Equal((15.0, 5.0, 190.0, 2.0, "DIN 934"), (sv.Mutter_Länge, sv.Schraube_Länge_delta, sv.Schraube_Länge_max, sv.Steigung, sv.DIN_Mutter));
+            var scheibe = mInitialize._SCEdatas.GetBy_Name(flansch.Name);
+            Assert.Equal((3.0, "DIN 125 Form A"), (scheibe.Dicke, scheibe.DIN));
+            Assert.Null(mInitialize._SVFlanschdatas.GetBy_DN_PN(99, 16));
+        }
+
+        [Fact]
+        public void SvStk_sums_washers_nuts_and_bolts_of_all_joints()
+        {
+            var ids = Blöcke(new Point3d(0, 0, 0), new Point3d(100, 0, 0), new Point3d(200, 0, 0));
+            SVTool.AddToDictionary("8xM16x65", Teil(ids, 0, 1));
+            SVTool.AddToDictionary("4xM20x80", Teil(ids, 1, 1));
+            SVTool.AddToDictionary("4xM16x65", Teil(ids, 2, 1));
+
+            meldaNix.SVdata.SV_Stückliste stk = null;
+            string text = HostFixture.Capture(() => stk = SVTool.CreateStückliste(true));
+            var zeilen = stk.Select(d => d.Anzahl + " " + d.TypeName + " " + d.Name + (d is meldaNix.SVdata.stkSchraube b ? "x" + b.Länge : "") + " " + d.DIN).OrderBy(z => z);
+            Assert.Equal(new[] { "12 Mutter M16 DIN 934", "12 Scheibe M16 DIN 125 Form A", "12 Schraube M16x65 DIN 934",
+                "4 Mutter M20 DIN 934", "4 Scheibe M20 DIN 125 Form A", "4 Schraube M20x80 DIN 934" }, zeilen);
+            Assert.Contains("12\tSchraube\tM16x65\tDIN 934", text);
+        }
+
+        [Fact]
+        public void SvBeschriften_labels_each_joint_in_each_viewport_of_the_layout()
+        {
+            var ids = Blöcke(new Point3d(0, 0, 0), new Point3d(100, 0, 0), new Point3d(100, 40, 0));
+            SVTool.AddToDictionary("8xM16x65", Teil(ids, 0, 1));
+            SVTool.AddToDictionary("4xM20x80", Teil(ids, 1, 2));
+            long vorher = ids[2].Handle.Value;
+            Application.SetSystemVariable("TILEMODE", 0);
+            try
+            {
+                using (var t = Db.TransactionManager.StartTransaction())
+                {
+                    var ps = (BlockTableRecord)t.GetObject(SymbolUtilityServices.GetBlockPaperSpaceId(Db), OpenMode.ForWrite);
+                    foreach (var vp in new[] {
+                        new Viewport { CenterPoint = new Point3d(100, 100, 0), Width = 100, Height = 80, ViewCenter = new Point2d(50, 20), ViewHeight = 160 },
+                        new Viewport { CenterPoint = new Point3d(250, 100, 0), Width = 60, Height = 60, ViewHeight = 120 } })
+                    { ps.AppendEntity(vp); t.AddNewlyCreatedDBObject(vp, true); }
+                    t.Commit();
+                }
+                SVTool.Beschriftung();
+                using (var t = Db.TransactionManager.StartTransaction())
+                {
+                    var ps = (BlockTableRecord)t.GetObject(SymbolUtilityServices.GetBlockPaperSpaceId(Db), OpenMode.ForRead);
+                    var objekte = ps.Cast<ObjectId>().Select(i => t.GetObject(i, OpenMode.ForRead)).ToList();
+                    var labels = objekte.OfType<MLeader>()
+                        .Select(m => m.MText.Contents + " " + Math.Round(m.TextLocation.X - 17.6777, 3) + "," + Math.Round(m.TextLocation.Y - 17.6777, 3)).ToList();
+                    Assert.Equal(2 * objekte.OfType<Viewport>().Count(), labels.Count);
+                    Assert.Subset(new HashSet<string>(labels), new HashSet<string> { "4xM20x80 125,90", "4xM20x80 300,100", "8xM16x65 250,100", "8xM16x65 75,90" });
+                }
+            }
+            finally
+            {
+                using (var t = Db.TransactionManager.StartTransaction())
+                {
+                    foreach (ObjectId i in (BlockTableRecord)t.GetObject(SymbolUtilityServices.GetBlockPaperSpaceId(Db), OpenMode.ForRead))
+                        if (i.Handle.Value > vorher) t.GetObject(i, OpenMode.ForWrite).Erase();
+                    t.Commit();
+                }
+                Application.SetSystemVariable("TILEMODE", 1);
+            }
+        }
     }
 }
