@@ -150,5 +150,30 @@ namespace meldaNix.Tests
                 Application.SetSystemVariable("TILEMODE", 1);
             }
         }
+
+        [Fact]
+        public void ExportGAEB_writes_an_X81_file_with_one_position_per_record_and_the_project_settings()
+        {
+            var st = meldaNix.Properties.Settings.Default;
+            st.Auftraggeber = "Stadtwerke Nord"; st.ProjektName = "Pumpwerk 3"; st.ProjektNummer = "P-4711"; st.LVName = "Rohrleitungen"; st.LVNummer = "LV-01";
+            var items = new GAEB_Items
+            {
+                new GAEB_Item(new List<string> { "BENENNUNG: Schraube, M16x65", "NORM: DIN 934" }, "Schraube, M16x65, DN()", 12, 1, 11),
+                new GAEB_Item(new List<string> { "BENENNUNG: Mutter, M16", "NORM: DIN 934" }, "Mutter, M16, DN()", 12, 2, 12)
+            };
+            string datei = Path.Combine(Path.GetTempPath(), "p4gaeb.x81");
+            items.WriteTo(datei, "ANLAGE.dwg");
+
+            var x = XDocument.Load(datei);
+            File.Delete(datei);
+            XNamespace g = "http://www.gaeb.de/GAEB_DA_XML/DA81/3.2";
+            Assert.Equal("81", x.Descendants(g + "DP").Single().Value);
+            Assert.Equal(("P-4711", "Pumpwerk 3", "Stadtwerke Nord", "LV-01", "Rohrleitungen"), (x.Descendants(g + "NamePrj").Single().Value, x.Descendants(g + "LblPrj").Single().Value,
+                x.Descendants(g + "Name1").Single().Value, x.Descendants(g + "BoQInfo").Single().Element(g + "Name").Value, x.Descendants(g + "BoQInfo").Single().Element(g + "LblTx").Value));
+            var pos = x.Descendants(g + "Item").ToList();
+            Assert.Equal(new[] { "1 ID11 12", "2 ID12 12" }, pos.Select(p => p.Attribute("RNoPart").Value + " " + p.Attribute("ID").Value + " " + p.Element(g + "Qty").Value));
+            Assert.Equal(new[] { "BENENNUNG: Mutter, M16", "NORM: DIN 934" }, pos[1].Descendants(g + "DetailTxt").Descendants(g + "span").Select(e => e.Value));
+            Assert.Equal("Schraube, M16x65, DN()", pos[0].Descendants(g + "TextOutlTxt").Single().Value);
+        }
     }
 }
