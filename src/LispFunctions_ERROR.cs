@@ -1911,6 +1911,7 @@ namespace meldaNix.ToolMain
                             
                         }
 
+                        acMain.acMain._myInit();
                         System.IO.FileInfo _fInfo = new System.IO.FileInfo(mInitialize._doc.Name);
                         _gItems.WriteTo(_fInfo.FullName.ToUpper().Replace(".DWG", ".x81"), _fInfo.Name);
                         #endregion

@@ -71,14 +71,15 @@ namespace meldaNix.Tests
             SVTool.AddToDictionary("8xM16x65", Teil(ids, 0, 2));
             SVTool.AddToDictionary("4xM12x50", Teil(ids, 2, 1));
 
-            string show = HostFixture.Capture(() => Markierung.GetInstance.StartOverruling(1, 3, SVTool.ReadFromDictionary(), 0.1, 5));
+            string show = _host.Run("px-SV-Show");
             Assert.Contains("text \"8xM16x65\" at (55,2,0)", show);
             Assert.Contains("text \"4xM12x50\" at (5,52,0)", show);
             string regen = _host.Run("REGEN");
             Assert.Contains("text \"8xM16x65\" at (55,2,0)", regen);
             Assert.Equal(2, regen.Split('\n').Count(z => z.Contains("text")));
-            Markierung.GetInstance.ResetOverrule(true);
-            Assert.DoesNotContain("text", _host.Run("REGEN"));
+            Assert.DoesNotContain("text", _host.Run("px-SV-Hide", "REGEN"));
+            Assert.Contains("text \"4xM12x50\" at (5,52,0)", _host.Run("(px-SV-Show)"));
+            Assert.DoesNotContain("text", _host.Run("px-SV-Hide", "REGEN"));
         }
 
         [Fact]
@@ -174,6 +175,18 @@ namespace meldaNix.Tests
             Assert.Equal(new[] { "1 ID11 12", "2 ID12 12" }, pos.Select(p => p.Attribute("RNoPart").Value + " " + p.Attribute("ID").Value + " " + p.Element(g + "Qty").Value));
             Assert.Equal(new[] { "BENENNUNG: Mutter, M16", "NORM: DIN 934" }, pos[1].Descendants(g + "DetailTxt").Descendants(g + "span").Select(e => e.Value));
             Assert.Equal("Schraube, M16x65, DN()", pos[0].Descendants(g + "TextOutlTxt").Single().Value);
+        }
+
+        [Fact]
+        public void Without_licence_the_gated_jobs_store_read_and_write_nothing()
+        {
+            var ids = Blöcke(new Point3d(0, 0, 0));
+            string aus = _host.Run("(px-SV-Add \"8xM16x65\" (list <" + ids[0].Handle + ">))", "(px-SV-Get 100 16)", "px-SV-Stk", "(px-SV-Stk)",
+                "(pxExportGAEB (((\"ANZ\" . \"4\") (\"BENENNUNG\" . \"Mutter, M16\") (\"DN1\" . \"\") (\"HERSTELLER\" . \"\"))))");
+            Assert.Empty(SVTool.ReadFromDictionary());
+            Assert.DoesNotContain("Mutter", aus.Replace("\"Mutter, M16\"", ""));
+            Assert.Contains("keine gültige Lizenz", aus);
+            Assert.False(File.Exists(Path.Combine(Environment.CurrentDirectory, "DRAWING1.x81")));
         }
     }
 }
