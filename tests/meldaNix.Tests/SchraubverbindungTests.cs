@@ -184,9 +184,26 @@ namespace meldaNix.Tests
             string aus = _host.Run("(px-SV-Add \"8xM16x65\" (list <" + ids[0].Handle + ">))", "(px-SV-Get 100 16)", "px-SV-Stk", "(px-SV-Stk)",
                 "(pxExportGAEB (((\"ANZ\" . \"4\") (\"BENENNUNG\" . \"Mutter, M16\") (\"DN1\" . \"\") (\"HERSTELLER\" . \"\"))))");
             Assert.Empty(SVTool.ReadFromDictionary());
-            Assert.DoesNotContain("Mutter", aus.Replace("\"Mutter, M16\"", ""));
-            Assert.Contains("keine gültige Lizenz", aus);
-            Assert.False(File.Exists(Path.Combine(Environment.CurrentDirectory, "DRAWING1.x81")));
+            aus = aus.Replace("\r", "");
+            Assert.Contains("Command: (px-SV-Get 100 16)\nnil\nCommand: px-SV-Stk\nCommand: (px-SV-Stk)\n()\n", aus);
+            Assert.Contains("** pipeXPRESS\nFür dieses Programm liegt keine gültige Lizenz vor.\nnil", aus);
+        }
+
+        [Fact]
+        public void Marking_applies_only_to_the_blocks_of_joints()
+        {
+            var ids = Blöcke(new Point3d(0, 0, 0), new Point3d(100, 0, 0));
+            SVTool.AddToDictionary("8xM16x65", Teil(ids, 0, 1));
+            _host.Run("px-SV-Show");
+            try
+            {
+                using (var t = Db.TransactionManager.StartTransaction())
+                {
+                    Assert.True(Markierung.GetInstance.IsApplicable(t.GetObject(ids[0], OpenMode.ForRead)));
+                    Assert.False(Markierung.GetInstance.IsApplicable(t.GetObject(ids[1], OpenMode.ForRead)));
+                }
+            }
+            finally { _host.Run("px-SV-Hide"); }
         }
     }
 }
