@@ -32,7 +32,12 @@ namespace meldaNix.Bauteile
 
                 BlockRefAlignedPositionJig j = new BlockRefAlignedPositionJig(blockRef);
 
+                pxBlockRefOsnapInfo.ResetOsnapInfo();
+                CustomObjectSnapMode.Activate("pxOsnap");
+                mInitialize._ed.PointMonitor += _ed_PointMonitor;
                 mInitialize._ed.Drag(j);
+                mInitialize._ed.PointMonitor -= _ed_PointMonitor;
+                CustomObjectSnapMode.Deactivate("pxOsnap");
 
                 BlockTableRecord btrMS = mInitialize._db.dtGetModelSpace(tr);
                 btrMS.dtAppendEntity(tr, blockRef);
@@ -129,6 +134,11 @@ namespace meldaNix.Bauteile
 
 
             ed.WriteMessage("\n" + p1.X.ToString());
+        }
+
+        static void _ed_PointMonitor(object sender, PointMonitorEventArgs e)
+        {
+            mInitialize._ByMouseComputedPoint = e.Context.ComputedPoint;
         }
 
         static void _ed_Dragging(object sender, DraggingEventArgs e)
