@@ -336,7 +336,7 @@ namespace meldaNix.ToolMain
                         {
                             if (_filterInfo1.ContainsKey(_pInfo))
                             {
-                                _dictForDraw.Add(_pInfo, tva[_lPos].Value);
+                                _dictForDraw.Add(_pInfo, Convert.ChangeType(tva[_lPos].Value, _pInfo.PropertyType));
                             }
                         }
                         else
@@ -675,7 +675,7 @@ namespace meldaNix.ToolMain
                         {
                             if (_filterInfo1.ContainsKey(_pInfo))
                             {
-                                _dictForDraw.Add(_pInfo, tva[_lPos].Value);
+                                _dictForDraw.Add(_pInfo, Convert.ChangeType(tva[_lPos].Value, _pInfo.PropertyType));
                             }
                         }
                         else

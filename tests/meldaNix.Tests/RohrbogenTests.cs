@@ -78,7 +78,7 @@ namespace meldaNix.Tests
             using (var _tr = Db.TransactionManager.StartTransaction())
             {
                 var _ms = (BlockTableRecord)_tr.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(Db), OpenMode.ForRead);
-                return _ms.Cast<ObjectId>().Select(i => _tr.GetObject(i, OpenMode.ForRead)).OfType<BlockReference>().Where(b => b.Name == _name).ToList();
+                return _ms.Cast<ObjectId>().Select(i => _tr.GetObject(i, OpenMode.ForRead)).OfType<BlockReference>().Where(b => _name == null || b.Name == _name).ToList();
             }
         }
 
@@ -151,6 +151,190 @@ namespace meldaNix.Tests
             Assert.Equal(13, _ents.Count);
             Assert.All(_ents, e => Assert.Equal(e is DBPoint ? "Hilfspunkte" : e is Circle ? "ISO-Kreise" : e is Solid3d ? "3D-Geometrie" : "ISO-Linien", e.Layer));
             Nahe(new Point3d(0, 24, 0), ((DBPoint)_ents[0]).Position);         // corner of the bend, Bindemass 24
+        }
+
+        [Fact]
+        public void Segmentbogen_in_der_Ecke_zweier_Linien_legt_die_Schenkel_auf_die_Linien()
+        {
+            Basislayer();
+            Zeichne(new Line(new Point3d(2000, 0, 0), new Point3d(2000, 300, 0)));
+            Zeichne(new Line(new Point3d(2000, 0, 0), new Point3d(2300, 0, 0)));
+            HostFixture.Capture(() => Einfuegen("BS", 150.0, 90.0, "2001,1"));
+
+            Assert.IsType<SnapPX2LinesResult>(pxBlockRefOsnapInfo.CurrentSnap);
+            var _br = Assert.Single(Bloecke("TST_BS_150_90"));
+            Assert.Equal("Segmentbogen 90 Grad", Attribut(_br, "BENENNUNG"));
+            var _ents = Inhalt("TST_BS_150_90").Where(e => !(e is AttributeDefinition)).ToList();
+            var _punkte = _ents.OfType<DBPoint>().Select(p => p.Position.TransformBy(Lage(_br))).ToList();
+            Nahe(new Point3d(2000, 0, 0), _punkte[0]);                          // the corner of the bend on the corner of the lines
+            Assert.True(Math.Abs(_punkte[1].X - 2000) < 1e-6 && _punkte[1].Y > 0, "Schenkel 1 auf Linie 1: " + _punkte[1]);
+            Assert.True(Math.Abs(_punkte[2].Y) < 1e-6 && _punkte[2].X > 2000, "Schenkel 2 auf Linie 2: " + _punkte[2]);
+            Assert.Equal("3D-Geometrie", Assert.Single(_ents.OfType<Solid3d>()).Layer);
+            Assert.Equal(2, _ents.OfType<Circle>().Count(c => c.Layer == "ISO-Kreise"));
+        }
+
+        [Fact]
+        public void Bogen_am_Bauteil_uebernimmt_dessen_DN_und_dreht_um_den_Schenkel()
+        {
+            Basislayer();
+            Zeichne(new Line(new Point3d(4000, 0, 0), new Point3d(4300, 0, 0)));
+            HostFixture.Capture(() => Einfuegen("BM", 100.0, 45.0, "4001,1", ""));
+            var _erster = Assert.Single(Bloecke("TST_BM_100_45"), b => b.Position.DistanceTo(new Point3d(4000, 0, 0)) < 1e-6);
+            // the free socket end of the first bend: corner (0,24) + 61 along (sin 45, cos 45)... its leg line ends there
+            var _c = new DBObjectCollection(); _erster.Explode(_c);
+            Point3d _ende = _c.OfType<Line>().Select(l => l.EndPoint).OrderBy(p => p.DistanceTo(new Point3d(4000, 0, 0))).Last();
+
+            string _out = HostFixture.Capture(() => Einfuegen("BM", 150.0, 90.0, (_ende.X + 2) + "," + (_ende.Y + 2), "90"));
+
+            Assert.Contains("snap pxOsnap: circle (" + Math.Round(_ende.X, 4).ToString(System.Globalization.CultureInfo.InvariantCulture), _out);
+            Assert.IsType<SnapPXBauteilResult>(pxBlockRefOsnapInfo.CurrentSnap);
+            Assert.Empty(Bloecke("TST_BM_150_90"));
+            var _zweiter = Assert.Single(Bloecke("TST_BM_100_90"));                  // DN taken from the snapped part
+            Nahe(_ende, _zweiter.Position);
+            Console.WriteLine(Autodesk.AutoCAD.Host.Dump.Entity(_zweiter));
+        }
+
+        [Fact]
+        public void Fehlendes_Bauteil_meldet_sich_und_fuegt_nichts_ein()
+        {
+            Basislayer();
+            int _vorher = Bloecke(null).Count;
+            string _meldung = null;
+            Dialog(f => { _meldung = f.Controls.Cast<System.Windows.Forms.Control>().Select(c => c.Text).FirstOrDefault(t => t.Contains("Bauteil")) ?? f.Text; f.Close(); });
+            PXBauteilDaten _daten = null;
+            HostFixture.Capture(() => _daten = Einfuegen("BM", 125.0, 45.0, "7001,1", ""));
+            Assert.False(_daten.Exist());
+            Assert.Equal("Bauteil nicht gefunden!", _meldung);
+            Assert.Equal(_vorher, Bloecke(null).Count);
+            Assert.Empty(Bloecke("TST_BM_125_45"));
+        }
+
+        static ObjectSnapInfo Fang(Action<ObjectSnapContext, ObjectSnapInfo> _callback, Entity _e, Point3d _cursor)
+        {
+            var _ctx = (ObjectSnapContext)typeof(ObjectSnapContext).GetConstructors(BindingFlags.NonPublic | BindingFlags.Instance)[0].Invoke(new object[] { _e, _cursor, _cursor });
+            var _info = new ObjectSnapInfo();
+            _callback(_ctx, _info);
+            return _info;
+        }
+
+        [Fact]
+        public void PxOsnap_bietet_Linienenden_und_Bauteilpunkte_mit_Glyphe()
+        {
+            var _osnap = new pxBlockRefOsnapInfo();
+            pxBlockRefOsnapInfo.ResetOsnapInfo();
+            var _linie = new Line(new Point3d(5000, 0, 0), new Point3d(5000, 100, 0));
+            Zeichne(_linie);
+            var _li = Fang(_osnap.SnapInfoLine, _linie, new Point3d(5001, 99, 0));
+            Assert.Equal(new[] { new Point3d(5000, 0, 0), new Point3d(5000, 100, 0) }, _li.SnapPoints.Cast<Point3d>());
+            pxBlockRefOsnapInfo.CurrentSnap.ComputeSnapPoints(new Point3d(5001, 99, 0));
+            Nahe(new Point3d(5000, 100, 0), pxBlockRefOsnapInfo.CurrentSnap.BasePoint);
+            Nahe(new Vector3d(0, -1, 0), pxBlockRefOsnapInfo.CurrentSnap.Target);
+
+            // a part: a block with a helper point and a leg line, turned by 90 degrees
+            ObjectId _btr;
+            using (var _tr = Db.TransactionManager.StartTransaction())
+            {
+                _btr = AcObjectExtensions._Database.dtAddUnnamedBlock(Db, _tr, "X", new List<Entity> { new DBPoint(new Point3d(0, 25, 0)), new Line(new Point3d(0, 0, 0), new Point3d(0, 50, 0)) });
+                _tr.Commit();
+            }
+            var _br = new BlockReference(new Point3d(5200, 0, 0), _btr) { Rotation = Math.PI / 2 };
+            Zeichne(_br);
+            var _bi = Fang(_osnap.SnapInfoBlockReference, _br, new Point3d(5151, 1, 0));
+            Assert.Equal(3, _bi.SnapPoints.Count);
+            Nahe(new Point3d(5175, 0, 0), _bi.SnapPoints[0]);
+            Nahe(new Point3d(5200, 0, 0), _bi.SnapPoints[1]);
+            Nahe(new Point3d(5150, 0, 0), _bi.SnapPoints[2]);
+            Assert.IsType<SnapPXBauteilResult>(pxBlockRefOsnapInfo.CurrentSnap);
+            pxBlockRefOsnapInfo.CurrentSnap.ComputeSnapPoints(new Point3d(5151, 1, 0));
+            Nahe(new Point3d(5150, 0, 0), pxBlockRefOsnapInfo.CurrentSnap.BasePoint);
+            Nahe(new Vector3d(1, 0, 0), pxBlockRefOsnapInfo.CurrentSnap.Target);
+
+            var _glyphe = new pxBlockRefGlyph();
+            _glyphe.SetLocation(new Point3d(5150, 0, 0));
+            Assert.Contains(_glyphe.ViewportDraw(), l => l.StartsWith("circle (5150,0,0)") && l.Contains("colour 1"));
+        }
+
+        [Fact]
+        public void Einfacher_Muffenbogen_wird_an_das_Linienende_gezogen()
+        {
+            Zeichne(new Line(new Point3d(6000, 0, 0), new Point3d(6300, 0, 0)));
+            Session.Answer("6001,1");
+            string _out = HostFixture.Capture(() => meldaNix.Bauteile.Tool.DrawMuffenbogen(5.0, 8.0, 50.0, Math.PI / 2));
+
+            Assert.Contains("snap pxOsnap: circle (6000,0,0)", _out);
+            var _br = Assert.Single(Bloecke(null), b => b.Position.DistanceTo(new Point3d(6000, 0, 0)) < 1e-6);
+            Assert.StartsWith("*U", _br.Name);
+            Nahe(new Vector3d(-1, 0, 0), _br.Normal);                           // the socket axis (block Z) along the line
+            var _ents = Inhalt(_br.Name);
+            Assert.Equal(new[] { "Circle", "Line", "Circle", "Arc", "Solid3d" }, _ents.Select(e => e.GetType().Name));
+        }
+
+        [Fact]
+        public void Pumpendialog_gibt_die_Masse_als_Paare_und_nil_bei_Abbruch()
+        {
+            Dialog(f =>
+            {
+                var _felder = Alle(f).OfType<System.Windows.Forms.NumericUpDown>().ToList();
+                for (int i = 0; i < _felder.Count; i++) _felder[i].Value = 10 * (i + 1);
+                ((System.Windows.Forms.Button)f.AcceptButton).PerformClick();
+            });
+            System.Collections.Hashtable _daten = meldaNix.pxPumpe.pxPumpeDialog.PumpeDoit();
+            Assert.Equal(15, _daten.Count);
+            Assert.Equal(10.0, _daten["b1"]);
+            Assert.Equal(70.0, _daten["DN1"]);
+            Assert.Equal(150.0, _daten["a"]);
+            var _rb = meldaNix.pxHelper.PipeHelperClass._DatenToResultBuffer(_daten).AsArray();
+            Assert.Equal(15 * 5 + 2, _rb.Length);
+            Assert.Contains(_rb, t => (t.Value as string) == "DN2");
+
+            Dialog(f => ((System.Windows.Forms.Button)f.CancelButton).PerformClick());
+            Assert.Null(meldaNix.pxPumpe.pxPumpeDialog.PumpeDoit());
+        }
+
+        static IEnumerable<System.Windows.Forms.Control> Alle(System.Windows.Forms.Control _c) =>
+            _c.Controls.Cast<System.Windows.Forms.Control>().SelectMany(k => new[] { k }.Concat(Alle(k)));
+
+        [Fact]
+        public void Geometriehelfer_aus_LISP()
+        {
+            var _linie = new Line(new Point3d(-100, 0, 25), new Point3d(100, 0, 25));
+            var _daneben = new Line(new Point3d(-100, 50, 25), new Point3d(100, 50, 25));
+            var _koerper = AcObjectExtensions._Circle.dtExtrude(new Circle(new Point3d(0, 0, 0), Vector3d.ZAxis, 10), 50);
+            string _l = Zeichne(_linie).Handle.ToString(), _d = Zeichne(_daneben).Handle.ToString(), _k = Zeichne(_koerper).Handle.ToString();
+
+            Assert.Contains("((-10 0 25) . (1 0 0))", _host.Run("(pxGetIntersectSolidLine <" + _k + "> <" + _l + ">)"));
+            Assert.Contains("\nnil", _host.Run("(pxGetIntersectSolidLine <" + _d + "> <" + _k + ">)"));
+
+            _host.Run("(pxTransObjectToWCS <" + _l + "> (10 0 0) (10 0 1))");
+            Nahe(new Point3d(-110, 0, 25), Lesen<Line>(_l).StartPoint);
+            _host.Run("(pxTransObjectToWCS <" + _l + "> (10 0 0) (10 0 1) T)");
+            Nahe(new Point3d(-100, 0, 25), Lesen<Line>(_l).StartPoint);
+
+            Assert.Contains("\"12\"", _host.Run("(pxToString 12)"));
+            Assert.Contains("\"\"", _host.Run("(meldaNix-LispFunktion \"a\")"));
+        }
+
+        static T Lesen<T>(string _handle) where T : DBObject
+        {
+            using (var _tr = Db.TransactionManager.StartTransaction())
+                return (T)_tr.GetObject(Db.GetObjectId(false, new Handle(Convert.ToInt64(_handle, 16)), 0), OpenMode.ForRead);
+        }
+
+        [Fact]
+        public void Scratch()
+        {
+            Basislayer();
+            Zeichne(new Line(new Point3d(2000, 0, 0), new Point3d(2000, 300, 0)));
+            Zeichne(new Line(new Point3d(2000, 0, 0), new Point3d(2300, 0, 0)));
+            string _out = HostFixture.Capture(() => Einfuegen("BS", 150.0, 90.0, "2001,1"));
+            Console.WriteLine(_out);
+            Zeichne(new Line(new Point3d(4000, 0, 0), new Point3d(4300, 0, 0)));
+            _out = HostFixture.Capture(() => Einfuegen("BM", 100.0, 45.0, "4001,1", "90"));
+            Console.WriteLine(_out);
+            foreach (var l in Autodesk.AutoCAD.Host.Dump.Of(Db).Split('\n').Where(l => l.Contains("TST_B") && !l.Contains("AttributeRef"))) Console.WriteLine(l);
+            var _br = Bloecke("TST_BM_100_45").Last();
+            var c = new DBObjectCollection(); _br.Explode(c);
+            foreach (Entity e in c) Console.WriteLine(Autodesk.AutoCAD.Host.Dump.Entity(e));
         }
     }
 }
