@@ -197,13 +197,13 @@ namespace meldaNix.ToolMain
 
                 if (ob.GetType() == typeof(Autodesk.AutoCAD.DatabaseServices.DBPoint))
                 {
-                    result.SnapPoints.Add(((Autodesk.AutoCAD.DatabaseServices.DBPoint)ob).Position.TransformBy(Matrix3d.WorldToPlane(_br.Normal)));
+                    result.SnapPoints.Add(((Autodesk.AutoCAD.DatabaseServices.DBPoint)ob).Position);
                 }
                 if(ob.GetType() == typeof(Autodesk.AutoCAD.DatabaseServices.Line))
                 {
                     Autodesk.AutoCAD.DatabaseServices.Line l = (Autodesk.AutoCAD.DatabaseServices.Line)ob;
-                    result.SnapPoints.Add(l.StartPoint.TransformBy(Matrix3d.WorldToPlane(_br.Normal)));
-                    result.SnapPoints.Add(l.EndPoint.TransformBy(Matrix3d.WorldToPlane(_br.Normal)));
+                    result.SnapPoints.Add(l.StartPoint);
+                    result.SnapPoints.Add(l.EndPoint);
                 }
                 ob.Dispose();
             }

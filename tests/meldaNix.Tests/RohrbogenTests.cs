@@ -249,6 +249,15 @@ namespace meldaNix.Tests
             Nahe(new Point3d(5150, 0, 0), pxBlockRefOsnapInfo.CurrentSnap.BasePoint);
             Nahe(new Vector3d(1, 0, 0), pxBlockRefOsnapInfo.CurrentSnap.Target);
 
+            // a part turned out of the drawing plane (a bend rolled about its leg): its points stay where they are in the drawing
+            var _gekippt = new BlockReference(new Point3d(5400, 0, 0), _btr) { Normal = Vector3d.XAxis };
+            Zeichne(_gekippt);
+            var _wcs = new DBObjectCollection(); _gekippt.Explode(_wcs);
+            var _ki = Fang(_osnap.SnapInfoBlockReference, _gekippt, new Point3d(5400, 0, 1));
+            Nahe(((DBPoint)_wcs[0]).Position, _ki.SnapPoints[0]);
+            Nahe(((Line)_wcs[1]).EndPoint, _ki.SnapPoints[2]);
+            Nahe(new Point3d(5400, 0, 50), _ki.SnapPoints[2]);
+
             var _glyphe = new pxBlockRefGlyph();
             _glyphe.SetLocation(new Point3d(5150, 0, 0));
             Assert.Contains(_glyphe.ViewportDraw(), l => l.StartsWith("circle (5150,0,0)") && l.Contains("colour 1"));
@@ -320,21 +329,5 @@ namespace meldaNix.Tests
                 return (T)_tr.GetObject(Db.GetObjectId(false, new Handle(Convert.ToInt64(_handle, 16)), 0), OpenMode.ForRead);
         }
 
-        [Fact]
-        public void Scratch()
-        {
-            Basislayer();
-            Zeichne(new Line(new Point3d(2000, 0, 0), new Point3d(2000, 300, 0)));
-            Zeichne(new Line(new Point3d(2000, 0, 0), new Point3d(2300, 0, 0)));
-            string _out = HostFixture.Capture(() => Einfuegen("BS", 150.0, 90.0, "2001,1"));
-            Console.WriteLine(_out);
-            Zeichne(new Line(new Point3d(4000, 0, 0), new Point3d(4300, 0, 0)));
-            _out = HostFixture.Capture(() => Einfuegen("BM", 100.0, 45.0, "4001,1", "90"));
-            Console.WriteLine(_out);
-            foreach (var l in Autodesk.AutoCAD.Host.Dump.Of(Db).Split('\n').Where(l => l.Contains("TST_B") && !l.Contains("AttributeRef"))) Console.WriteLine(l);
-            var _br = Bloecke("TST_BM_100_45").Last();
-            var c = new DBObjectCollection(); _br.Explode(c);
-            foreach (Entity e in c) Console.WriteLine(Autodesk.AutoCAD.Host.Dump.Entity(e));
-        }
     }
 }
