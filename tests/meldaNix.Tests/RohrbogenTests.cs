@@ -44,24 +44,14 @@ namespace meldaNix.Tests
 
         static Database Db => AcApp.DocumentManager.MdiActiveDocument.Database;
 
-        /// <summary>The drawing's basic layers (dictionary PXBASICLAYERS), as the pipe-line layer set-up leaves them.</summary>
-        static void Basislayer()
+        /// <summary>The drawing's basic layers, set up by the plug-in's LISP function (pipe-line and basic layers).</summary>
+        void Basislayer()
         {
-            using (var _tr = Db.TransactionManager.StartTransaction())
-            {
-                var _nod = (DBDictionary)_tr.GetObject(Db.NamedObjectsDictionaryId, OpenMode.ForWrite);
-                DBDictionary _d;
-                if (_nod.Contains("PXBASICLAYERS")) _d = (DBDictionary)_tr.GetObject(_nod.GetAt("PXBASICLAYERS"), OpenMode.ForWrite);
-                else { _d = new DBDictionary(); _nod.SetAt("PXBASICLAYERS", _d); _tr.AddNewlyCreatedDBObject(_d, true); }
-                foreach (var _l in new[] { ("ISO-Linien", 3), ("ISO-Kreise", 5), ("3D-Geometrie", 8), ("Hilfspunkte", 1) })
-                    if (!_d.Contains(_l.Item1))
-                    {
-                        var _x = new Xrecord { Data = new ResultBuffer(new TypedValue(1, _l.Item1), new TypedValue(90, _l.Item2)) };
-                        _d.SetAt(_l.Item1, _x); _tr.AddNewlyCreatedDBObject(_x, true);
-                    }
-                _tr.Commit();
-            }
+            foreach (var _k in new[] { "ISO-Linien", "ISO-Kreise", "3D-Geometrie", "Hilfspunkte" })
+                _host.Run("(pxGetOrCreateBasicLayer \"" + _k + "\" \"PX-" + _k + "\")");
         }
+
+        static string Layer(string _key) => clLayerManagement.cmdGetBasicLayer(_key, "").LayerName;
 
         static ObjectId Zeichne(Entity _e)
         {
@@ -149,7 +139,7 @@ namespace meldaNix.Tests
             Assert.Equal("BM-110-45", Attribut(_br, "BESTELLNR"));
             var _ents = Inhalt("TST_BM_100_45").Where(e => !(e is AttributeDefinition)).ToList();
             Assert.Equal(13, _ents.Count);
-            Assert.All(_ents, e => Assert.Equal(e is DBPoint ? "Hilfspunkte" : e is Circle ? "ISO-Kreise" : e is Solid3d ? "3D-Geometrie" : "ISO-Linien", e.Layer));
+            Assert.All(_ents, e => Assert.Equal(Layer(e is DBPoint ? "Hilfspunkte" : e is Circle ? "ISO-Kreise" : e is Solid3d ? "3D-Geometrie" : "ISO-Linien"), e.Layer));
             Nahe(new Point3d(0, 24, 0), ((DBPoint)_ents[0]).Position);         // corner of the bend, Bindemass 24
         }
 
@@ -169,8 +159,8 @@ namespace meldaNix.Tests
             Nahe(new Point3d(2000, 0, 0), _punkte[0]);                          // the corner of the bend on the corner of the lines
             Assert.True(Math.Abs(_punkte[1].X - 2000) < 1e-6 && _punkte[1].Y > 0, "Schenkel 1 auf Linie 1: " + _punkte[1]);
             Assert.True(Math.Abs(_punkte[2].Y) < 1e-6 && _punkte[2].X > 2000, "Schenkel 2 auf Linie 2: " + _punkte[2]);
-            Assert.Equal("3D-Geometrie", Assert.Single(_ents.OfType<Solid3d>()).Layer);
-            Assert.Equal(2, _ents.OfType<Circle>().Count(c => c.Layer == "ISO-Kreise"));
+            Assert.Equal(Layer("3D-Geometrie"), Assert.Single(_ents.OfType<Solid3d>()).Layer);
+            Assert.Equal(2, _ents.OfType<Circle>().Count(c => c.Layer == Layer("ISO-Kreise")));
         }
 
         [Fact]
@@ -200,9 +190,9 @@ namespace meldaNix.Tests
             Basislayer();
             int _vorher = Bloecke(null).Count;
             string _meldung = null;
-            Dialog(f => { _meldung = f.Controls.Cast<System.Windows.Forms.Control>().Select(c => c.Text).FirstOrDefault(t => t.Contains("Bauteil")) ?? f.Text; f.Close(); });
+            Dialog(f => { _meldung = Convert.ToString(f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f)); f.Close(); });
             PXBauteilDaten _daten = null;
-            HostFixture.Capture(() => _daten = Einfuegen("BM", 125.0, 45.0, "7001,1", ""));
+            HostFixture.Capture(() => _daten = Einfuegen("BM", 125.0, 45.0));
             Assert.False(_daten.Exist());
             Assert.Equal("Bauteil nicht gefunden!", _meldung);
             Assert.Equal(_vorher, Bloecke(null).Count);
@@ -311,7 +301,7 @@ namespace meldaNix.Tests
             var _koerper = AcObjectExtensions._Circle.dtExtrude(new Circle(new Point3d(0, 0, 0), Vector3d.ZAxis, 10), 50);
             string _l = Zeichne(_linie).Handle.ToString(), _d = Zeichne(_daneben).Handle.ToString(), _k = Zeichne(_koerper).Handle.ToString();
 
-            Assert.Contains("((-10 0 25) . (1 0 0))", _host.Run("(pxGetIntersectSolidLine <" + _k + "> <" + _l + ">)"));
+            Assert.Contains("((-10.0 0.0 25.0) . (1.0 0.0 0.0))", _host.Run("(pxGetIntersectSolidLine <" + _k + "> <" + _l + ">)"));
             Assert.Contains("\nnil", _host.Run("(pxGetIntersectSolidLine <" + _d + "> <" + _k + ">)"));
 
             _host.Run("(pxTransObjectToWCS <" + _l + "> (10 0 0) (10 0 1))");

@@ -359,7 +359,6 @@ namespace meldaNix.Daten
                         _CreatedBauteil.ISOKreise = this.ISOKreise;
                         _CreatedBauteil.ISOLinien = this.ISOLinien;
                         _CreatedBauteil.Hilfspunkte = this.Hilfspunkte;
-                        _CreatedBauteil.Geometrie3D = this._3DGeometrie;
 
                         List<Entity> _ents = new List<Entity>();
                         try
