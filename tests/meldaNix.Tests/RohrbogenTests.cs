@@ -47,8 +47,12 @@ namespace meldaNix.Tests
         /// <summary>The drawing's basic layers, set up by the plug-in's LISP function (pipe-line and basic layers).</summary>
         void Basislayer()
         {
+            ObjectId _clayer = Db.Clayer;
+            var _cecolor = Db.Cecolor;
             foreach (var _k in new[] { "ISO-Linien", "ISO-Kreise", "3D-Geometrie", "Hilfspunkte" })
                 _host.Run("(pxGetOrCreateBasicLayer \"" + _k + "\" \"PX-" + _k + "\")");
+            Db.Clayer = _clayer;
+            Db.Cecolor = _cecolor;
         }
 
         static string Layer(string _key) => clLayerManagement.cmdGetBasicLayer(_key, "").LayerName;
@@ -170,7 +174,7 @@ namespace meldaNix.Tests
             Zeichne(new Line(new Point3d(4000, 0, 0), new Point3d(4300, 0, 0)));
             HostFixture.Capture(() => Einfuegen("BM", 100.0, 45.0, "4001,1", ""));
             var _erster = Assert.Single(Bloecke("TST_BM_100_45"), b => b.Position.DistanceTo(new Point3d(4000, 0, 0)) < 1e-6);
-            // the free socket end of the first bend: corner (0,24) + 61 along (sin 45, cos 45)... its leg line ends there
+            // the free end of the first bend: the end of its leg line farthest from the line end
             var _c = new DBObjectCollection(); _erster.Explode(_c);
             Point3d _ende = _c.OfType<Line>().Select(l => l.EndPoint).OrderBy(p => p.DistanceTo(new Point3d(4000, 0, 0))).Last();
 
@@ -181,7 +185,8 @@ namespace meldaNix.Tests
             Assert.Empty(Bloecke("TST_BM_150_90"));
             var _zweiter = Assert.Single(Bloecke("TST_BM_100_90"));                  // DN taken from the snapped part
             Nahe(_ende, _zweiter.Position);
-            Console.WriteLine(Autodesk.AutoCAD.Host.Dump.Entity(_zweiter));
+            Nahe(new Vector3d(-Math.Sqrt(0.5), Math.Sqrt(0.5), 0), Lage(_zweiter).CoordinateSystem3d.Yaxis);   // its socket leg continues the part's leg
+            Assert.True(Math.Abs(_zweiter.Normal.Z) < 1e-6, "um den Schenkel gedreht: " + _zweiter.Normal);     // the second drag rolled it by 90 degrees
         }
 
         [Fact]
