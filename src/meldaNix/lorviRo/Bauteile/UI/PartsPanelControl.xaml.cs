@@ -82,7 +82,7 @@ namespace meldaNix.lorviRo.Bauteile.UI
 
         private void btn_Add_Click(object sender, RoutedEventArgs e)
         {
-            Datas.Add(System.Activator.CreateInstance(((FrameworkElement)sender).DataContext.GetType(), true));
+            Datas.Add(System.Activator.CreateInstance(((FrameworkElement)sender).DataContext.GetType(), new object[] { true }));
             _Items = AddPartCollections();
             lstItems.DataContext = _Items;
         }
