@@ -1913,7 +1913,7 @@ namespace meldaNix.ToolMain
 
                         acMain.acMain._myInit();
                         System.IO.FileInfo _fInfo = new System.IO.FileInfo(mInitialize._doc.Name);
-                        _gItems.WriteTo(_fInfo.FullName.ToUpper().Replace(".DWG", ".x81"), _fInfo.Name);
+                        _gItems.WriteTo(Path.Combine(_fInfo.DirectoryName, _fInfo.Name.ToUpper().Replace(".DWG", ".x81")), _fInfo.Name);
                         #endregion
 
                     }
