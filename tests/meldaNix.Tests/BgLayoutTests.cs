@@ -35,12 +35,6 @@ namespace meldaNix.Tests
             return string.Join(" ", ((BlockTableRecord)SymbolUtilityServices.GetBlockModelSpaceId(_db).GetObject(OpenMode.ForRead)).Cast<ObjectId>().Select(i => i.Handle.ToString()));
         }
 
-        static void InOwnDrawing(Action<Database> _action)
-        {
-            var _doc = AcApp.DocumentManager.Add("");
-            try { _action(_doc.Database); }
-            finally { _doc.CloseAndDiscard(); acMain.acMain._myInit(); }
-        }
 
         static Viewport[] Viewports(Database _db) => ((Layout)((DBDictionary)_db.LayoutDictionaryId.GetObject(OpenMode.ForRead)).Cast<DBDictionaryEntry>()
             .Select(e => e.Value.GetObject(OpenMode.ForRead)).OfType<Layout>().Single(l => l.LayoutName == "Layout1"))
@@ -49,7 +43,7 @@ namespace meldaNix.Tests
         [Fact]
         public void BgToLout_puts_nine_views_of_the_assembly_block_on_the_layout()
         {
-            InOwnDrawing(_db =>
+            HostFixture.InNewDrawing(_db =>
             {
                 string _box = NewDrawingWithBox(_db);
                 string _out = _host.Run("pxBgToLout", "20,20", "290,200", _box);
@@ -110,7 +104,7 @@ namespace meldaNix.Tests
         [Fact]
         public void Front_and_back_views_take_their_scale_from_the_X_and_Z_extents()
         {
-            InOwnDrawing(_db =>
+            HostFixture.InNewDrawing(_db =>
             {
                 NewDrawingWithBox(_db);
                 AcApp.SetSystemVariable("TILEMODE", 0);
@@ -130,7 +124,7 @@ namespace meldaNix.Tests
         [Fact]
         public void Cancelled_points_or_an_empty_selection_make_no_block()
         {
-            InOwnDrawing(_db =>
+            HostFixture.InNewDrawing(_db =>
             {
                 NewDrawingWithBox(_db);
                 _host.Run("pxBgToLout", "*CANCEL*");

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.ServiceModel;
 using Autodesk.AutoCAD.Host;
 using LicenseService;
@@ -47,6 +48,28 @@ namespace meldaNix.Tests
             try { action(); }
             finally { Console.SetOut(old); }
             return output.ToString();
+        }
+
+        /// <summary>Runs the test on a new drawing, then closes it and points the plug-in at the active drawing again.</summary>
+        public static void InNewDrawing(Action<Autodesk.AutoCAD.DatabaseServices.Database> test)
+        {
+            var doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.Add("");
+            try { test(doc.Database); }
+            finally { doc.CloseAndDiscard(); acMain.acMain._myInit(); }
+        }
+
+        /// <summary>Answers the next Windows Forms dialog that shows and matches, as a user would (the modal loop runs Idle).</summary>
+        public static void AnswerDialog(Func<System.Windows.Forms.Form, bool> matches, Action<System.Windows.Forms.Form> answer)
+        {
+            EventHandler handler = null;
+            handler = (s, e) =>
+            {
+                var form = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().FirstOrDefault(f => f.Visible && matches(f));
+                if (form == null) return;
+                System.Windows.Forms.Application.Idle -= handler;
+                answer(form);
+            };
+            System.Windows.Forms.Application.Idle += handler;
         }
 
         public void Dispose() => _service.Close();

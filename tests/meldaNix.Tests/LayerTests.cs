@@ -31,13 +31,6 @@ namespace meldaNix.Tests
             return _ret;
         }
 
-        static void InNeuerZeichnung(Action<Database> _test)
-        {
-            Document _doc = AcApp.DocumentManager.Add("");
-            try { _test(_doc.Database); }
-            finally { _doc.CloseAndDiscard(); }
-        }
-
         static T Lesen<T>(Database _db, ObjectId _id) where T : DBObject
         {
             using (Transaction _tr = _db.TransactionManager.StartTransaction())
@@ -68,7 +61,7 @@ namespace meldaNix.Tests
         [Fact]
         public void Line_layers_come_from_the_settings_and_are_picked_by_number_and_by_name()
         {
-            InNeuerZeichnung(_db =>
+            HostFixture.InNewDrawing(_db =>
             {
                 Assert.Equal("3", Lisp("(pxSelectLeitung)", "3"));
                 Assert.Equal("L-03", Clayer(_db));
@@ -105,7 +98,7 @@ namespace meldaNix.Tests
         [Fact]
         public void Basic_layer_is_created_and_made_current_with_its_colour_and_saved_to_the_registry()
         {
-            InNeuerZeichnung(_db =>
+            HostFixture.InNewDrawing(_db =>
             {
                 Assert.Equal("\"PX-ISO-Kreise\"", Lisp("(pxGetOrCreateBasicLayer \"ISO-Kreise\")"));
                 Assert.Equal("PX-ISO-Kreise", Clayer(_db));
@@ -140,7 +133,7 @@ namespace meldaNix.Tests
         [Fact]
         public void Block_entities_are_put_on_the_basic_layers_by_kind()
         {
-            InNeuerZeichnung(_db =>
+            HostFixture.InNewDrawing(_db =>
             {
                 Lisp("(pxGetBasicLayer \"Blöcke\")");
                 using (Transaction _tr = _db.TransactionManager.StartTransaction())
@@ -170,7 +163,7 @@ namespace meldaNix.Tests
         [Fact]
         public void Layer_dialog_changes_the_line_layer_assignment_and_renames_the_layer_in_the_drawing()
         {
-            InNeuerZeichnung(_db =>
+            HostFixture.InNewDrawing(_db =>
             {
                 Lisp("(pxGetOrCreateLeitungLayer 2)");
                 ObjectId _linie = Hinzufuegen(_db, null, new Line(Point3d.Origin, new Point3d(5, 5, 0)) { Layer = "L-02" });
@@ -187,19 +180,14 @@ namespace meldaNix.Tests
 
                 // pxLayerSettings (behind the licence check): the dialog edits number 2 and the colour of number 3
                 int _zeilen = 0;
-                EventHandler _bearbeiten = null;
-                _bearbeiten = (s, e) =>
+                HostFixture.AnswerDialog(f => f is pxLayerNamenZuordnung, f =>
                 {
-                    pxLayerNamenZuordnung _frm = System.Windows.Forms.Application.OpenForms.OfType<pxLayerNamenZuordnung>().FirstOrDefault();
-                    if (_frm == null || !_frm.Visible) return;
-                    System.Windows.Forms.Application.Idle -= _bearbeiten;
-                    DataGridView _grid = _frm.Controls.OfType<DataGridView>().First();
+                    DataGridView _grid = f.Controls.OfType<DataGridView>().First();
                     _zeilen = _grid.Rows.Count;
                     _grid.Rows[1].Cells[1].Value = "L-02-Heizung";
                     _grid.Rows[2].Cells[2].Value = "6";
-                    _frm.AcceptButton.PerformClick();
-                };
-                System.Windows.Forms.Application.Idle += _bearbeiten;
+                    f.AcceptButton.PerformClick();
+                });
                 clLayerManagement.cmdLayerConfig(mInitialize._pipeVersion);
 
                 Assert.Equal(11, _zeilen);
@@ -216,7 +204,7 @@ namespace meldaNix.Tests
         [Fact]
         public void Palette_lists_the_line_layers_and_its_button_inserts_the_legend_or_updates_it()
         {
-            InNeuerZeichnung(_db =>
+            HostFixture.InNewDrawing(_db =>
             {
                 Lisp("(pxGetOrCreateLeitungLayer 1)");
                 Lisp("(pxGetOrCreateLeitungLayer 4)");

@@ -21,25 +21,11 @@ namespace meldaNix.Tests
 
         static readonly string _DllDir = Path.GetDirectoryName(typeof(Tool).Assembly.Location);
 
-        /// <summary>Answers the next dialog that shows and matches, as a user would (the modal loop runs Idle).</summary>
-        static void Antworten(Func<Form, bool> _passt, Action<Form> _aktion)
-        {
-            EventHandler _h = null;
-            _h = (s, e) =>
-            {
-                Form _f = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && _passt(f));
-                if (_f == null) return;
-                Application.Idle -= _h;
-                _aktion(_f);
-            };
-            Application.Idle += _h;
-        }
-
         static Control Finde(Control _c, Func<Control, bool> _passt) =>
             _passt(_c) ? _c : _c.Controls.Cast<Control>().Select(k => Finde(k, _passt)).FirstOrDefault(k => k != null);
 
         static void MessageBoxAntwort(DialogResult _antwort) =>
-            Antworten(f => f.GetType().Name == "MessageBoxForm", f => f.DialogResult = _antwort);
+            HostFixture.AnswerDialog(f => f.GetType().Name == "MessageBoxForm", f => f.DialogResult = _antwort);
 
         [Fact]
         public void MeldaNix_writes_the_missing_standard_config_then_offers_the_last_one()
@@ -76,7 +62,7 @@ namespace meldaNix.Tests
             Assert.Contains("beim Laden der Konfiguration!", _aus);
 
             Session.Current.Answer("Nein");
-            Antworten(f => f.GetType().FullName.Contains("CommonDialog"), f => f.DialogResult = DialogResult.Cancel);
+            HostFixture.AnswerDialog(f => f.GetType().FullName.Contains("CommonDialog"), f => f.DialogResult = DialogResult.Cancel);
             HostFixture.Capture(() => _conf = ConfigTemplate.SelectConfig(AcApp.DocumentManager.MdiActiveDocument.Editor));
             Assert.Null(_conf);
             Assert.Equal(_datei, Properties.Settings.Default.LastConfigFile);
@@ -100,7 +86,7 @@ namespace meldaNix.Tests
             File.WriteAllText(Path.Combine(_ordner, "c.dwg"), "keine Zeichnung");
             var _alt = Directory.GetFiles(_DllDir, "pipeXPRESS_LOG_*.txt");
 
-            Antworten(f => f is frmsExtensions.DirectorySelector, f =>
+            HostFixture.AnswerDialog(f => f is frmsExtensions.DirectorySelector, f =>
             {
                 Finde(f, c => c is TextBox).Text = _ordner;
                 ((Button)Finde(f, c => c is Button && c.Text == "OK")).PerformClick();

@@ -113,20 +113,6 @@ namespace meldaNix.Tests
         static void Nahe(Point3d _soll, Point3d _ist) => Assert.True(_soll.DistanceTo(_ist) < 1e-6, "erwartet " + _soll + ", ist " + _ist);
         static void Nahe(Vector3d _soll, Vector3d _ist) => Assert.True(_soll.IsEqualTo(_ist, new Tolerance(1e-6, 1e-6)), "erwartet " + _soll + ", ist " + _ist);
 
-        /// <summary>Answers the next WinForms dialog that shows, as a user would (the modal loop runs Idle).</summary>
-        static void Dialog(Func<System.Windows.Forms.Form, bool> _passt, Action<System.Windows.Forms.Form> _aktion)
-        {
-            EventHandler _h = null;
-            _h = (s, e) =>
-            {
-                var _f = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().FirstOrDefault(f => f.Visible && _passt(f));
-                if (_f == null) return;
-                System.Windows.Forms.Application.Idle -= _h;
-                _aktion(_f);
-            };
-            System.Windows.Forms.Application.Idle += _h;
-        }
-
         [Fact]
         public void Muffenbogen_am_Linienende_folgt_der_Linie_und_fuellt_die_Attribute()
         {
@@ -195,7 +181,7 @@ namespace meldaNix.Tests
             Basislayer();
             int _vorher = Bloecke(null).Count;
             string _meldung = null;
-            Dialog(f => f.GetType().Name == "MessageBoxForm", f => { _meldung = Convert.ToString(f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f)); f.Close(); });
+            HostFixture.AnswerDialog(f => f.GetType().Name == "MessageBoxForm", f => { _meldung = Convert.ToString(f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f)); f.Close(); });
             PXBauteilDaten _daten = null;
             HostFixture.Capture(() => _daten = Einfuegen("BM", 125.0, 45.0));
             Assert.False(_daten.Exist());
@@ -276,7 +262,7 @@ namespace meldaNix.Tests
         [Fact]
         public void Pumpendialog_gibt_die_Masse_als_Paare_und_nil_bei_Abbruch()
         {
-            Dialog(f => f is meldaNix.pxPumpe.Pumpe_MassEingabe, f =>
+            HostFixture.AnswerDialog(f => f is meldaNix.pxPumpe.Pumpe_MassEingabe, f =>
             {
                 var _felder = Alle(f).OfType<System.Windows.Forms.NumericUpDown>().ToList();
                 for (int i = 0; i < _felder.Count; i++) _felder[i].Value = 10 * (i + 1);
@@ -291,7 +277,7 @@ namespace meldaNix.Tests
             Assert.Equal(15 * 5 + 2, _rb.Length);
             Assert.Contains(_rb, t => (t.Value as string) == "DN2");
 
-            Dialog(f => f is meldaNix.pxPumpe.Pumpe_MassEingabe, f => ((System.Windows.Forms.Button)f.CancelButton).PerformClick());
+            HostFixture.AnswerDialog(f => f is meldaNix.pxPumpe.Pumpe_MassEingabe, f => ((System.Windows.Forms.Button)f.CancelButton).PerformClick());
             Assert.Null(meldaNix.pxPumpe.pxPumpeDialog.PumpeDoit());
         }
 
