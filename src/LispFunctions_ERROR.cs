@@ -302,6 +302,7 @@ namespace meldaNix.ToolMain
                     // Aktuelle Arbeitsdatenbank holen.
                     Database _db = HostApplicationServices.WorkingDatabase;
 
+                    CheckOrSetLayerVorgaben();
                     pxLayer.clBasicLayer _lay1 = pxLayer.clLayerManagement.cmdGetBasicLayer("ISO-Linien", "");
                     _lay1.CreateLayer(_db, false);
 
@@ -641,6 +642,7 @@ namespace meldaNix.ToolMain
                     // Aktuelle Arbeitsdatenbank holen.
                     Database _db = HostApplicationServices.WorkingDatabase;
 
+                    CheckOrSetLayerVorgaben();
                     pxLayer.clBasicLayer _lay1 = pxLayer.clLayerManagement.cmdGetBasicLayer("ISO-Linien" ,"");
                     _lay1.CreateLayer(_db,false);
 
@@ -701,7 +703,7 @@ namespace meldaNix.ToolMain
             return mInitialize._regObject.PREFIX + _nr.ToString().PadLeft(2, '0');
         }
 
-        private void CheckOrSetLayerVorgaben()
+        internal static void CheckOrSetLayerVorgaben()
         {
             List<pxLayer.clBasicLayer> lst = pxLayer.clLayerManagement.GetBasicLayerSettingsFromDrawing("PXBASICLAYERS");
             List<pxLayer.clLeitungLayer> lstPX = pxLayer.clLayerManagement.GetLayerSettingsFromDrawing("PXLEITUNGLAYERS");
@@ -1701,6 +1703,7 @@ namespace meldaNix.ToolMain
                 using (Trans)
                 {
                     // Grundvorgaben für Layer...
+                    CheckOrSetLayerVorgaben();
                     pxLayer.clBasicLayer _l1 = pxLayer.clLayerManagement.cmdGetBasicLayer("ISO-Linien", "");
                     _l1.CreateLayer(mInitialize._db, false);
 

@@ -73,11 +73,11 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
         public static event EventHandler QuitWillStart;
 
         internal static void RaiseIdle() => Idle?.Invoke(null, EventArgs.Empty);
-        internal static List<string> RaiseDisplayingOptionDialog()
+        internal static TabbedDialogEventArgs RaiseDisplayingOptionDialog()
         {
             var e = new TabbedDialogEventArgs();
             DisplayingOptionDialog?.Invoke(null, e);
-            return e.Tabs;
+            return e;
         }
     }
 }
@@ -120,11 +120,11 @@ namespace Autodesk.AutoCAD.ApplicationServices
     public partial class TabbedDialogEventArgs : EventArgs
     {
         internal readonly List<string> Tabs = new List<string>();
-        internal readonly List<TabbedDialogExtension> Extensions = new List<TabbedDialogExtension>();
+        internal readonly List<KeyValuePair<string, TabbedDialogExtension>> Extensions = new List<KeyValuePair<string, TabbedDialogExtension>>();
         public void AddTab(string name, TabbedDialogExtension tabbedDialogExtension)
         {
             Tabs.Add(name + " (" + tabbedDialogExtension.Control.GetType().FullName + ")");
-            Extensions.Add(tabbedDialogExtension);
+            Extensions.Add(new KeyValuePair<string, TabbedDialogExtension>(name, tabbedDialogExtension));
         }
     }
 

@@ -96,6 +96,23 @@ namespace meldaNix.Tests
         }
 
         [Fact]
+        public void PxSetLtgLay_makes_the_chosen_line_layer_current_with_its_colour()
+        {
+            // what the licensed branch of pxSetLtgLay does, on a new drawing whose layer settings were never written
+            HostFixture.InNewDrawing(_db =>
+            {
+                LispFunctions.CheckOrSetLayerVorgaben();
+                string _layer = null;
+                _host.Session.Answer("4");
+                HostFixture.Capture(() => _layer = clLayerManagement.cmdGetSetLeitungLay());
+                clLayerManagement.cmdGetLayer(_layer).SetToCurrentLayer(_db);
+                Assert.Equal("L-04", Clayer(_db));
+                Assert.Equal(4, _db.Cecolor.ColorIndex);
+                Assert.Contains("Layer L-04 colour=4 on \"Leitung 04\"", Zeichnung(_db));
+            });
+        }
+
+        [Fact]
         public void Basic_layer_is_created_and_made_current_with_its_colour_and_saved_to_the_registry()
         {
             HostFixture.InNewDrawing(_db =>
@@ -133,9 +150,9 @@ namespace meldaNix.Tests
         [Fact]
         public void Block_entities_are_put_on_the_basic_layers_by_kind()
         {
+            // a new drawing whose layer settings were never written: the function sets them up itself
             HostFixture.InNewDrawing(_db =>
             {
-                Lisp("(pxGetBasicLayer \"Blöcke\")");
                 using (Transaction _tr = _db.TransactionManager.StartTransaction())
                 {
                     LayerTable _lt = (LayerTable)_tr.GetObject(_db.LayerTableId, OpenMode.ForWrite);

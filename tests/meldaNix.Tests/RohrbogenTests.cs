@@ -44,17 +44,6 @@ namespace meldaNix.Tests
 
         static Database Db => AcApp.DocumentManager.MdiActiveDocument.Database;
 
-        /// <summary>The drawing's basic layers, set up by the plug-in's LISP function (pipe-line and basic layers).</summary>
-        void Basislayer()
-        {
-            ObjectId _clayer = Db.Clayer;
-            var _cecolor = Db.Cecolor;
-            foreach (var _k in new[] { "ISO-Linien", "ISO-Kreise", "3D-Geometrie", "Hilfspunkte" })
-                _host.Run("(pxGetOrCreateBasicLayer \"" + _k + "\" \"PX-" + _k + "\")");
-            Db.Clayer = _clayer;
-            Db.Cecolor = _cecolor;
-        }
-
         static string Layer(string _key) => clLayerManagement.cmdGetBasicLayer(_key, "").LayerName;
 
         static ObjectId Zeichne(Entity _e)
@@ -76,10 +65,11 @@ namespace meldaNix.Tests
             }
         }
 
-        /// <summary>What the licensed branch of px-DrawMuffenBogenDynamic does: basic layers, the part data, the filters, InsertJig.</summary>
+        /// <summary>What the licensed branch of px-DrawMuffenBogenDynamic does: the drawing's layer settings, basic layers, the part data, the filters, InsertJig.</summary>
         static PXBauteilDaten Einfuegen(string _art, object _dn, object _winkel, params string[] _antworten)
         {
             Database _db = Db;
+            LispFunctions.CheckOrSetLayerVorgaben();
             var _l = new[] { "ISO-Linien", "Hilfspunkte", "3D-Geometrie", "ISO-Kreise" }.Select(k => clLayerManagement.cmdGetBasicLayer(k, "")).ToArray();
             foreach (var _bl in _l) _bl.CreateLayer(_db, false);
             var _daten = new PXBauteilDaten(_art, Tabelle(_art), mInitialize._regObject.PARTS_ATTSATZ, ref _db, _l[0], _l[1], _l[2], _l[3]);
@@ -116,27 +106,44 @@ namespace meldaNix.Tests
         [Fact]
         public void Muffenbogen_am_Linienende_folgt_der_Linie_und_fuellt_die_Attribute()
         {
-            Basislayer();
-            Zeichne(new Line(new Point3d(1000, 500, 0), new Point3d(1000, 800, 0)));
-            string _out = HostFixture.Capture(() => Einfuegen("BM", 100.0, 45.0, "1001,502", ""));
+            // a new drawing whose layer settings were never written: the default basic layers
+            HostFixture.InNewDrawing(_db =>
+            {
+                Zeichne(new Line(new Point3d(1000, 500, 0), new Point3d(1000, 800, 0)));
+                string _out = HostFixture.Capture(() => Einfuegen("BM", 100.0, 45.0, "1001,502", ""));
 
-            Assert.Contains("snap pxOsnap: circle (1000,500,0)", _out);
-            var _br = Assert.Single(Bloecke("TST_BM_100_45"), b => b.Position.DistanceTo(new Point3d(1000, 500, 0)) < 1e-6);
-            Nahe(new Vector3d(0, -1, 0), Lage(_br).CoordinateSystem3d.Yaxis);   // the socket leg lies on the line
-            Assert.Equal("100", Attribut(_br, "DN1"));
-            Assert.Equal("TST", Attribut(_br, "MKL"));
-            Assert.Equal("Bogen 45 Grad mit Muffen", Attribut(_br, "BENENNUNG"));
-            Assert.Equal("BM-110-45", Attribut(_br, "BESTELLNR"));
-            var _ents = Inhalt("TST_BM_100_45").Where(e => !(e is AttributeDefinition)).ToList();
-            Assert.Equal(13, _ents.Count);
-            Assert.All(_ents, e => Assert.Equal(Layer(e is DBPoint ? "Hilfspunkte" : e is Circle ? "ISO-Kreise" : e is Solid3d ? "3D-Geometrie" : "ISO-Linien"), e.Layer));
-            Nahe(new Point3d(0, 24, 0), ((DBPoint)_ents[0]).Position);         // corner of the bend, Bindemass 24
+                Assert.Contains("snap pxOsnap: circle (1000,500,0)", _out);
+                var _br = Assert.Single(Bloecke("TST_BM_100_45"), b => b.Position.DistanceTo(new Point3d(1000, 500, 0)) < 1e-6);
+                Nahe(new Vector3d(0, -1, 0), Lage(_br).CoordinateSystem3d.Yaxis);   // the socket leg lies on the line
+                Assert.Equal("100", Attribut(_br, "DN1"));
+                Assert.Equal("TST", Attribut(_br, "MKL"));
+                Assert.Equal("Bogen 45 Grad mit Muffen", Attribut(_br, "BENENNUNG"));
+                Assert.Equal("BM-110-45", Attribut(_br, "BESTELLNR"));
+                var _ents = Inhalt("TST_BM_100_45").Where(e => !(e is AttributeDefinition)).ToList();
+                Assert.Equal(13, _ents.Count);
+                Assert.All(_ents, e => Assert.Equal(Layer(e is DBPoint ? "Hilfspunkte" : e is Circle ? "ISO-Kreise" : e is Solid3d ? "3D-Geometrie" : "ISO-Linien"), e.Layer));
+                Nahe(new Point3d(0, 24, 0), ((DBPoint)_ents[0]).Position);         // corner of the bend, Bindemass 24
+                Assert.Equal("PX-ISO-Linien", Layer("ISO-Linien"));
+            });
+        }
+
+        [Fact]
+        public void Drehung_des_Bogens_gilt_bei_jedem_Zug_ab_der_Ausgangslage()
+        {
+            var _br = new BlockReference(new Point3d(10, 20, 0), ObjectId.Null);
+            var _jig = new BlockRefAlignedRotateJig(_br);
+            foreach (string _winkel in new[] { "30", "45" })
+            {
+                Session.Answer(_winkel);
+                HostFixture.Capture(() => AcApp.DocumentManager.MdiActiveDocument.Editor.Drag(_jig));
+            }
+            var _soll = Matrix3d.Displacement(new Vector3d(10, 20, 0)) * Matrix3d.Rotation(Math.PI / 4, Vector3d.YAxis, Point3d.Origin);
+            Assert.True(_soll.IsEqualTo(_br.BlockTransform, new Tolerance(1e-6, 1e-6)), "ist " + _br.BlockTransform);
         }
 
         [Fact]
         public void Segmentbogen_in_der_Ecke_zweier_Linien_legt_die_Schenkel_auf_die_Linien()
         {
-            Basislayer();
             Zeichne(new Line(new Point3d(2000, 0, 0), new Point3d(2000, 300, 0)));
             Zeichne(new Line(new Point3d(2000, 0, 0), new Point3d(2300, 0, 0)));
             HostFixture.Capture(() => Einfuegen("BS", 150.0, 90.0, "2001,1"));
@@ -156,7 +163,6 @@ namespace meldaNix.Tests
         [Fact]
         public void Bogen_am_Bauteil_uebernimmt_dessen_DN_und_dreht_um_den_Schenkel()
         {
-            Basislayer();
             Zeichne(new Line(new Point3d(4000, 0, 0), new Point3d(4300, 0, 0)));
             HostFixture.Capture(() => Einfuegen("BM", 100.0, 45.0, "4001,1", ""));
             var _erster = Assert.Single(Bloecke("TST_BM_100_45"), b => b.Position.DistanceTo(new Point3d(4000, 0, 0)) < 1e-6);
@@ -178,7 +184,6 @@ namespace meldaNix.Tests
         [Fact]
         public void Fehlendes_Bauteil_meldet_sich_und_fuegt_nichts_ein()
         {
-            Basislayer();
             int _vorher = Bloecke(null).Count;
             string _meldung = null;
             HostFixture.AnswerDialog(f => f.GetType().Name == "MessageBoxForm", f => { _meldung = Convert.ToString(f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(f)); f.Close(); });

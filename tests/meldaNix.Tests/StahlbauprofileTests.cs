@@ -16,12 +16,7 @@ namespace meldaNix.Tests
     public class StahlbauprofileTests
     {
         readonly HostFixture _host;
-        public StahlbauprofileTests(HostFixture host)
-        {
-            _host = host;
-            // the basic layers of the drawing (ISO-Linien for the axis line), as pipeXPRESS's menu sets them up
-            Assert.Contains("\"PX-ISO-Linien\"", _host.Run("(pxGetBasicLayer \"ISO-Linien\")"));
-        }
+        public StahlbauprofileTests(HostFixture host) { _host = host; }
 
         static Profil Profil(string name) => meldaNix.pxStahlbauprofile.Profil.GetProfilesListe(
                 acProfileData.Profiles.Load(mInitialize._regObject.STAHLBAUPROFILESDATAFILE), true)
@@ -119,18 +114,22 @@ namespace meldaNix.Tests
         [Fact]
         public void Block_named_by_profile_and_length_with_attributes_reused_for_same_length()
         {
-            var br = Block("HEA 200", "0,2000,0", "1500,2000,0");
-            Assert.Equal("HEA 200x1500", br.Name);
-            var att = Attribute(br);
-            Assert.Equal("HEA 200", att["BENENNUNG"]);
-            Assert.Equal("1500.00", att["LAENGE1"]);
-            var inhalt = Inhalt(br);
-            Assert.Single(inhalt.OfType<Solid3d>());
-            Assert.Equal("PX-ISO-Linien", inhalt.OfType<Line>().Single().Layer);
-            Extents(br, 0, 1900, -95, 1500, 2100, 95);
+            // on a new drawing whose layer settings were never written, the axis line goes on the default ISO-Linien layer
+            HostFixture.InNewDrawing(_ =>
+            {
+                var br = Block("HEA 200", "0,2000,0", "1500,2000,0");
+                Assert.Equal("HEA 200x1500", br.Name);
+                var att = Attribute(br);
+                Assert.Equal("HEA 200", att["BENENNUNG"]);
+                Assert.Equal("1500.00", att["LAENGE1"]);
+                var inhalt = Inhalt(br);
+                Assert.Single(inhalt.OfType<Solid3d>());
+                Assert.Equal("PX-ISO-Linien", inhalt.OfType<Line>().Single().Layer);
+                Extents(br, 0, 1900, -95, 1500, 2100, 95);
 
-            var zweiter = Block("HEA 200", "0,2500,0", "0,4000,0");
-            Assert.Equal(br.BlockTableRecord, zweiter.BlockTableRecord);
+                var zweiter = Block("HEA 200", "0,2500,0", "0,4000,0");
+                Assert.Equal(br.BlockTableRecord, zweiter.BlockTableRecord);
+            });
         }
    
         [Fact]

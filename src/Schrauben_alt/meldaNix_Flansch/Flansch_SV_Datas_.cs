@@ -73,7 +73,7 @@ namespace meldaNix.FlanschSVData
             this.Add(new Flansch_SV_Data(12, "M24",250, 355, 16));
             this.Add(new Flansch_SV_Data(12, "M24",300, 410, 16));
             this.Add(new Flansch_SV_Data(16, "M24",350, 470, 16));
-            this.Add(new Flansch_SV_Data(16, "M27",400, 325, 16));
+            this.Add(new Flansch_SV_Data(16, "M27",400, 525, 16));
             this.Add(new Flansch_SV_Data(20, "M30",500, 650, 16));
             this.Add(new Flansch_SV_Data(20, "M33",600, 770, 16));
             this.Add(new Flansch_SV_Data(24, "M33",700, 840, 16));

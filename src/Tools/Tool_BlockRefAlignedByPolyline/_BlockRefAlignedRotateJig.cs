@@ -22,6 +22,7 @@ namespace meldaNix
         {
             _DrehAchse = br.Normal;
             _BasePoint = br.Position;
+            _LastTm = br.BlockTransform;
             _ActualRotation = 0;
             Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
             ed.PointMonitor += ed_PointMonitor;
@@ -70,7 +71,7 @@ namespace meldaNix
                     rot = (Math.PI * 2) - _ActualRotation;
                 }
 
-                var tm = ((BlockReference)Entity).BlockTransform;
+                var tm = _LastTm;
                 var rotationMatrix3d = Matrix3d.Rotation(rot, Vector3d.YAxis, Point3d.Origin);
                 ((BlockReference)(Entity)).ScaleFactors = new Scale3d(1, 1, 1);
                 ((BlockReference)(Entity)).Position = new Point3d(0, 0, 0);

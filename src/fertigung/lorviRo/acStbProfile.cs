@@ -476,6 +476,7 @@ namespace meldaNix.lorviRo
 
                         //Variablen
                         Line _Axis_Z = new Line(Point3d.Origin, Point3d.Origin.Add(Vector3d.XAxis.MultiplyBy(10)));
+                        LispFunctions.CheckOrSetLayerVorgaben();
                         clBasicLayer _iso_Linien = clLayerManagement.cmdGetBasicLayer(
                                 "ISO-Linien", "");
                         _iso_Linien.CreateLayer(mInitialize._db, false);

@@ -120,7 +120,7 @@ namespace meldaNix.ToolMain
             _commands.Add(new CommandInfo(commands.cmdpxTORRINOR, commands.cmdpxTORRINOR_Description, true, Properties.Resources.cmdIcon));
             _commands.Add(new CommandInfo(commands.cmdpxTORRINORBatch, commands.cmdpxTORRINORBatch_Description, true, Properties.Resources.cmdIcon));
             _commands.Add(new CommandInfo(commands.cmdpxTORRINORStandardConfig, commands.cmdpxTORRINORStandardConfig_Description, false));
-            _commands.Add(new CommandInfo("LizenzInfo-meldaNix", "Lizenzinformationen anzeigen", false));
+            _commands.Add(new CommandInfo("LizenzInfo-pipeXPRESS", "Lizenzinformationen anzeigen", false));
             _commands.Add(new CommandInfo(commands.cmdpxTORRINORUnregister, commands.cmdpxTORRINORUnregister_Description, false));
 
             foreach (CommandInfo item in _commands)
@@ -272,13 +272,16 @@ namespace meldaNix.ToolMain
         }
 
         private static void OnOK()
-        { }
+        { OnApply(); }
         private static void OnCancel()
-        { }
+        { _uc = null; }
         private static void OnHelp()
         { }
         private static void OnApply()
-        { }
+        {
+            ((PX_RegistryRead)_uc.Einstellungen.SelectedObject).SaveSettingsToRegistry();
+            _regObject = new PX_RegistryRead(_pipeVersion);
+        }
 
 
 

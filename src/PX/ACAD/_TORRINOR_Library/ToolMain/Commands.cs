@@ -241,7 +241,12 @@ namespace meldaNix.ToolMain
             if (ToolMain.mInitialize._LizenzInProgress)
                 Application.ShowAlertDialog("pipeXPRESS\n" + meldaNix.Resources.Res.LicenseInProgress);
             else if (ToolMain.mInitialize._IsLizensiert)
-                meldaNix.pxLayer.clLayerManagement.cmdGetSetLeitungLay();
+            {
+                LispFunctions.CheckOrSetLayerVorgaben();
+                string _LayerName = meldaNix.pxLayer.clLayerManagement.cmdGetSetLeitungLay();
+                if (_LayerName != "")
+                    meldaNix.pxLayer.clLayerManagement.cmdGetLayer(_LayerName).SetToCurrentLayer(HostApplicationServices.WorkingDatabase);
+            }
             else meldaNix.PrisaLor.License.showLicenseError("pipeXPRESS");
         }
         [CommandMethod("pxLeitungLayerPalette")]

@@ -72,6 +72,9 @@ namespace meldaNix.lorviRo.Bauteile.UI
 
         private void btn_Refresh_Click(object sender, RoutedEventArgs e)
         {
+            Datas = Datas.Load(Datas.CurrentFileName);
+            _Items = AddPartCollections();
+            lstItems.DataContext = _Items;
         }
 
         //Schaltflächen je Bauteildefinition (Vorlage in PartsPanelControl.xaml)
