@@ -244,7 +244,7 @@ namespace meldaNix.ToolMain
             {
                 LispFunctions.CheckOrSetLayerVorgaben();
                 string _LayerName = meldaNix.pxLayer.clLayerManagement.cmdGetSetLeitungLay();
-                if (_LayerName != "")
+                if (!string.IsNullOrEmpty(_LayerName))
                     meldaNix.pxLayer.clLayerManagement.cmdGetLayer(_LayerName).SetToCurrentLayer(HostApplicationServices.WorkingDatabase);
             }
             else meldaNix.PrisaLor.License.showLicenseError("pipeXPRESS");
