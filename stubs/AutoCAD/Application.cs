@@ -119,11 +119,9 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
     public partial class TabbedDialogEventArgs : EventArgs
     {
-        internal readonly List<string> Tabs = new List<string>();
         internal readonly List<KeyValuePair<string, TabbedDialogExtension>> Extensions = new List<KeyValuePair<string, TabbedDialogExtension>>();
         public void AddTab(string name, TabbedDialogExtension tabbedDialogExtension)
         {
-            Tabs.Add(name + " (" + tabbedDialogExtension.Control.GetType().FullName + ")");
             Extensions.Add(new KeyValuePair<string, TabbedDialogExtension>(name, tabbedDialogExtension));
         }
     }

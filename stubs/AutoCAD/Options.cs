@@ -10,7 +10,7 @@ namespace Autodesk.AutoCAD.Host
         /// <summary>The script's next lines press the buttons (Apply, then OK or Cancel); when it has run out, the dialog shows as a window.</summary>
         void ShowOptions(TabbedDialogEventArgs e)
         {
-            WriteLine("Options dialog tabs: " + string.Join(", ", e.Tabs));
+            WriteLine("Options dialog tabs: " + string.Join(", ", e.Extensions.Select(t => t.Key + " (" + t.Value.Control.GetType().FullName + ")")));
             string button;
             while ((button = NextAnswer()) != null)
             {
@@ -48,7 +48,7 @@ namespace Autodesk.AutoCAD.Host
 
         static void Press(TabbedDialogEventArgs e, System.Func<TabbedDialogExtension, TabbedDialogAction> button)
         {
-            foreach (var tab in e.Extensions.ToList()) button(tab.Value)?.Invoke();
+            foreach (var tab in e.Extensions) button(tab.Value)?.Invoke();
         }
     }
 }
