@@ -128,7 +128,13 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
     public enum DocumentLockMode { NotLocked = 0, AutoWrite = 1, NotLockedAutoWrite = 2, Read = 4, ProtectedAutoWrite = 8, Write = 16, ExclusiveWrite = 32 }
 
-    public partial class DocumentLock : IDisposable { public void Dispose() { } }
+    /// <summary>Holds the document locked until it is disposed.</summary>
+    public partial class DocumentLock : IDisposable
+    {
+        Document _doc;
+        internal DocumentLock(Document doc) { _doc = doc; doc._locks++; }
+        public void Dispose() { if (_doc != null) _doc._locks--; _doc = null; }
+    }
 
     public partial class Document
     {
@@ -146,8 +152,9 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public TransactionManager TransactionManager => Database.TransactionManager;
         public string CommandInProgress { get; internal set; } = "";
         public Hashtable UserData { get; } = new Hashtable();
-        public DocumentLock LockDocument() => new DocumentLock();
-        public DocumentLock LockDocument(DocumentLockMode lockMode, string globalCommandName, string localCommandName, bool promptIfFails) => new DocumentLock();
+        internal int _locks;
+        public DocumentLock LockDocument() => new DocumentLock(this);
+        public DocumentLock LockDocument(DocumentLockMode lockMode, string globalCommandName, string localCommandName, bool promptIfFails) => new DocumentLock(this);
         public void SendStringToExecute(string command, bool activate, bool wrapUpInactiveDoc, bool echoCommand) => Host.Session.Queue(this, command);
         public void PushDbmod() { }
         public void PopDbmod() { }
@@ -174,7 +181,15 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public Document MdiActiveDocument { get; set; }
         public Document CurrentDocument => MdiActiveDocument;
         public int Count => _documents.Count;
-        public bool IsApplicationContext => false;
+        public bool IsApplicationContext { get; internal set; }
+
+        /// <summary>In the application context (a palette's or modeless dialog's event) a drawing is opened for write only while its document is locked.</summary>
+        internal void CheckLock(Database db)
+        {
+            if (IsApplicationContext && _documents.Any(d => d.Database == db && d._locks == 0))
+                throw new Runtime.Exception(Runtime.ErrorStatus.LockViolation);
+        }
+
         public IEnumerator GetEnumerator() => _documents.ToList().GetEnumerator();
 
         public event DocumentCollectionEventHandler DocumentCreated;

@@ -237,7 +237,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             if (id.IsNull) throw new Runtime.Exception(ErrorStatus.NullObjectId);
             if (id.IsErased && !openErased) throw new Runtime.Exception(ErrorStatus.WasErased);
-            if (mode == OpenMode.ForWrite) Record(id.Target);
+            if (mode == OpenMode.ForWrite) { ApplicationServices.Core.Application.DocumentManager.CheckLock(_db); Record(id.Target); }
             return id.Target;
         }
 
