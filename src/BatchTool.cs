@@ -37,12 +37,14 @@ namespace meldaNix
                     _LogEntry = _dwgFullPath;
                     Database _dbDemand = new Database(false, false);
                     bool _sdError = false;
+                    bool _gelesen = false;
                     try
                     {
                         _dbDemand.ReadDwgFile(_dwgFullPath, _SAVEDRAWING ? FileShare.ReadWrite : FileShare.Read, true, "");
+                        _gelesen = true;
                         try
                         {
-                            BatchWork(_dbDemand, _dwgFullPath);
+                            _sdError = BatchWork(_dbDemand, _dwgFullPath);
                         }
                         catch (System.Exception Ex)
                         { _LogEntry += "\t*ERROR*[002]: " + Ex.Message; _sdError = true; }
@@ -51,7 +53,7 @@ namespace meldaNix
                     finally
                     {
 
-                        if (_SAVEDRAWING)
+                        if (_SAVEDRAWING && _gelesen)
                         {
                             try
                             {
@@ -118,11 +120,11 @@ namespace meldaNix
                     try
                     {
                         _LogEntry = _dwgFullPath;
-                        Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.Open(_dwgFullPath, false, "");
+                        Autodesk.AutoCAD.ApplicationServices.Document _dwgDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.Open(_dwgFullPath, false, "");
 
                         foreach (Autodesk.AutoCAD.ApplicationServices.Document _cDoc in Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager)
                         {
-                            if (_cDoc.CommandInProgress.ToUpper() != _cmdInPro)
+                            if (_cDoc == _dwgDoc && _cDoc.CommandInProgress.ToUpper() != _cmdInPro)
                             {
                                 _cDoc.PushDbmod();
 
@@ -133,10 +135,12 @@ namespace meldaNix
                             }
                         }
                     }
-                    catch
+                    catch (System.Exception Ex)
                     {
+                        _LogEntry += "\t*ERROR*[001]: " + Ex.Message;
                         _sdError = true;
                     }
+                    _logWriter.WriteLine(_LogEntry);
                     SD_PerformStep(_sdError);
                 }
 

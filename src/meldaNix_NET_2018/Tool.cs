@@ -56,7 +56,7 @@ namespace meldaNix
           ent.Close();
         }
         ObjectId newBtrId = AcObjectExtensions._Database.dtAddUnnamedBlock(ToolMain.mInitialize._db, t, "X", newEnts, new Point3d());
-        MInsertBlock minsert = new MInsertBlock(new Point3d(), newBtrId, 2, 2, 0, 0);
+        MInsertBlock minsert = new MInsertBlock(new Point3d(), newBtrId, 1, 1, 0, 0);
         AcObjectExtensions._BlockTableRecord.dtAppendEntity(btr, t, minsert);
         minsert.Close();
         btr.Close();

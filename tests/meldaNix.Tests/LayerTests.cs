@@ -109,6 +109,12 @@ namespace meldaNix.Tests
                 Assert.Equal("L-04", Clayer(_db));
                 Assert.Equal(4, _db.Cecolor.ColorIndex);
                 Assert.Contains("Layer L-04 colour=4 on \"Leitung 04\"", Zeichnung(_db));
+
+                // a cancelled number prompt gives no layer, even where a line layer number 0 exists
+                Lisp("(pxGetOrCreateLeitungLayer 0)");
+                _host.Session.Answer("*CANCEL*");
+                HostFixture.Capture(() => _layer = clLayerManagement.cmdGetSetLeitungLay());
+                Assert.Null(_layer);
             });
         }
 
@@ -234,6 +240,11 @@ namespace meldaNix.Tests
                 ListBox _liste = _control.Controls.OfType<ListBox>().First();
                 Assert.Equal(10, _liste.Items.Count);
                 Assert.Equal("4  L-04 (Leitung 04)", _liste.Items[3].ToString());
+
+                // a click on a line layer, as the palette's event comes in AutoCAD, makes it current
+                _liste.SelectedIndex = 0;
+                _host.Session.InApplicationContext(() => typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(_liste, new object[] { EventArgs.Empty }));
+                Assert.Equal("L-01", Clayer(_db));
 
                 _host.Session.Answer("100,50");
                 HostFixture.Capture(() => _control.cmd_LayerLeitungLegende.PerformClick());

@@ -86,11 +86,12 @@ namespace meldaNix.Tests
             File.WriteAllText(Path.Combine(_ordner, "c.dwg"), "keine Zeichnung");
             var _alt = Directory.GetFiles(_DllDir, "pipeXPRESS_LOG_*.txt");
 
-            HostFixture.AnswerDialog(f => f is frmsExtensions.DirectorySelector, f =>
+            void OrdnerWaehlen() => HostFixture.AnswerDialog(f => f is frmsExtensions.DirectorySelector, f =>
             {
                 Finde(f, c => c is TextBox).Text = _ordner;
                 ((Button)Finde(f, c => c is Button && c.Text == "OK")).PerformClick();
             });
+            OrdnerWaehlen();
             BatchTool.RunToolBatch();
 
             string _log = Directory.GetFiles(_DllDir, "pipeXPRESS_LOG_*.txt").Except(_alt).Single();
@@ -99,6 +100,12 @@ namespace meldaNix.Tests
             Assert.DoesNotContain("*ERROR*", _zeilen[0] + _zeilen[1]);
             Assert.Contains("*ERROR*[001]", _zeilen[2]);
             File.Delete(_log);
+
+            // saving the drawings: one that could not be read is left as it was
+            OrdnerWaehlen();
+            BatchTool.RunToolBatch(true);
+            Assert.Equal("keine Zeichnung", File.ReadAllText(Path.Combine(_ordner, "c.dwg")));
+            foreach (string _l in Directory.GetFiles(_DllDir, "pipeXPRESS_LOG_*.txt").Except(_alt)) File.Delete(_l);
             Directory.Delete(_ordner, true);
         }
 
@@ -133,6 +140,7 @@ namespace meldaNix.Tests
                 {
                     var e = (Entity)_tr.GetObject(id, OpenMode.ForRead);
                     string _g = e is Line l ? l.StartPoint + "-" + l.EndPoint : e is Circle c ? c.Center + "r" + c.Radius : e is BlockReference b ? b.Name + "@" + b.Position : "";
+                    if (e is MInsertBlock m) _g += " " + m.Columns + "x" + m.Rows;
                     return e.GetType().Name + " " + e.Layer + " " + _g;
                 }
                 var _bt = (BlockTable)_tr.GetObject(_db.BlockTableId, OpenMode.ForRead);
@@ -156,7 +164,7 @@ namespace meldaNix.Tests
                 MessageBoxAntwort(DialogResult.Yes);
                 HostFixture.Capture(Tool.LockDrawing);
                 string _gesperrt = Inhalt(_db);
-                Assert.Contains("*Model_Space: Circle ANDERE (7,7,0)r2; MInsertBlock 0 *X2@(0,0,0)", _gesperrt);
+                Assert.Contains("*Model_Space: Circle ANDERE (7,7,0)r2; MInsertBlock 0 *X2@(0,0,0) 1x1", _gesperrt);
                 Assert.DoesNotContain("FLANSCH", _gesperrt);
                 Assert.Contains("*anonym: BlockReference LTG01 *X1@(100,50,0); Line LTG01 (1,2,0)-(30,2,0)", _gesperrt);
                 using (Transaction _tr = _db.TransactionManager.StartTransaction())

@@ -43,6 +43,27 @@ namespace meldaNix.Tests
             Assert.Contains("\\Tool\\;", (string)Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("TRUSTEDPATHS"));
         }
 
+        [Fact]
+        public void Start_without_an_active_drawing_sets_up_all_the_same()
+        {
+            var _docs = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager;
+            var _alt = _docs.MdiActiveDocument;
+            var _daten = mInitialize._SVdatas;
+            object _pfade = Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("TRUSTEDPATHS");
+            _docs.MdiActiveDocument = null;
+            try { HostFixture.Capture(() => new mInitialize().Initialize()); }
+            finally
+            {
+                // AutoCAD goes idle after loading: the licence worker ends "licence check in progress"
+                HostFixture.Capture(() => typeof(Autodesk.AutoCAD.ApplicationServices.Core.Application)
+                    .GetMethod("RaiseIdle", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null));
+                _docs.MdiActiveDocument = _alt;
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.SetSystemVariable("TRUSTEDPATHS", _pfade);
+            }
+            Assert.NotSame(_daten, mInitialize._SVdatas);
+            Assert.Contains("pxOsnap", CustomObjectSnapMode.Registered);
+        }
+
         /// <summary>OPTIONS, then on the pipeXPRESS tab the prefix is set and the buttons are pressed. Gives the prefix the tab showed.</summary>
         string Optionen(string prefix, params string[] buttons)
         {

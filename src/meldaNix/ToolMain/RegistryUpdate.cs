@@ -46,7 +46,8 @@ namespace meldaNix.ToolMain
         {
             using (RegistryKey _apps = Registry.CurrentUser.OpenSubKey(ApplicationsKey, true))
             {
-                if (_apps != null && _apps.OpenSubKey(AppName) != null) _apps.DeleteSubKeyTree(AppName);
+                using (RegistryKey _app = _apps != null ? _apps.OpenSubKey(AppName) : null)
+                    if (_app != null) { _app.Close(); _apps.DeleteSubKeyTree(AppName); }
             }
         }
     }

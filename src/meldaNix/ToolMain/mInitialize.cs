@@ -133,17 +133,20 @@ namespace meldaNix.ToolMain
             string _pathEntry, _trustedPaths;
 
             Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-            Editor ed = doc.Editor;
-
-            ed.WriteMessage("\n-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+");
-            ed.WriteMessage("\n" + _Company);
-            ed.WriteMessage("\n" + _ApplicationNameDisplayed);
-
-            foreach (string message in _CommandsDisplayed)
+            if (doc != null)
             {
-                ed.WriteMessage("\n" + message);
+                Editor ed = doc.Editor;
+
+                ed.WriteMessage("\n-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+");
+                ed.WriteMessage("\n" + _Company);
+                ed.WriteMessage("\n" + _ApplicationNameDisplayed);
+
+                foreach (string message in _CommandsDisplayed)
+                {
+                    ed.WriteMessage("\n" + message);
+                }
+                ed.WriteMessage("\n-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+");
             }
-            ed.WriteMessage("\n-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+");
 
             if (Autodesk.AutoCAD.ApplicationServices.Core.Application.GetSystemVariable("TRUSTEDPATHS") != null)
             {
@@ -293,6 +296,7 @@ namespace meldaNix.ToolMain
         private void Application_Idle(object sender, EventArgs e)
         {
             Document _doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
+            if (_doc == null) return;
             Editor _ed = _doc.Editor;
 
             _ed.WriteMessage("\n-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+-+");

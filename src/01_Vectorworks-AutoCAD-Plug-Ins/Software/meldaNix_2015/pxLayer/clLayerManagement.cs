@@ -466,6 +466,11 @@ namespace meldaNix.pxLayer
                 ToolMain.mInitialize._ed.WriteMessage(_res.StringResult + " -- ");
             }
 
+            if (_res.Status != PromptStatus.OK)
+            {
+                return null;
+            }
+
             return cmdGetLayer(_res.Value, "").LayerName;
         }
 

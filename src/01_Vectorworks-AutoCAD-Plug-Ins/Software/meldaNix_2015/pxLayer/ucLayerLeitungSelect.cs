@@ -35,7 +35,8 @@ namespace meldaNix.LayerHandling.UI
         {
             Eintrag _sel = _lst.SelectedItem as Eintrag;
             if (_sel != null && HostApplicationServices.WorkingDatabase != null)
-                _sel.Layer.SetToCurrentLayer(HostApplicationServices.WorkingDatabase);
+                using (Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.LockDocument())
+                    _sel.Layer.SetToCurrentLayer(HostApplicationServices.WorkingDatabase);
         }
 
         class Eintrag

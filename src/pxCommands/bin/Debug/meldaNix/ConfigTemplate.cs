@@ -125,7 +125,7 @@ namespace meldaNix
                     new ConfigTemplate(true);
                     Application.ShowAlertDialog("Die Konfiguration wurde nicht gefunden!\n\n" +
                         "Die Konfiguration wurde unter Verwendung von Standardwerten erzeugt:\n" +
-                        _cFileName + "\n\n" +
+                        StandardConfigFullName + "\n\n" +
                         "Passen Sie Konfiguration an, und starten den Befehl erneut!");
                     return null;
                 }
