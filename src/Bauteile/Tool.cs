@@ -35,9 +35,10 @@ namespace meldaNix.Bauteile
                 pxBlockRefOsnapInfo.ResetOsnapInfo();
                 CustomObjectSnapMode.Activate("pxOsnap");
                 mInitialize._ed.PointMonitor += _ed_PointMonitor;
-                mInitialize._ed.Drag(j);
+                PromptResult _res = mInitialize._ed.Drag(j);
                 mInitialize._ed.PointMonitor -= _ed_PointMonitor;
                 CustomObjectSnapMode.Deactivate("pxOsnap");
+                if (_res.Status == PromptStatus.Cancel) return;
 
                 BlockTableRecord btrMS = mInitialize._db.dtGetModelSpace(tr);
                 btrMS.dtAppendEntity(tr, blockRef);
@@ -109,9 +110,7 @@ namespace meldaNix.Bauteile
                 foreach (Entity ent in eList)
                 {
                     btr.dtAppendEntity(tr, ent);
-                    ent.Close();
                 }
-                btr.Close();
             }
         }
 

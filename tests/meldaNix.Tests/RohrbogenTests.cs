@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
 using meldaNix.Daten;
 using meldaNix.Daten.Bauteil;
@@ -193,6 +194,89 @@ namespace meldaNix.Tests
             Assert.Equal("Bauteil nicht gefunden!", _meldung);
             Assert.Equal(_vorher, Bloecke(null).Count);
             Assert.Empty(Bloecke("TST_BM_125_45"));
+        }
+
+        [Fact]
+        public void Abbruch_beim_Ziehen_fuegt_keinen_Bogen_ein()
+        {
+            Zeichne(new Line(new Point3d(7000, 0, 0), new Point3d(7300, 0, 0)));
+            int _vorher = Bloecke(null).Count;
+            Session.Answer("*CANCEL*");
+            HostFixture.Capture(() => meldaNix.Bauteile.Tool.DrawMuffenbogen(5.0, 8.0, 50.0, Math.PI / 2));
+            HostFixture.Capture(() => Einfuegen("BM", 100.0, 45.0, "*CANCEL*", "30"));         // Esc while placing: no turning asked
+            Assert.Equal("30", AcApp.DocumentManager.MdiActiveDocument.Editor.GetString("\nRest: ").StringResult);
+            HostFixture.Capture(() => Einfuegen("BM", 100.0, 45.0, "7001,1", "*CANCEL*"));     // Esc while turning
+            Assert.Equal(_vorher, Bloecke(null).Count);
+        }
+
+        [Fact]
+        public void Rohrteilwahl_endet_bei_Abbruch()
+        {
+            var _ed = AcApp.DocumentManager.MdiActiveDocument.Editor;
+            using (var _tr = Db.TransactionManager.StartTransaction())
+            {
+                Session.Answer("*CANCEL*");
+                PromptEntityResult _per = null;
+                HostFixture.Capture(() => _per = meldaNix.pxHelper.pxObjectHelper.EntselPipeObject(_tr, ref _ed, "\nRohrteil: "));
+                Assert.Equal(PromptStatus.Cancel, _per.Status);
+            }
+        }
+
+        [Fact]
+        public void Segmentbogen_liest_Dezimalpunkte_unabhaengig_von_der_Kultur_und_setzt_den_Startkreis_an_den_Rohranfang()
+        {
+            var _kultur = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            PxSegmentbogen _sb;
+            try { _sb = new PxSegmentbogen("BS", "TST", File.ReadAllLines(Tabelle("BS"))[0]); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = _kultur; }
+            Assert.Equal(3.6, _sb.s1);
+            Assert.Equal(114.3, _sb.DA1);
+
+            var _ents = _sb.Draw();
+            Nahe(((DBPoint)_ents[1]).Position, _ents.OfType<Circle>().First().Center);   // the start point of the pipe
+        }
+
+        [Fact]
+        public void Filterwerte_aus_leerer_Tabelle_und_als_Int32()
+        {
+            Assert.Equal(40000, meldaNix.Daten.FilterAttributeHelper.ConvertTo("40000", typeof(int)));
+            string _leer = Path.Combine(_Ordner, "TST_LEER.dat");
+            File.WriteAllText(_leer, "");
+            Database _db = Db;
+            var _daten = new PXBauteilDaten("BM", _leer, mInitialize._regObject.PARTS_ATTSATZ, ref _db, null, null, null, null);
+            Assert.Null(meldaNix.Daten.FilterAttributeHelper.FilterAttributeGetValue(typeof(PxMuffenbogen).GetProperty("DN1"), _daten));
+        }
+
+        [Fact]
+        public void AutoCAD_Version_des_Hosts_ist_bekannt()
+        {
+            Assert.True(meldaNix.pxHelper.PipeHelperClass.GetAcadVersion(out string _version));
+            Assert.Equal("2015", _version);
+        }
+
+        [Fact]
+        public void Drehung_des_Bogens_folgt_der_Blickrichtung()
+        {
+            var _br = new BlockReference(new Point3d(10, 20, 0), ObjectId.Null);
+            var _jig = new BlockRefAlignedRotateJig(_br);
+            AcApp.SetSystemVariable("VIEWDIR", new Point3d(0, 0, -1));                // seen from below
+            try
+            {
+                Session.Answer("30");
+                HostFixture.Capture(() => AcApp.DocumentManager.MdiActiveDocument.Editor.Drag(_jig));
+            }
+            finally { AcApp.SetSystemVariable("VIEWDIR", new Point3d(0, 0, 1)); }
+            var _soll = Matrix3d.Displacement(new Vector3d(10, 20, 0)) * Matrix3d.Rotation(-Math.PI / 6, Vector3d.YAxis, Point3d.Origin);
+            Assert.True(_soll.IsEqualTo(_br.BlockTransform, new Tolerance(1e-6, 1e-6)), "ist " + _br.BlockTransform);
+
+            foreach (string _winkel in new[] { "120", "150" })                          // seen from above, past a right angle
+            {
+                Session.Answer(_winkel);
+                HostFixture.Capture(() => AcApp.DocumentManager.MdiActiveDocument.Editor.Drag(_jig));
+            }
+            _soll = Matrix3d.Displacement(new Vector3d(10, 20, 0)) * Matrix3d.Rotation(Math.PI * 5 / 6, Vector3d.YAxis, Point3d.Origin);
+            Assert.True(_soll.IsEqualTo(_br.BlockTransform, new Tolerance(1e-6, 1e-6)), "ist " + _br.BlockTransform);
         }
 
         static ObjectSnapInfo Fang(Action<ObjectSnapContext, ObjectSnapInfo> _callback, Entity _e, Point3d _cursor)

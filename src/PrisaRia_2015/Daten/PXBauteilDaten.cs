@@ -219,23 +219,25 @@ namespace meldaNix.Daten
 
 
 
-            System.IO.StreamReader _Reader = new System.IO.StreamReader(_FileName, Encoding.Default);
-            while (!_Reader.EndOfStream)
+            using (System.IO.StreamReader _Reader = new System.IO.StreamReader(_FileName, Encoding.Default))
             {
-                String _Line = _Reader.ReadLine();
-                PXBauteilDatenSatz _BTS = null;
-                if (_DatenType == typeof(Bauteil.PxMuffenbogen))
+                while (!_Reader.EndOfStream)
                 {
-                    Bauteil.PxMuffenbogen _MB = new Bauteil.PxMuffenbogen(_BauteilArt, _MKL, _Line);
-                    _BTS = _MB;
+                    String _Line = _Reader.ReadLine();
+                    PXBauteilDatenSatz _BTS = null;
+                    if (_DatenType == typeof(Bauteil.PxMuffenbogen))
+                    {
+                        Bauteil.PxMuffenbogen _MB = new Bauteil.PxMuffenbogen(_BauteilArt, _MKL, _Line);
+                        _BTS = _MB;
+                    }
+                    if (_BTS.IsValid)
+                    {
+                        Add(_BTS);
+                    }
                 }
-                if (_BTS.IsValid)
-                {
-                    Add(_BTS);
-                }
+                _Reader.Close();
+                _Reader.Dispose();
             }
-            _Reader.Close();
-            _Reader.Dispose();
 
         }
 
@@ -257,37 +259,39 @@ namespace meldaNix.Daten
             _FilterProperties = new Dictionary<PropertyInfo, object>();
             _db = _CurrentDb;
 
-            System.IO.StreamReader _Reader = new System.IO.StreamReader(_FileName);
-            while (!_Reader.EndOfStream)
+            using (System.IO.StreamReader _Reader = new System.IO.StreamReader(_FileName))
             {
-                String _Line = _Reader.ReadLine();
-                PXBauteilDatenSatz _BTS = null;
-                if (_DatenTypeKZ == "BM")
+                while (!_Reader.EndOfStream)
                 {
-                    Bauteil.PxMuffenbogen _MB = new Bauteil.PxMuffenbogen("BM", _MKL, _Line);
-                    _BTS = _MB;
+                    String _Line = _Reader.ReadLine();
+                    PXBauteilDatenSatz _BTS = null;
+                    if (_DatenTypeKZ == "BM")
+                    {
+                        Bauteil.PxMuffenbogen _MB = new Bauteil.PxMuffenbogen("BM", _MKL, _Line);
+                        _BTS = _MB;
+                    }
+                    if (_DatenTypeKZ == "BMK")
+                    {
+                        Bauteil.PxMuffenbogen _MB = new Bauteil.PxMuffenbogen("BMK", _MKL, _Line);
+                        _BTS = _MB;
+                    }
+                    if (_DatenTypeKZ == "BS")
+                    {
+                        Bauteil.PxSegmentbogen _SB = new Bauteil.PxSegmentbogen("BS", _MKL, _Line);
+                        _BTS = _SB;
+                    }
+                    if (_BTS.IsValid)
+                    {
+                        _BTS.ISOKreise = _ISOKreise;
+                        _BTS.ISOLinien = _ISOLinien;
+                        _BTS.Hilfspunkte = _Hilfspunkte;
+                        _BTS.Geometrie3D = _lay3DGeometrie;
+                        Add(_BTS);
+                    }
                 }
-                if (_DatenTypeKZ == "BMK")
-                {
-                    Bauteil.PxMuffenbogen _MB = new Bauteil.PxMuffenbogen("BMK", _MKL, _Line);
-                    _BTS = _MB;
-                }
-                if (_DatenTypeKZ == "BS")
-                {
-                    Bauteil.PxSegmentbogen _SB = new Bauteil.PxSegmentbogen("BS", _MKL, _Line);
-                    _BTS = _SB;
-                }
-                if (_BTS.IsValid)
-                {
-                    _BTS.ISOKreise = _ISOKreise;
-                    _BTS.ISOLinien = _ISOLinien;
-                    _BTS.Hilfspunkte = _Hilfspunkte;
-                    _BTS.Geometrie3D = _lay3DGeometrie;
-                    Add(_BTS);
-                }
+                _Reader.Close();
+                _Reader.Dispose();
             }
-            _Reader.Close();
-            _Reader.Dispose();
         }
 
         public bool Exist()
@@ -582,110 +586,116 @@ namespace meldaNix.Daten
 
             Editor _editor = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
 
-            using (Transaction _tr = _db.TransactionManager.StartTransaction())
+            try
             {
-                #region ISOLinien
-                _ISOLinien = pxLayer.clLayerManagement.cmdGetBasicLayer("ISO-Linien", "");
-
-                // Create a Layer in the db
-                _ISOLinien.CreateLayer(_db, false);
-                #endregion
-                #region Hilfspunkte
-                _Hilfspunkte = pxLayer.clLayerManagement.cmdGetBasicLayer("Hilfspunkte", "");
-                // Create a Layer in the db
-                _Hilfspunkte.CreateLayer(_db, false);
-                #endregion
-                #region 3D-Geometrie
-                _3DGeometrie = pxLayer.clLayerManagement.cmdGetBasicLayer("3D-Geometrie", "");
-                // Create a Layer in the db
-                _3DGeometrie.CreateLayer(_db, false);
-                #endregion
-                #region ISO-Kreise
-                _ISOKreise = pxLayer.clLayerManagement.cmdGetBasicLayer("ISO-Kreise", "");
-                // Create a Layer in the db
-                _ISOKreise.CreateLayer(_db, false);
-                #endregion
-
-                pxBlockRefOsnapInfo.CurrentSnap = null;
-
-                _CurrentTransaction = _tr;
-
-                _btrId = _db.dtAddUnnamedBlock(_tr, "X");
-
-                BlockReference _blkRef = new BlockReference(new Point3d(0, 0, 0), _btrId);
-
-                var _BRAPJig = new Jigs.BlockRefAlignedPositionJig(_blkRef, this);
-                _editor.Drag(_BRAPJig);
-
-                if (pxBlockRefOsnapInfo.CurrentSnap == null || pxBlockRefOsnapInfo.CurrentSnap.GetType() == typeof(SnapPXLineResult)
-                    || pxBlockRefOsnapInfo.CurrentSnap.GetType() == typeof(SnapPXBauteilResult))
+                using (Transaction _tr = _db.TransactionManager.StartTransaction())
                 {
-                    BlockRefAlignedRotateJig _BRARJig = new BlockRefAlignedRotateJig(_blkRef);
+                    #region ISOLinien
+                    _ISOLinien = pxLayer.clLayerManagement.cmdGetBasicLayer("ISO-Linien", "");
 
-                    _editor.Drag(_BRARJig);
-                }
+                    // Create a Layer in the db
+                    _ISOLinien.CreateLayer(_db, false);
+                    #endregion
+                    #region Hilfspunkte
+                    _Hilfspunkte = pxLayer.clLayerManagement.cmdGetBasicLayer("Hilfspunkte", "");
+                    // Create a Layer in the db
+                    _Hilfspunkte.CreateLayer(_db, false);
+                    #endregion
+                    #region 3D-Geometrie
+                    _3DGeometrie = pxLayer.clLayerManagement.cmdGetBasicLayer("3D-Geometrie", "");
+                    // Create a Layer in the db
+                    _3DGeometrie.CreateLayer(_db, false);
+                    #endregion
+                    #region ISO-Kreise
+                    _ISOKreise = pxLayer.clLayerManagement.cmdGetBasicLayer("ISO-Kreise", "");
+                    // Create a Layer in the db
+                    _ISOKreise.CreateLayer(_db, false);
+                    #endregion
 
-                BlockTableRecord _btrModel = _db.dtGetModelSpace(_tr);
+                    pxBlockRefOsnapInfo.CurrentSnap = null;
 
-                String _blockName1 = _CreatedBauteil.GetBlockName();
-                ObjectId _otherredefinedbtrId = _db.dtGetBlockTableRecordId(_tr, _blockName1);
-                if (_otherredefinedbtrId == ObjectId.Null)
-                {
-                    ObjectId CheckSumparameterblockid = _db.dtGetBlockTableRecordId(_tr, _AttributsatzBlock);
-                    if (CheckSumparameterblockid == ObjectId.Null)
+                    _CurrentTransaction = _tr;
+
+                    _btrId = _db.dtAddUnnamedBlock(_tr, "X");
+
+                    BlockReference _blkRef = new BlockReference(new Point3d(0, 0, 0), _btrId);
+
+                    var _BRAPJig = new Jigs.BlockRefAlignedPositionJig(_blkRef, this);
+                    if (_editor.Drag(_BRAPJig).Status == PromptStatus.Cancel || _CreatedBauteil == null) return;
+
+                    if (pxBlockRefOsnapInfo.CurrentSnap == null || pxBlockRefOsnapInfo.CurrentSnap.GetType() == typeof(SnapPXLineResult)
+                        || pxBlockRefOsnapInfo.CurrentSnap.GetType() == typeof(SnapPXBauteilResult))
                     {
-                        _db.dtImportBlockDWG(_tr, _AttributsatzDWG, out CheckSumparameterblockid);
+                        BlockRefAlignedRotateJig _BRARJig = new BlockRefAlignedRotateJig(_blkRef);
+
+                        if (_editor.Drag(_BRARJig).Status == PromptStatus.Cancel) return;
                     }
 
-                    List<AttributeDefinition> _atts = new List<AttributeDefinition>();
-                    if (CheckSumparameterblockid != ObjectId.Null)
+                    BlockTableRecord _btrModel = _db.dtGetModelSpace(_tr);
+
+                    String _blockName1 = _CreatedBauteil.GetBlockName();
+                    ObjectId _otherredefinedbtrId = _db.dtGetBlockTableRecordId(_tr, _blockName1);
+                    if (_otherredefinedbtrId == ObjectId.Null)
                     {
-                        BlockTableRecord _checksumBLR = (BlockTableRecord)_tr.GetObject(CheckSumparameterblockid, OpenMode.ForRead);
-
-                        foreach (ObjectId _objid in _checksumBLR)
+                        ObjectId CheckSumparameterblockid = _db.dtGetBlockTableRecordId(_tr, _AttributsatzBlock);
+                        if (CheckSumparameterblockid == ObjectId.Null)
                         {
-                            Entity _ent = _tr.GetObject(_objid, OpenMode.ForRead) as Entity;
-
-                            if (_ent.GetType() == typeof(AttributeDefinition))
-                            {
-                                _atts.Add((AttributeDefinition)_ent.Clone());
-                            }
-
-                            _ent.Close();
+                            _db.dtImportBlockDWG(_tr, _AttributsatzDWG, out CheckSumparameterblockid);
                         }
 
-                        _checksumBLR.Close();
+                        List<AttributeDefinition> _atts = new List<AttributeDefinition>();
+                        if (CheckSumparameterblockid != ObjectId.Null)
+                        {
+                            BlockTableRecord _checksumBLR = (BlockTableRecord)_tr.GetObject(CheckSumparameterblockid, OpenMode.ForRead);
+
+                            foreach (ObjectId _objid in _checksumBLR)
+                            {
+                                Entity _ent = _tr.GetObject(_objid, OpenMode.ForRead) as Entity;
+
+                                if (_ent.GetType() == typeof(AttributeDefinition))
+                                {
+                                    _atts.Add((AttributeDefinition)_ent.Clone());
+                                }
+
+                                _ent.Close();
+                            }
+
+                            _checksumBLR.Close();
+                        }
+
+                        BlockTableRecord _btr = (BlockTableRecord)_tr.GetObject(_btrId, OpenMode.ForWrite);
+                        _btr.Name = _blockName1;
+
+                        foreach (AttributeDefinition _att in _atts)
+                        {
+                            _btr.dtAppendEntity(_tr, _att);
+                        }
+                        _btr.Close();
                     }
-
-                    BlockTableRecord _btr = (BlockTableRecord)_tr.GetObject(_btrId, OpenMode.ForWrite);
-                    _btr.Name = _blockName1;
-
-                    foreach (AttributeDefinition _att in _atts)
+                    else
                     {
-                        _btr.dtAppendEntity(_tr, _att);
+                        _blkRef.BlockTableRecord = _otherredefinedbtrId;
                     }
-                    _btr.Close();
+
+                    _btrModel.dtAppendEntity(_tr, _blkRef);
+                    _blkRef.dtAddBlockAttributes(_tr);
+
+                    Dictionary<String, String> _attributDict = _CreatedBauteil.GetAttributValues();
+                    _blkRef.AttributeCollection.dtSetAttributes(_tr, _attributDict);
+                    _btrModel.Close();
+
+
+                    _tr.Commit();
                 }
-                else
-                {
-                    _blkRef.BlockTableRecord = _otherredefinedbtrId;
-                }
-
-                _btrModel.dtAppendEntity(_tr, _blkRef);
-                _blkRef.dtAddBlockAttributes(_tr);
-
-                Dictionary<String, String> _attributDict = _CreatedBauteil.GetAttributValues();
-                _blkRef.AttributeCollection.dtSetAttributes(_tr, _attributDict);
-                _btrModel.Close();
-
-
-                _tr.Commit();
             }
-            _doc.Editor.PointMonitor -= Editor_PointMonitor;
+            finally
+            {
+                _doc.Editor.PointMonitor -= Editor_PointMonitor;
 
 
-            //https://adndevblog.typepad.com/autocad/2012/05/custom-object-snap-modes-for-autocad-2013-using-net.html
-            CustomObjectSnapMode.Deactivate("pxOsnap");
+                //https://adndevblog.typepad.com/autocad/2012/05/custom-object-snap-modes-for-autocad-2013-using-net.html
+                CustomObjectSnapMode.Deactivate("pxOsnap");
+            }
         }
     }
 

@@ -111,6 +111,7 @@ namespace meldaNix.Daten
                     }
                 }
             }
+            if (_abfragevalue.Count == 0) return _returnvalue;
             PromptKeywordOptions _pkwo = new PromptKeywordOptions(_abfragemsg);
             _pkwo.AppendKeywordsToMessage = true;
 
@@ -139,7 +140,7 @@ namespace meldaNix.Daten
             }
             else if (_ToType == typeof(Int32))
             {
-                _returnObject = Convert.ToInt16(_value);
+                _returnObject = Convert.ToInt32(_value);
             }
             else if (_ToType == typeof(String))
             {

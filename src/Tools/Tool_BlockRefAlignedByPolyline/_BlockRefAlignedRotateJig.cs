@@ -63,10 +63,10 @@ namespace meldaNix
                 Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
                 var v1 = ed.GetCurrentView().ViewDirection;
                 var rot = _ActualRotation;
-                var normaltemp = ((BlockReference)Entity).Normal;
+                var normaltemp = _DrehAchse;
                 ed.GetCurrentView().ViewDirection = normaltemp;
 
-                if (v1.GetAngleTo(normaltemp) > Math.PI)
+                if (v1.GetAngleTo(normaltemp) > Math.PI / 2)
                 {
                     rot = (Math.PI * 2) - _ActualRotation;
                 }

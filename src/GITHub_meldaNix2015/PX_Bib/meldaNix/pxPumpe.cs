@@ -13,7 +13,7 @@ namespace meldaNix.pxPumpe
 
             Pumpe_MassEingabe _Eingabe = new Pumpe_MassEingabe();
             System.Windows.Forms.DialogResult _er = _Eingabe.ShowDialog();
-            if (_er != System.Windows.Forms.DialogResult.OK) { return null;}
+            if (_er != System.Windows.Forms.DialogResult.OK) { _Eingabe.Dispose(); return null;}
 
             // HASHTABLE ÜBERGEBEN
             Daten = _Eingabe.Daten;

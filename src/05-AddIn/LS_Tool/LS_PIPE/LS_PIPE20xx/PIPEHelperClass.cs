@@ -86,6 +86,12 @@ namespace meldaNix.pxHelper
 		} else if (k.Contains ("R19.0")) {
 			_AcadVersion += "2013";
 			_return = true;
+		} else if (k.Contains ("R19.1")) {
+			_AcadVersion += "2014";
+			_return = true;
+		} else if (k.Contains ("R20.0")) {
+			_AcadVersion += "2015";
+			_return = true;
 		}else {
 			_AcadVersion += "?X?";
 			_return = false;

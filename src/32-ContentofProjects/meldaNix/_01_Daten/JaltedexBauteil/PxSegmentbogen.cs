@@ -125,9 +125,10 @@ namespace meldaNix.Daten.Bauteil
 			var _Solid = _Kreis.dtExtrudeAlongPath(_Polyline);
 
 			_Polyline.Dispose();
+			_Kreis.Dispose();
 			SetLayer3DGeometrie(_Solid);
 
-			var _Kr = new Autodesk.AutoCAD.DatabaseServices.Circle(new Point3d(0, 0, 0)
+			var _Kr = new Autodesk.AutoCAD.DatabaseServices.Circle(_BauTeilLagePunkt
 																	, Vector3d.YAxis
 																	, _DNrohr / 2);
 			SetLayerIsoKreise(_Kr);

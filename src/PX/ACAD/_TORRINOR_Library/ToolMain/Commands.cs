@@ -270,10 +270,10 @@ namespace meldaNix.ToolMain
             else if (ToolMain.mInitialize._IsLizensiert)
             {
                 TypedValue[] tvArgs = _RBargs.AsArray();
-                double nBogenInnenradius    = (double) tvArgs[0].Value;
-                double nBindemaß            = (double) tvArgs[1].Value;
-                double nAnzahlSegmente      = (double) tvArgs[2].Value;
-                double nBogenWinkel         = (double) tvArgs[3].Value;
+                double nBogenInnenradius    = Convert.ToDouble(tvArgs[0].Value);
+                double nBindemaß            = Convert.ToDouble(tvArgs[1].Value);
+                double nAnzahlSegmente      = Convert.ToDouble(tvArgs[2].Value);
+                double nBogenWinkel         = Convert.ToDouble(tvArgs[3].Value);
 
                 meldaNix.Bauteile.Tool.DrawMuffenbogen(nBogenInnenradius, nBindemaß, nAnzahlSegmente, Math.PI / 180.0 * nBogenWinkel);
             }

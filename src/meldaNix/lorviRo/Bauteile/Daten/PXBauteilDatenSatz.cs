@@ -296,7 +296,7 @@ namespace meldaNix.Daten
                         {
                             try
                             {
-                                _v = Convert.ToDouble(_item);
+                                _v = Convert.ToDouble(_item, System.Globalization.CultureInfo.InvariantCulture);
                             }
                             catch
                             {

@@ -20,7 +20,7 @@ namespace meldaNix.pxHelper
 			PromptEntityResult _per = _ed.GetEntity(_peo);
 			while (!_return)
 			{
-				if (_per.Status != PromptStatus.Error)
+				if (_per.Status == PromptStatus.OK)
 				{
 					var ent = (BlockReference)_tr.GetObject(_per.ObjectId, OpenMode.ForRead);
 					if (pxObjectNames.IsPipeObjectName(ent.Name))
@@ -29,6 +29,10 @@ namespace meldaNix.pxHelper
 					}
 
 					ent.Close();
+				}
+				else if (_per.Status != PromptStatus.Error)
+				{
+					return _per;
 				}
 				if (!_return)
 				{
