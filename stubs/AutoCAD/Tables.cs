@@ -48,6 +48,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             get => _name;
             set
             {
+                // As in AutoCAD, a name with a character that symbol names may not hold is refused.
+                if (value != null && value.IndexOfAny("<>/\\\":;?,=`".ToCharArray()) >= 0) throw new Runtime.Exception(ErrorStatus.InvalidInput);
                 Changing();
                 _name = value;
             }

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using meldaNix.lorviRo;
@@ -132,6 +136,33 @@ namespace meldaNix.Tests
             });
         }
    
+        /// <summary>A stair, ladder or railing with the values its constructor takes from the data record (the record's
+        /// WPF base type does not load on Mono), to be drawn as its palette entry draws it.</summary>
+        static T Bauteil<T>(params object[] werte)
+        {
+            var b = (T)FormatterServices.GetUninitializedObject(typeof(T));
+            for (int i = 0; i < werte.Length; i += 2)
+                typeof(T).GetField((string)werte[i], BindingFlags.NonPublic | BindingFlags.Instance).SetValue(b, werte[i + 1]);
+            return b;
+        }
+
+        [Fact]
+        public void Block_names_keep_the_decimal_point_under_a_culture_with_a_decimal_comma()
+        {
+            var kultur = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("HEA 200x1500.5", Block("HEA 200", "0,15000,0", "1500.5,15000,0").Name);
+
+                var g = Bauteil<Geländer>("GeländerHoehe", 1100.0, "GeländerPfostenRad", 24.0, "GeländerPfostenAbstand", 1500.0,
+                    "GeländerKnielauf_Anzahl", 1, "GeländerHandlauf_Radius", 24.0, "GeländerKnielauf_Radius", 13.0);
+                var br = Neu(() => g.Draw3DAsComplexBauteilByLength("GELÄNDER"), "0,16000,0", "3000,16000,500").OfType<BlockReference>().Single();
+                Assert.Equal("GELÄNDERx3041.38x500.00x1100x1500x1", br.Name);
+            }
+            finally { Thread.CurrentThread.CurrentCulture = kultur; }
+        }
+
         [Fact]
         public void Stretch_draws_the_profile_again_from_its_fixed_end_and_erases_the_old()
         {

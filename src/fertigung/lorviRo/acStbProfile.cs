@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 
@@ -1246,7 +1247,7 @@ namespace meldaNix.lorviRo
                 using (Transaction tr = mInitialize._db.TransactionManager.StartTransaction())
                 {
                     //New Position
-                    string _f = _ProfilTyp + "x" + _dLengthOfBauteil.ToString();
+                    string _f = _ProfilTyp + "x" + _dLengthOfBauteil.ToString(CultureInfo.InvariantCulture);
 
                     bool _Erase = false;
                     BlockTableRecord btr = (BlockTableRecord)tr.GetObject(_br.BlockTableRecord, OpenMode.ForWrite);
@@ -1255,7 +1256,7 @@ namespace meldaNix.lorviRo
                         ObjectId _id = mInitialize._db.dtGetBlockTableRecordId(tr, _f);
                         if (_id == ObjectId.Null)
                         {
-                            btr.Name = _ProfilTyp + "x" + _dLengthOfBauteil.ToString();
+                            btr.Name = _ProfilTyp + "x" + _dLengthOfBauteil.ToString(CultureInfo.InvariantCulture);
                         }
                         else
                         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using meldaNix.lorviRo.Bauteile;
 using meldaNix.lorviRo.Bauteile.DataElements;
@@ -417,15 +418,15 @@ namespace meldaNix.lorviRo
         {
             string _name = "LEITER";
 
-            _name = _name + "x" + PfostAbstand.ToString("00.00");
-            _name = _name + "x" + _hoehe.ToString("00.00");
-            _name = _name + "x" + SprossenAbstand.ToString("00.00");
+            _name = _name + "x" + PfostAbstand.ToString("00.00", CultureInfo.InvariantCulture);
+            _name = _name + "x" + _hoehe.ToString("00.00", CultureInfo.InvariantCulture);
+            _name = _name + "x" + SprossenAbstand.ToString("00.00", CultureInfo.InvariantCulture);
 
             if(_hoehe > BackBogBeginn)
             {
-                _name = _name + "_" + (_hoehe - BackBogBeginn).ToString("00.00");
-                _name = _name + "X" + BackBogRad.ToString("00.00");
-                _name = _name + "X" + BackBogAbstand.ToString("00.00");
+                _name = _name + "_" + (_hoehe - BackBogBeginn).ToString("00.00", CultureInfo.InvariantCulture);
+                _name = _name + "X" + BackBogRad.ToString("00.00", CultureInfo.InvariantCulture);
+                _name = _name + "X" + BackBogAbstand.ToString("00.00", CultureInfo.InvariantCulture);
             }
 
             return _name;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using System.Windows.Forms;
 
@@ -345,11 +346,11 @@ namespace meldaNix.lorviRo
         {
             var _Text = "LAUFSTEG";
 
-            _Text += "_" + this.TreppeBreite.ToString("00.00");
+            _Text += "_" + this.TreppeBreite.ToString("00.00", CultureInfo.InvariantCulture);
 
-            _Text += "x" + _Length.ToString("00.00");
+            _Text += "x" + _Length.ToString("00.00", CultureInfo.InvariantCulture);
 
-            _Text += "x" + this._hoehe.ToString("00.00");
+            _Text += "x" + this._hoehe.ToString("00.00", CultureInfo.InvariantCulture);
 
             _Text += (_GeländerRechts || _GeländerLinks) ? "_" : "";
             _Text += _GeländerLinks ? "L" : "";

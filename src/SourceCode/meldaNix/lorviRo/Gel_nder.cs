@@ -4,6 +4,7 @@ using Autodesk.AutoCAD.Geometry;
 using meldaNix.ToolMain;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 
 namespace meldaNix.lorviRo
@@ -176,8 +177,8 @@ namespace meldaNix.lorviRo
         public override string GetBlockName(double _Length)
         {
             string _myname = "GELÄNDER";
-            _myname += "x" + _Length.ToString("00.00");
-            _myname += "x" + _hoehe.ToString("00.00");
+            _myname += "x" + _Length.ToString("00.00", CultureInfo.InvariantCulture);
+            _myname += "x" + _hoehe.ToString("00.00", CultureInfo.InvariantCulture);
             _myname += "x" + Convert.ToInt32(Math.Floor(GeländerHoehe));
             _myname += "x" + Convert.ToInt32(Math.Floor(GeländerPfostenAbstand));
             _myname += "x" + GeländerKnielauf_Anzahl.ToString();

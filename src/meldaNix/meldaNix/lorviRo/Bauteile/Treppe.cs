@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 
 #region Namespaces
@@ -552,12 +553,12 @@ namespace meldaNix.lorviRo
         public override string GetBlockName(double _Length)
         {
             String blockname = "TREPPE";
-            blockname = blockname + "_" + TreppeBreite.ToString("00.00");
-            blockname = blockname + "x" + WangeHöhe.ToString("00.00");
-            blockname = blockname + "x" + _Length.ToString("00.00");
-            blockname = blockname + "x" + _hoehe.ToString("00.00");
-            blockname = blockname + "x" + StufenAbstand.ToString("00.00");
-            blockname = blockname + "x" + StufeÜberstand.ToString("00.00");
+            blockname = blockname + "_" + TreppeBreite.ToString("00.00", CultureInfo.InvariantCulture);
+            blockname = blockname + "x" + WangeHöhe.ToString("00.00", CultureInfo.InvariantCulture);
+            blockname = blockname + "x" + _Length.ToString("00.00", CultureInfo.InvariantCulture);
+            blockname = blockname + "x" + _hoehe.ToString("00.00", CultureInfo.InvariantCulture);
+            blockname = blockname + "x" + StufenAbstand.ToString("00.00", CultureInfo.InvariantCulture);
+            blockname = blockname + "x" + StufeÜberstand.ToString("00.00", CultureInfo.InvariantCulture);
             blockname = blockname + "x" + StufenAnzahl.ToString();
 
             blockname = blockname + (_GeländerRechts || _GeländerLinks ? "_" : "");
