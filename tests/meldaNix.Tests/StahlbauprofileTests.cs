@@ -147,6 +147,25 @@ namespace meldaNix.Tests
         }
 
         [Fact]
+        public void Ladder_in_a_turned_ucs_has_its_cage_on_the_side_of_the_direction_point()
+        {
+            var l = Bauteil<Leiter>("PfostAbstand", 500.0, "PfostHoehe", 1100.0, "SprossenAbstand", 280.0, "PfostenRad", 24.0,
+                "SprossenRad", 13.0, "BackBogBeginn", 3000.0, "BackBogAbstand", 1500.0, "BackBogRad", 350.0);
+            var ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
+            ed.CurrentUserCoordinateSystem = Matrix3d.Rotation(Math.PI / 2, Vector3d.ZAxis, Point3d.Origin);
+            try
+            {
+                // the foot points as the constructor keeps them, in the UCS: the start, and the direction point 1000 along UCS -Y (world +X)
+                l.Fusspunkt_1 = new Point3d(0, -1000, 0);
+                l.Fusspunkt_2 = Point3d.Origin;
+                var br = Neu(() => l.Draw3DAsComplexBauteilByLength("LEITER", 0, 0, 0, true), "0,0,4000").OfType<BlockReference>().Single();
+                // the posts side by side along world Y, the cage towards world +X, the top hoop at 4000 + 1100 + 13
+                Extents(br, -24, -362.87582009, 0, 713, 362.87582009, 5113);
+            }
+            finally { ed.CurrentUserCoordinateSystem = Matrix3d.Identity; }
+        }
+
+        [Fact]
         public void Block_names_keep_the_decimal_point_under_a_culture_with_a_decimal_comma()
         {
             var kultur = Thread.CurrentThread.CurrentCulture;

@@ -810,13 +810,13 @@ namespace meldaNix.lorviRo
                     if (_cBauteil.GetType() == typeof(Treppe))
                     {
                         Treppe _ct = (Treppe)_cBauteil;
-                         _korrWinkel = _ct.Fusspunkt_1.GetVectorTo(_ct.Fusspunkt_2).GetNormal();
+                         _korrWinkel = _ct.Fusspunkt_1.GetVectorTo(_ct.Fusspunkt_2).GetNormal().TransformBy(_ed.CurrentUserCoordinateSystem);
                         _dwink = _korrWinkel.AngleOnPlane(_p) + Math.PI / 2;
                     }
                     if (_cBauteil.GetType() == typeof(Leiter))
                     {
                         Leiter _ct1 = (Leiter)_cBauteil;
-                        _korrWinkel = _ct1.Fusspunkt_1.GetVectorTo(_ct1.Fusspunkt_2).GetNormal();
+                        _korrWinkel = _ct1.Fusspunkt_1.GetVectorTo(_ct1.Fusspunkt_2).GetNormal().TransformBy(_ed.CurrentUserCoordinateSystem);
                         _dwink = _korrWinkel.AngleOnPlane(_p) - Math.PI / 2;
                     }
 

@@ -90,7 +90,7 @@ namespace meldaNix.lorviRo
 
             if (jres.Status != PromptStatus.OK) return;
 
-            _fp1 = jgg.Position;
+            _fp1 = jgg.Position.TransformBy(mInitialize._ed.CurrentUserCoordinateSystem.Inverse());
             _fp2 = per1.Value;
 
         }

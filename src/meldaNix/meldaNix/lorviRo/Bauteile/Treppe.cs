@@ -110,7 +110,7 @@ namespace meldaNix.lorviRo
 
             if (DirectionResult.Status != PromptStatus.OK) { return; }  // FRAGE 2: Wurde Eingabe abgebrochen ?
 
-            _fp1 = nJig.Position;
+            _fp1 = nJig.Position.TransformBy(mInitialize._ed.CurrentUserCoordinateSystem.Inverse());
             _fp2 = (Point3d)Result.Value;      // Erfolgreiche Punkteingabe, wird aktuell ausgewählter Punkt-Editor-Input
             
         }
