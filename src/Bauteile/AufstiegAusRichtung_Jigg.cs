@@ -91,6 +91,7 @@ namespace meldaNix.lorviRo.Bauteile
                 draw.SubEntityTraits.Color = alt_col;
                 draw.SubEntityTraits.FillType = alt_fill;
                 geo.PopModelTransform();
+                geo.PopModelTransform();
             }
             return true;
         }

@@ -950,7 +950,7 @@ namespace meldaNix.lorviRo
                             #region TransMatrix
                             Matrix3d _TransMatrix;
                             
-                            _TransMatrix = _transform;
+                            _TransMatrix = _PositionMatrix;
                             _TransMatrix = _TransMatrix.PreMultiplyBy(_transform);
 
                             PropertyInfo _cTransMatrix = _cBauteil.GetType().GetProperty("TransMatrix");
@@ -1007,17 +1007,17 @@ namespace meldaNix.lorviRo
             List<Polyline> _QuerschnittPolyLines = new List<Polyline>();
             List<Polyline> _plsOync = new List<Polyline>();
 
-            foreach (Polyline _ent in _Entities)
+            foreach (Entity _ent in _Entities)
             {
                 if (_ent.GetType() == typeof(Polyline))
                 {
                     if (_QuerschnittPolyLines.Count == 0)
                     {
-                        _QuerschnittPolyLines.Add(_ent);
+                        _QuerschnittPolyLines.Add((Polyline)_ent);
                     }
                     else
                     {
-                        _plsOync.Add(_ent);
+                        _plsOync.Add((Polyline)_ent);
                     }
                 }
             }

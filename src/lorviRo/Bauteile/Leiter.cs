@@ -136,7 +136,7 @@ namespace meldaNix.lorviRo
             }
             else
             {
-                _solid_1.Dispose();
+                _solid_1?.Dispose();
             }
 
             Solid3d _solid_2 = _pfostenFuss_2.dtExtrude(_hoehe + _erhoehung);
@@ -147,7 +147,7 @@ namespace meldaNix.lorviRo
             }
             else
             {
-                _solid_2.Dispose();
+                _solid_2?.Dispose();
             }
 
             //Sprossen - rund
@@ -164,7 +164,7 @@ namespace meldaNix.lorviRo
                     }
                     else
                     {
-                        _solid_3.Dispose();
+                        _solid_3?.Dispose();
                     }
                 }
                                 
@@ -259,7 +259,7 @@ namespace meldaNix.lorviRo
                                 }
                                 else
                                 {
-                                    _bogen.Dispose();
+                                    _bogen?.Dispose();
                                 }
 
 
@@ -301,7 +301,7 @@ namespace meldaNix.lorviRo
                         _s2.TransformBy(Matrix3d.Displacement(new Vector3d(0, 0, BackBogBeginn)));
                         all.Add(_s2);
                     }
-                    else { _s2.Dispose(); }
+                    else { _s2?.Dispose(); }
                     
                 }
 
@@ -314,7 +314,7 @@ namespace meldaNix.lorviRo
                         _s2.TransformBy(Matrix3d.Displacement(new Vector3d(0, 0, BackBogBeginn)));
                         all.Add(_s2);
                     }
-                    else { _s2.Dispose(); }
+                    else { _s2?.Dispose(); }
 
                 }
 
@@ -327,7 +327,7 @@ namespace meldaNix.lorviRo
                         _s2.TransformBy(Matrix3d.Displacement(new Vector3d(0, 0, BackBogBeginn)));
                         all.Add(_s2);
                     }
-                    else { _s2.Dispose(); }
+                    else { _s2?.Dispose(); }
 
                 }
                 using (Circle _c2 = new Circle(pt22, Vector3d.ZAxis, SprossenRad))
@@ -339,7 +339,7 @@ namespace meldaNix.lorviRo
                         _s2.TransformBy(Matrix3d.Displacement(new Vector3d(0, 0, BackBogBeginn)));
                         all.Add(_s2);
                     }
-                    else { _s2.Dispose(); }
+                    else { _s2?.Dispose(); }
 
                 }
 
@@ -354,7 +354,7 @@ namespace meldaNix.lorviRo
                     }
                     else
                     {
-                        _solidB.Dispose();
+                        _solidB?.Dispose();
                     }
 
                 }

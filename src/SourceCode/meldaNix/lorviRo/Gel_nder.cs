@@ -74,7 +74,7 @@ namespace meldaNix.lorviRo
             using (Circle createdCircle = new Circle(new Point3d(0, 0, 0 - GeländerHandlauf_Radius), Vector3d.ZAxis, GeländerHandlauf_Radius))
             {
                 Solid3d createdSolid = createdCircle.dtExtrude(profillength + GeländerHandlauf_Radius * 2);
-                if (createdSolid == null) { createdSolid.Dispose(); }
+                if (createdSolid == null) { createdSolid?.Dispose(); }
                 else
                 {
                     createdSolid.TransformBy(rotmatrix);
@@ -92,7 +92,7 @@ namespace meldaNix.lorviRo
                 using (Circle createdCircle = new Circle(new Point3d(0, 0, 0), Vector3d.ZAxis, GeländerKnielauf_Radius))
                 {
                     Solid3d createdSolid = createdCircle.dtExtrude(profillength);
-                    if (createdSolid == null) { createdSolid.Dispose(); }
+                    if (createdSolid == null) { createdSolid?.Dispose(); }
                     else
                     {
                         createdSolid.TransformBy(rotmatrix);
@@ -107,7 +107,7 @@ namespace meldaNix.lorviRo
             using (Circle createdCircleP = new Circle(new Point3d(0, 0, 0), Vector3d.ZAxis, GeländerPfostenRad))
             {
                 Solid3d createdSolid = createdCircleP.dtExtrude(GeländerHoehe);
-                if (createdSolid == null) { createdSolid.Dispose(); }
+                if (createdSolid == null) { createdSolid?.Dispose(); }
                 else
                 {
                     extruded_entities.Add(createdSolid);
@@ -121,7 +121,7 @@ namespace meldaNix.lorviRo
 
                         Solid3d createdSolid1 = createdCircleP.dtExtrude(GeländerHoehe);
 
-                        if (createdSolid1 == null) { createdSolid1.Dispose(); }
+                        if (createdSolid1 == null) { createdSolid1?.Dispose(); }
                         else
                         {
                             createdSolid1.TransformBy(trans);

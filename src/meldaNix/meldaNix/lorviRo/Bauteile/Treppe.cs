@@ -176,7 +176,7 @@ namespace meldaNix.lorviRo
             using (Polyline WangenPoly = AcObjectExtensions._PointCollection.dtCreatePolylineBy(WangenPointCollection, true))
             {
                 Solid3d WangenPolyRahmen = AcObjectExtensions._Polyline.dtExtrude(WangenPoly, länge + 1000);
-                if (WangenPolyRahmen == null) { WangenPolyRahmen.Dispose(); } else
+                if (WangenPolyRahmen == null) { WangenPolyRahmen?.Dispose(); } else
                 {
                  
                     // Alles
@@ -197,7 +197,7 @@ namespace meldaNix.lorviRo
                 // Gegenseite
                 Solid3d WangenPolyRahmen2 = AcObjectExtensions._Polyline.dtExtrude(WangenPoly, länge + 1000);
 
-                if (WangenPolyRahmen2 == null) { WangenPolyRahmen2.Dispose(); } else
+                if (WangenPolyRahmen2 == null) { WangenPolyRahmen2?.Dispose(); } else
                 {
                     // Alles
                     WangenPolyRahmen2.TransformBy(WangeMatrix);
@@ -231,7 +231,7 @@ namespace meldaNix.lorviRo
                         // Solid
                         Solid3d HandlaufGH = AcObjectExtensions._Circle.dtExtrude(circleGH, länge);
 
-                        if (HandlaufGH == null) { HandlaufGH.Dispose(); } else
+                        if (HandlaufGH == null) { HandlaufGH?.Dispose(); } else
                         {
                             // Move
                             HandlaufGH.TransformBy(WangeMatrix);
@@ -253,7 +253,7 @@ namespace meldaNix.lorviRo
                         {
                             Solid3d HandlaufGH2 = AcObjectExtensions._Circle.dtExtrude(circleGH, länge);
 
-                            if (HandlaufGH2 == null) { HandlaufGH2.Dispose(); } else
+                            if (HandlaufGH2 == null) { HandlaufGH2?.Dispose(); } else
                             {
                                 // Move
                                 HandlaufGH2.TransformBy(WangeMatrix);
@@ -281,7 +281,7 @@ namespace meldaNix.lorviRo
                             // Solid
                             Solid3d HandlaufGH = AcObjectExtensions._Circle.dtExtrude(circleGH, länge);
 
-                            if (HandlaufGH == null) { HandlaufGH.Dispose(); } else
+                            if (HandlaufGH == null) { HandlaufGH?.Dispose(); } else
                             {
                                 // Move
                                 HandlaufGH.TransformBy(WangeMatrix);
@@ -303,7 +303,7 @@ namespace meldaNix.lorviRo
                             {
                                 Solid3d HandlaufGH2 = AcObjectExtensions._Circle.dtExtrude(circleGH, länge);
 
-                                if (HandlaufGH2 == null) { HandlaufGH2.Dispose(); } else
+                                if (HandlaufGH2 == null) { HandlaufGH2?.Dispose(); } else
                                 {
                                     // Move
                                     HandlaufGH2.TransformBy(WangeMatrix);
@@ -335,7 +335,7 @@ namespace meldaNix.lorviRo
                                 using (Solid3d HandlaufGH = AcObjectExtensions._Circle.dtExtrude(circleGH, GeländerHoehe + (WangenTiefe_absolute / -2)))
                                 {
 
-                                    if (HandlaufGH == null) { HandlaufGH.Dispose(); } else
+                                    if (HandlaufGH == null) { HandlaufGH?.Dispose(); } else
                                     {
 
                                         // Add Solid (damit immer 2 x bei 2x Treppen)
@@ -354,7 +354,7 @@ namespace meldaNix.lorviRo
                                             using (Solid3d HandlaufGH2 = AcObjectExtensions._Circle.dtExtrude(circleGH, GeländerHoehe + (WangenTiefe_absolute / -2)))
                                             {
 
-                                                if (HandlaufGH2 == null) { HandlaufGH2.Dispose(); } else
+                                                if (HandlaufGH2 == null) { HandlaufGH2?.Dispose(); } else
                                                 {
 
 
@@ -384,7 +384,7 @@ namespace meldaNix.lorviRo
                                 using (Solid3d HandlaufGH = AcObjectExtensions._Circle.dtExtrude(circleGH, GeländerHoehe + (WangenTiefe_absolute / -2)))
                                 {
 
-                                    if (HandlaufGH == null) { HandlaufGH.Dispose(); } else
+                                    if (HandlaufGH == null) { HandlaufGH?.Dispose(); } else
                                     {
                                         // Eigentlich .... Schiefe der Axe berechnen.... für ermittlung der Einzelwege!
                                         double HypoVerlängerung = ((faktor + VerschiebungX - GeländerPfostenRad) / (Math.Cos(angle)));
@@ -400,7 +400,7 @@ namespace meldaNix.lorviRo
                                             using (Solid3d HandlaufSolid = AcObjectExtensions._Circle.dtExtrude(circleGH, GeländerHoehe + (WangenTiefe_absolute / -2)))
                                             {
 
-                                                if (HandlaufSolid == null) { HandlaufSolid.Dispose(); } else
+                                                if (HandlaufSolid == null) { HandlaufSolid?.Dispose(); } else
                                                 {
                                                     // MOVE in Position
                                                     HandlaufSolid.TransformBy(HandlaufVerschiebung);
@@ -424,7 +424,7 @@ namespace meldaNix.lorviRo
                                                         using (Solid3d HandlaufGH2 = AcObjectExtensions._Circle.dtExtrude(circleGH, GeländerHoehe + (WangenTiefe_absolute / -2)))
                                                         {
 
-                                                            if (HandlaufGH2 == null) { HandlaufGH2.Dispose(); } else
+                                                            if (HandlaufGH2 == null) { HandlaufGH2?.Dispose(); } else
                                                             {
                                                                 HandlaufGH2.TransformBy(HandlaufVerschiebung);
                                                                 HandlaufGH2.TransformBy(_moveGW1);
@@ -485,7 +485,7 @@ namespace meldaNix.lorviRo
                     StufenPoly.TransformBy(StufenMatrixHöhe);
 
                     Solid3d Stufe = AcObjectExtensions._Polyline.dtExtrude(StufenPoly, TreppeBreite);
-                    if (Stufe == null) { Stufe.Dispose(); } else
+                    if (Stufe == null) { Stufe?.Dispose(); } else
                     {
                         // Add Stufe:
                         complexBauteil.Add(Stufe);
