@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Threading;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using meldaNix.lorviRo;
@@ -132,6 +136,52 @@ namespace meldaNix.Tests
             });
         }
    
+        /// <summary>A stair, ladder or railing with the values its constructor takes from the data record (the record's
+        /// WPF base type does not load on Mono), to be drawn as its palette entry draws it.</summary>
+        static T Bauteil<T>(params object[] werte)
+        {
+            var b = (T)FormatterServices.GetUninitializedObject(typeof(T));
+            for (int i = 0; i < werte.Length; i += 2)
+                typeof(T).GetField((string)werte[i], BindingFlags.NonPublic | BindingFlags.Instance).SetValue(b, werte[i + 1]);
+            return b;
+        }
+
+        [Fact]
+        public void Ladder_in_a_turned_ucs_has_its_cage_on_the_side_of_the_direction_point()
+        {
+            var l = Bauteil<Leiter>("PfostAbstand", 500.0, "PfostHoehe", 1100.0, "SprossenAbstand", 280.0, "PfostenRad", 24.0,
+                "SprossenRad", 13.0, "BackBogBeginn", 3000.0, "BackBogAbstand", 1500.0, "BackBogRad", 350.0);
+            var ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
+            ed.CurrentUserCoordinateSystem = Matrix3d.Rotation(Math.PI / 2, Vector3d.ZAxis, Point3d.Origin);
+            try
+            {
+                // the foot points as the constructor keeps them, in the UCS: the start, and the direction point 1000 along UCS -Y (world +X)
+                l.Fusspunkt_1 = new Point3d(0, -1000, 0);
+                l.Fusspunkt_2 = Point3d.Origin;
+                var br = Neu(() => l.Draw3DAsComplexBauteilByLength("LEITER", 0, 0, 0, true), "0,0,4000").OfType<BlockReference>().Single();
+                // the posts side by side along world Y, the cage towards world +X, the top hoop at 4000 + 1100 + 13
+                Extents(br, -24, -362.87582009, 0, 713, 362.87582009, 5113);
+            }
+            finally { ed.CurrentUserCoordinateSystem = Matrix3d.Identity; }
+        }
+
+        [Fact]
+        public void Block_names_keep_the_decimal_point_under_a_culture_with_a_decimal_comma()
+        {
+            var kultur = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("HEA 200x1500.5", Block("HEA 200", "0,15000,0", "1500.5,15000,0").Name);
+
+                var g = Bauteil<Geländer>("GeländerHoehe", 1100.0, "GeländerPfostenRad", 24.0, "GeländerPfostenAbstand", 1500.0,
+                    "GeländerKnielauf_Anzahl", 1, "GeländerHandlauf_Radius", 24.0, "GeländerKnielauf_Radius", 13.0);
+                var br = Neu(() => g.Draw3DAsComplexBauteilByLength("GELÄNDER"), "0,16000,0", "3000,16000,500").OfType<BlockReference>().Single();
+                Assert.Equal("GELÄNDERx3041.38x500.00x1100x1500x1", br.Name);
+            }
+            finally { Thread.CurrentThread.CurrentCulture = kultur; }
+        }
+
         [Fact]
         public void Stretch_draws_the_profile_again_from_its_fixed_end_and_erases_the_old()
         {

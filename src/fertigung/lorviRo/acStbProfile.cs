@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 
@@ -809,13 +810,13 @@ namespace meldaNix.lorviRo
                     if (_cBauteil.GetType() == typeof(Treppe))
                     {
                         Treppe _ct = (Treppe)_cBauteil;
-                         _korrWinkel = _ct.Fusspunkt_1.GetVectorTo(_ct.Fusspunkt_2).GetNormal();
+                         _korrWinkel = _ct.Fusspunkt_1.GetVectorTo(_ct.Fusspunkt_2).GetNormal().TransformBy(_ed.CurrentUserCoordinateSystem);
                         _dwink = _korrWinkel.AngleOnPlane(_p) + Math.PI / 2;
                     }
                     if (_cBauteil.GetType() == typeof(Leiter))
                     {
                         Leiter _ct1 = (Leiter)_cBauteil;
-                        _korrWinkel = _ct1.Fusspunkt_1.GetVectorTo(_ct1.Fusspunkt_2).GetNormal();
+                        _korrWinkel = _ct1.Fusspunkt_1.GetVectorTo(_ct1.Fusspunkt_2).GetNormal().TransformBy(_ed.CurrentUserCoordinateSystem);
                         _dwink = _korrWinkel.AngleOnPlane(_p) - Math.PI / 2;
                     }
 
@@ -949,7 +950,7 @@ namespace meldaNix.lorviRo
                             #region TransMatrix
                             Matrix3d _TransMatrix;
                             
-                            _TransMatrix = _transform;
+                            _TransMatrix = _PositionMatrix;
                             _TransMatrix = _TransMatrix.PreMultiplyBy(_transform);
 
                             PropertyInfo _cTransMatrix = _cBauteil.GetType().GetProperty("TransMatrix");
@@ -1006,17 +1007,17 @@ namespace meldaNix.lorviRo
             List<Polyline> _QuerschnittPolyLines = new List<Polyline>();
             List<Polyline> _plsOync = new List<Polyline>();
 
-            foreach (Polyline _ent in _Entities)
+            foreach (Entity _ent in _Entities)
             {
                 if (_ent.GetType() == typeof(Polyline))
                 {
                     if (_QuerschnittPolyLines.Count == 0)
                     {
-                        _QuerschnittPolyLines.Add(_ent);
+                        _QuerschnittPolyLines.Add((Polyline)_ent);
                     }
                     else
                     {
-                        _plsOync.Add(_ent);
+                        _plsOync.Add((Polyline)_ent);
                     }
                 }
             }
@@ -1246,7 +1247,7 @@ namespace meldaNix.lorviRo
                 using (Transaction tr = mInitialize._db.TransactionManager.StartTransaction())
                 {
                     //New Position
-                    string _f = _ProfilTyp + "x" + _dLengthOfBauteil.ToString();
+                    string _f = _ProfilTyp + "x" + _dLengthOfBauteil.ToString(CultureInfo.InvariantCulture);
 
                     bool _Erase = false;
                     BlockTableRecord btr = (BlockTableRecord)tr.GetObject(_br.BlockTableRecord, OpenMode.ForWrite);
@@ -1255,7 +1256,7 @@ namespace meldaNix.lorviRo
                         ObjectId _id = mInitialize._db.dtGetBlockTableRecordId(tr, _f);
                         if (_id == ObjectId.Null)
                         {
-                            btr.Name = _ProfilTyp + "x" + _dLengthOfBauteil.ToString();
+                            btr.Name = _ProfilTyp + "x" + _dLengthOfBauteil.ToString(CultureInfo.InvariantCulture);
                         }
                         else
                         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using meldaNix.lorviRo.Bauteile;
 using meldaNix.lorviRo.Bauteile.DataElements;
@@ -89,7 +90,7 @@ namespace meldaNix.lorviRo
 
             if (jres.Status != PromptStatus.OK) return;
 
-            _fp1 = jgg.Position;
+            _fp1 = jgg.Position.TransformBy(mInitialize._ed.CurrentUserCoordinateSystem.Inverse());
             _fp2 = per1.Value;
 
         }
@@ -135,7 +136,7 @@ namespace meldaNix.lorviRo
             }
             else
             {
-                _solid_1.Dispose();
+                _solid_1?.Dispose();
             }
 
             Solid3d _solid_2 = _pfostenFuss_2.dtExtrude(_hoehe + _erhoehung);
@@ -146,7 +147,7 @@ namespace meldaNix.lorviRo
             }
             else
             {
-                _solid_2.Dispose();
+                _solid_2?.Dispose();
             }
 
             //Sprossen - rund
@@ -163,7 +164,7 @@ namespace meldaNix.lorviRo
                     }
                     else
                     {
-                        _solid_3.Dispose();
+                        _solid_3?.Dispose();
                     }
                 }
                                 
@@ -258,7 +259,7 @@ namespace meldaNix.lorviRo
                                 }
                                 else
                                 {
-                                    _bogen.Dispose();
+                                    _bogen?.Dispose();
                                 }
 
 
@@ -300,7 +301,7 @@ namespace meldaNix.lorviRo
                         _s2.TransformBy(Matrix3d.Displacement(new Vector3d(0, 0, BackBogBeginn)));
                         all.Add(_s2);
                     }
-                    else { _s2.Dispose(); }
+                    else { _s2?.Dispose(); }
                     
                 }
 
@@ -313,7 +314,7 @@ namespace meldaNix.lorviRo
                         _s2.TransformBy(Matrix3d.Displacement(new Vector3d(0, 0, BackBogBeginn)));
                         all.Add(_s2);
                     }
-                    else { _s2.Dispose(); }
+                    else { _s2?.Dispose(); }
 
                 }
 
@@ -326,7 +327,7 @@ namespace meldaNix.lorviRo
                         _s2.TransformBy(Matrix3d.Displacement(new Vector3d(0, 0, BackBogBeginn)));
                         all.Add(_s2);
                     }
-                    else { _s2.Dispose(); }
+                    else { _s2?.Dispose(); }
 
                 }
                 using (Circle _c2 = new Circle(pt22, Vector3d.ZAxis, SprossenRad))
@@ -338,7 +339,7 @@ namespace meldaNix.lorviRo
                         _s2.TransformBy(Matrix3d.Displacement(new Vector3d(0, 0, BackBogBeginn)));
                         all.Add(_s2);
                     }
-                    else { _s2.Dispose(); }
+                    else { _s2?.Dispose(); }
 
                 }
 
@@ -353,7 +354,7 @@ namespace meldaNix.lorviRo
                     }
                     else
                     {
-                        _solidB.Dispose();
+                        _solidB?.Dispose();
                     }
 
                 }
@@ -417,15 +418,15 @@ namespace meldaNix.lorviRo
         {
             string _name = "LEITER";
 
-            _name = _name + "x" + PfostAbstand.ToString("00.00");
-            _name = _name + "x" + _hoehe.ToString("00.00");
-            _name = _name + "x" + SprossenAbstand.ToString("00.00");
+            _name = _name + "x" + PfostAbstand.ToString("00.00", CultureInfo.InvariantCulture);
+            _name = _name + "x" + _hoehe.ToString("00.00", CultureInfo.InvariantCulture);
+            _name = _name + "x" + SprossenAbstand.ToString("00.00", CultureInfo.InvariantCulture);
 
             if(_hoehe > BackBogBeginn)
             {
-                _name = _name + "_" + (_hoehe - BackBogBeginn).ToString("00.00");
-                _name = _name + "X" + BackBogRad.ToString("00.00");
-                _name = _name + "X" + BackBogAbstand.ToString("00.00");
+                _name = _name + "_" + (_hoehe - BackBogBeginn).ToString("00.00", CultureInfo.InvariantCulture);
+                _name = _name + "X" + BackBogRad.ToString("00.00", CultureInfo.InvariantCulture);
+                _name = _name + "X" + BackBogAbstand.ToString("00.00", CultureInfo.InvariantCulture);
             }
 
             return _name;

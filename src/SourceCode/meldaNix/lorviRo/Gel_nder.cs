@@ -4,6 +4,7 @@ using Autodesk.AutoCAD.Geometry;
 using meldaNix.ToolMain;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 
 namespace meldaNix.lorviRo
@@ -73,7 +74,7 @@ namespace meldaNix.lorviRo
             using (Circle createdCircle = new Circle(new Point3d(0, 0, 0 - GeländerHandlauf_Radius), Vector3d.ZAxis, GeländerHandlauf_Radius))
             {
                 Solid3d createdSolid = createdCircle.dtExtrude(profillength + GeländerHandlauf_Radius * 2);
-                if (createdSolid == null) { createdSolid.Dispose(); }
+                if (createdSolid == null) { createdSolid?.Dispose(); }
                 else
                 {
                     createdSolid.TransformBy(rotmatrix);
@@ -91,7 +92,7 @@ namespace meldaNix.lorviRo
                 using (Circle createdCircle = new Circle(new Point3d(0, 0, 0), Vector3d.ZAxis, GeländerKnielauf_Radius))
                 {
                     Solid3d createdSolid = createdCircle.dtExtrude(profillength);
-                    if (createdSolid == null) { createdSolid.Dispose(); }
+                    if (createdSolid == null) { createdSolid?.Dispose(); }
                     else
                     {
                         createdSolid.TransformBy(rotmatrix);
@@ -106,7 +107,7 @@ namespace meldaNix.lorviRo
             using (Circle createdCircleP = new Circle(new Point3d(0, 0, 0), Vector3d.ZAxis, GeländerPfostenRad))
             {
                 Solid3d createdSolid = createdCircleP.dtExtrude(GeländerHoehe);
-                if (createdSolid == null) { createdSolid.Dispose(); }
+                if (createdSolid == null) { createdSolid?.Dispose(); }
                 else
                 {
                     extruded_entities.Add(createdSolid);
@@ -120,7 +121,7 @@ namespace meldaNix.lorviRo
 
                         Solid3d createdSolid1 = createdCircleP.dtExtrude(GeländerHoehe);
 
-                        if (createdSolid1 == null) { createdSolid1.Dispose(); }
+                        if (createdSolid1 == null) { createdSolid1?.Dispose(); }
                         else
                         {
                             createdSolid1.TransformBy(trans);
@@ -176,8 +177,8 @@ namespace meldaNix.lorviRo
         public override string GetBlockName(double _Length)
         {
             string _myname = "GELÄNDER";
-            _myname += "x" + _Length.ToString("00.00");
-            _myname += "x" + _hoehe.ToString("00.00");
+            _myname += "x" + _Length.ToString("00.00", CultureInfo.InvariantCulture);
+            _myname += "x" + _hoehe.ToString("00.00", CultureInfo.InvariantCulture);
             _myname += "x" + Convert.ToInt32(Math.Floor(GeländerHoehe));
             _myname += "x" + Convert.ToInt32(Math.Floor(GeländerPfostenAbstand));
             _myname += "x" + GeländerKnielauf_Anzahl.ToString();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 
 #region Namespaces
@@ -109,7 +110,7 @@ namespace meldaNix.lorviRo
 
             if (DirectionResult.Status != PromptStatus.OK) { return; }  // FRAGE 2: Wurde Eingabe abgebrochen ?
 
-            _fp1 = nJig.Position;
+            _fp1 = nJig.Position.TransformBy(mInitialize._ed.CurrentUserCoordinateSystem.Inverse());
             _fp2 = (Point3d)Result.Value;      // Erfolgreiche Punkteingabe, wird aktuell ausgewählter Punkt-Editor-Input
             
         }
@@ -175,7 +176,7 @@ namespace meldaNix.lorviRo
             using (Polyline WangenPoly = AcObjectExtensions._PointCollection.dtCreatePolylineBy(WangenPointCollection, true))
             {
                 Solid3d WangenPolyRahmen = AcObjectExtensions._Polyline.dtExtrude(WangenPoly, länge + 1000);
-                if (WangenPolyRahmen == null) { WangenPolyRahmen.Dispose(); } else
+                if (WangenPolyRahmen == null) { WangenPolyRahmen?.Dispose(); } else
                 {
                  
                     // Alles
@@ -196,7 +197,7 @@ namespace meldaNix.lorviRo
                 // Gegenseite
                 Solid3d WangenPolyRahmen2 = AcObjectExtensions._Polyline.dtExtrude(WangenPoly, länge + 1000);
 
-                if (WangenPolyRahmen2 == null) { WangenPolyRahmen2.Dispose(); } else
+                if (WangenPolyRahmen2 == null) { WangenPolyRahmen2?.Dispose(); } else
                 {
                     // Alles
                     WangenPolyRahmen2.TransformBy(WangeMatrix);
@@ -230,7 +231,7 @@ namespace meldaNix.lorviRo
                         // Solid
                         Solid3d HandlaufGH = AcObjectExtensions._Circle.dtExtrude(circleGH, länge);
 
-                        if (HandlaufGH == null) { HandlaufGH.Dispose(); } else
+                        if (HandlaufGH == null) { HandlaufGH?.Dispose(); } else
                         {
                             // Move
                             HandlaufGH.TransformBy(WangeMatrix);
@@ -252,7 +253,7 @@ namespace meldaNix.lorviRo
                         {
                             Solid3d HandlaufGH2 = AcObjectExtensions._Circle.dtExtrude(circleGH, länge);
 
-                            if (HandlaufGH2 == null) { HandlaufGH2.Dispose(); } else
+                            if (HandlaufGH2 == null) { HandlaufGH2?.Dispose(); } else
                             {
                                 // Move
                                 HandlaufGH2.TransformBy(WangeMatrix);
@@ -280,7 +281,7 @@ namespace meldaNix.lorviRo
                             // Solid
                             Solid3d HandlaufGH = AcObjectExtensions._Circle.dtExtrude(circleGH, länge);
 
-                            if (HandlaufGH == null) { HandlaufGH.Dispose(); } else
+                            if (HandlaufGH == null) { HandlaufGH?.Dispose(); } else
                             {
                                 // Move
                                 HandlaufGH.TransformBy(WangeMatrix);
@@ -302,7 +303,7 @@ namespace meldaNix.lorviRo
                             {
                                 Solid3d HandlaufGH2 = AcObjectExtensions._Circle.dtExtrude(circleGH, länge);
 
-                                if (HandlaufGH2 == null) { HandlaufGH2.Dispose(); } else
+                                if (HandlaufGH2 == null) { HandlaufGH2?.Dispose(); } else
                                 {
                                     // Move
                                     HandlaufGH2.TransformBy(WangeMatrix);
@@ -334,7 +335,7 @@ namespace meldaNix.lorviRo
                                 using (Solid3d HandlaufGH = AcObjectExtensions._Circle.dtExtrude(circleGH, GeländerHoehe + (WangenTiefe_absolute / -2)))
                                 {
 
-                                    if (HandlaufGH == null) { HandlaufGH.Dispose(); } else
+                                    if (HandlaufGH == null) { HandlaufGH?.Dispose(); } else
                                     {
 
                                         // Add Solid (damit immer 2 x bei 2x Treppen)
@@ -353,7 +354,7 @@ namespace meldaNix.lorviRo
                                             using (Solid3d HandlaufGH2 = AcObjectExtensions._Circle.dtExtrude(circleGH, GeländerHoehe + (WangenTiefe_absolute / -2)))
                                             {
 
-                                                if (HandlaufGH2 == null) { HandlaufGH2.Dispose(); } else
+                                                if (HandlaufGH2 == null) { HandlaufGH2?.Dispose(); } else
                                                 {
 
 
@@ -383,7 +384,7 @@ namespace meldaNix.lorviRo
                                 using (Solid3d HandlaufGH = AcObjectExtensions._Circle.dtExtrude(circleGH, GeländerHoehe + (WangenTiefe_absolute / -2)))
                                 {
 
-                                    if (HandlaufGH == null) { HandlaufGH.Dispose(); } else
+                                    if (HandlaufGH == null) { HandlaufGH?.Dispose(); } else
                                     {
                                         // Eigentlich .... Schiefe der Axe berechnen.... für ermittlung der Einzelwege!
                                         double HypoVerlängerung = ((faktor + VerschiebungX - GeländerPfostenRad) / (Math.Cos(angle)));
@@ -399,7 +400,7 @@ namespace meldaNix.lorviRo
                                             using (Solid3d HandlaufSolid = AcObjectExtensions._Circle.dtExtrude(circleGH, GeländerHoehe + (WangenTiefe_absolute / -2)))
                                             {
 
-                                                if (HandlaufSolid == null) { HandlaufSolid.Dispose(); } else
+                                                if (HandlaufSolid == null) { HandlaufSolid?.Dispose(); } else
                                                 {
                                                     // MOVE in Position
                                                     HandlaufSolid.TransformBy(HandlaufVerschiebung);
@@ -423,7 +424,7 @@ namespace meldaNix.lorviRo
                                                         using (Solid3d HandlaufGH2 = AcObjectExtensions._Circle.dtExtrude(circleGH, GeländerHoehe + (WangenTiefe_absolute / -2)))
                                                         {
 
-                                                            if (HandlaufGH2 == null) { HandlaufGH2.Dispose(); } else
+                                                            if (HandlaufGH2 == null) { HandlaufGH2?.Dispose(); } else
                                                             {
                                                                 HandlaufGH2.TransformBy(HandlaufVerschiebung);
                                                                 HandlaufGH2.TransformBy(_moveGW1);
@@ -484,7 +485,7 @@ namespace meldaNix.lorviRo
                     StufenPoly.TransformBy(StufenMatrixHöhe);
 
                     Solid3d Stufe = AcObjectExtensions._Polyline.dtExtrude(StufenPoly, TreppeBreite);
-                    if (Stufe == null) { Stufe.Dispose(); } else
+                    if (Stufe == null) { Stufe?.Dispose(); } else
                     {
                         // Add Stufe:
                         complexBauteil.Add(Stufe);
@@ -552,12 +553,12 @@ namespace meldaNix.lorviRo
         public override string GetBlockName(double _Length)
         {
             String blockname = "TREPPE";
-            blockname = blockname + "_" + TreppeBreite.ToString("00.00");
-            blockname = blockname + "x" + WangeHöhe.ToString("00.00");
-            blockname = blockname + "x" + _Length.ToString("00.00");
-            blockname = blockname + "x" + _hoehe.ToString("00.00");
-            blockname = blockname + "x" + StufenAbstand.ToString("00.00");
-            blockname = blockname + "x" + StufeÜberstand.ToString("00.00");
+            blockname = blockname + "_" + TreppeBreite.ToString("00.00", CultureInfo.InvariantCulture);
+            blockname = blockname + "x" + WangeHöhe.ToString("00.00", CultureInfo.InvariantCulture);
+            blockname = blockname + "x" + _Length.ToString("00.00", CultureInfo.InvariantCulture);
+            blockname = blockname + "x" + _hoehe.ToString("00.00", CultureInfo.InvariantCulture);
+            blockname = blockname + "x" + StufenAbstand.ToString("00.00", CultureInfo.InvariantCulture);
+            blockname = blockname + "x" + StufeÜberstand.ToString("00.00", CultureInfo.InvariantCulture);
             blockname = blockname + "x" + StufenAnzahl.ToString();
 
             blockname = blockname + (_GeländerRechts || _GeländerLinks ? "_" : "");
