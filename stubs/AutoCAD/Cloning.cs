@@ -178,8 +178,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
     public partial class Database
     {
+        /// <summary>Called on the drawing the objects come from (else eWrongDatabase); the owner id names the destination.</summary>
         public void WblockCloneObjects(ObjectIdCollection identifiers, ObjectId id, IdMapping mapping, DuplicateRecordCloning cloning, bool deferTranslation)
-            => new Cloner(id.Database, mapping, cloning).Run(identifiers, id);
+        {
+            foreach (ObjectId i in identifiers) if (!i.IsNull && i.Database != this) throw new Runtime.Exception(ErrorStatus.WrongDatabase);
+            new Cloner(id.Database, mapping, cloning).Run(identifiers, id);
+        }
 
         public void DeepCloneObjects(ObjectIdCollection identifiers, ObjectId id, IdMapping mapping, bool deferXlation)
             => new Cloner(id.Database, mapping, DuplicateRecordCloning.Ignore).Run(identifiers, id);
@@ -190,7 +194,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Database Wblock(ObjectIdCollection identifiers, Point3d basePoint)
         {
             var db = new Database(true, true);
-            db.WblockCloneObjects(identifiers, db.ModelSpaceId, new IdMapping(), DuplicateRecordCloning.Ignore, false);
+            WblockCloneObjects(identifiers, db.ModelSpaceId, new IdMapping(), DuplicateRecordCloning.Ignore, false);
             db.Insbase = basePoint;
             return db;
         }

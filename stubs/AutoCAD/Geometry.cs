@@ -724,6 +724,16 @@ namespace Autodesk.AutoCAD.Geometry
         public abstract Point2d EvaluatePoint(double parameter);
         public abstract double GetParameterOf(Point2d point);
         public virtual object Clone() => MemberwiseClone();
+
+        /// <summary>Points at equal steps of the parameter from the curve's start to its end, both included.</summary>
+        public Point2d[] GetSamplePoints(int numSample)
+        {
+            GetBounds(out double a, out double b);
+            var pts = new Point2d[numSample];
+            for (int k = 0; k < numSample; k++) pts[k] = EvaluatePoint(a + (b - a) * k / Math.Max(1, numSample - 1));
+            return pts;
+        }
+        internal virtual void GetBounds(out double a, out double b) { a = GetParameterOf(StartPoint); b = GetParameterOf(EndPoint); }
     }
 
     public partial class LineSegment2d : Curve2d
@@ -818,7 +828,39 @@ namespace Autodesk.AutoCAD.Geometry
             return t + GeMath.TwoPi * Math.Ceiling((_start - eps - t) / GeMath.TwoPi);
         }
 
+        internal override void GetBounds(out double a, out double b) { a = _start; b = _end; }
         public override string ToString() => "(" + _center + "," + _radius.ToString(CultureInfo.InvariantCulture) + ")";
+    }
+
+    // Parameter t: the point Center + MajorAxis * MajorRadius * cos t + MinorAxis * MinorRadius * sin t.
+    public partial class EllipticalArc2d : Curve2d
+    {
+        public EllipticalArc2d(Point2d center, Vector2d majorAxis, Vector2d minorAxis, double majorRadius, double minorRadius)
+            : this(center, majorAxis, minorAxis, majorRadius, minorRadius, 0.0, GeMath.TwoPi) { }
+        public EllipticalArc2d(Point2d center, Vector2d majorAxis, Vector2d minorAxis, double majorRadius, double minorRadius, double startAngle, double endAngle)
+        {
+            Center = center; MajorAxis = majorAxis.GetNormal(); MinorAxis = minorAxis.GetNormal();
+            MajorRadius = majorRadius; MinorRadius = minorRadius; StartAngle = startAngle; EndAngle = endAngle;
+        }
+
+        public Point2d Center { get; }
+        public Vector2d MajorAxis { get; }
+        public Vector2d MinorAxis { get; }
+        public double MajorRadius { get; }
+        public double MinorRadius { get; }
+        public double StartAngle { get; }
+        public double EndAngle { get; }
+        public override Point2d StartPoint => EvaluatePoint(StartAngle);
+        public override Point2d EndPoint => EvaluatePoint(EndAngle);
+        public override Point2d EvaluatePoint(double parameter)
+            => Center + MajorAxis * (MajorRadius * Math.Cos(parameter)) + MinorAxis * (MinorRadius * Math.Sin(parameter));
+        public override double GetParameterOf(Point2d point)
+        {
+            Vector2d v = point - Center;
+            double t = Math.Atan2(v.DotProduct(MinorAxis) / MinorRadius, v.DotProduct(MajorAxis) / MajorRadius);
+            return t + GeMath.TwoPi * Math.Ceiling((StartAngle - 1e-9 - t) / GeMath.TwoPi);
+        }
+        internal override void GetBounds(out double a, out double b) { a = StartAngle; b = EndAngle; }
     }
 
     /// <summary>Common shape of the geometry collections: a list whose Add gives the new index.</summary>

@@ -95,7 +95,7 @@ namespace Autodesk.AutoCAD.Runtime
         OK = 0, NotApplicable = 3, InvalidInput = 5, KeyNotFound = 66, DuplicateKey = 69, NullObjectId = 86,
         WasErased = 87, NotOpenForWrite = 89, InvalidLayer = 100, DuplicateRecordName = 110, NotInDatabase = 117,
         UserBreak = 252, InvalidKey = 130, NoActiveTransactions = 145, NotTopTransaction = 146, FileNotFound = 286,
-        InvalidIndex = 49, NullPtr = 8, GeneralModelingFailure = 1, BadDwgFile = 30
+        InvalidIndex = 49, NullPtr = 8, GeneralModelingFailure = 1, BadDwgFile = 30, WrongDatabase = 59
     }
 
     public partial class Exception : System.Exception
