@@ -73,8 +73,9 @@ namespace AcObjectExtensions
                         _Return = _blkRef.Id;
                     }
                 }
+                else _br.Dispose();
             }
-            catch { }
+            catch (System.Exception ex) { AcMain.ErrorHandler.PrintError(ex); }
             finally { if (_ms != null) _ms.Close(); }
             return _Return;
         }
@@ -163,6 +164,7 @@ namespace AcObjectExtensions
             using (Transaction _tr = _doturninfDb.TransactionManager.StartTransaction())
             {
                 _return = _Owner.dtAppendEntity(_tr, _blkRef);
+                _blkRef.dtAddBlockAttributes(_tr);
 
                 _tr.Commit();
             }
@@ -180,6 +182,7 @@ namespace AcObjectExtensions
             using (Transaction _tr = _doturninfDb.TransactionManager.StartTransaction())
             {
                 _return = _Owner.dtAppendEntity(_tr, _blkRef);
+                _blkRef.dtAddBlockAttributes(_tr);
 
                 _tr.Commit();
             }
@@ -303,8 +306,8 @@ namespace AcObjectExtensions
         }
         internal static ObjectId dtCloneBlockTableRecord(this BlockTableRecord _btr, Transaction _tr, string _Name)
         {
-            Database _db = _btr.Database.Wblock(_btr.ObjectId);
-            return _btr.Database.Insert(_Name, _db, false);
+            using (Database _db = _btr.Database.Wblock(_btr.ObjectId))
+                return _btr.Database.Insert(_Name, _db, false);
         }
         internal static List<string> dtGetViewStates(this BlockTableRecord _btr, Transaction _tr)
         {

@@ -71,7 +71,7 @@ namespace AcObjectExtensions
             }
             else if (_type == typeof(int))
             {
-                return new TypedValue((int)DxfCode.ExtendedDataInteger16, (int)_obj);
+                return new TypedValue((int)DxfCode.ExtendedDataInteger32, (int)_obj);
             }
             else if (_type == typeof(ObjectId))
             {

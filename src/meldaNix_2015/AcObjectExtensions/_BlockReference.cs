@@ -35,7 +35,7 @@ namespace AcObjectExtensions
                     foreach (DBObject dbObj in dboc)
                     {
                         Entity myEnt = (Entity)dbObj;
-                        if (_br.OwnerId == ObjectId.Null)
+                        if (_br.OwnerId == ObjectId.Null || !_CreateNewObjects)
                         {
                             try
                             {
@@ -50,10 +50,18 @@ namespace AcObjectExtensions
                                 BlockTableRecord btr = (BlockTableRecord)_tr.GetObject(_br.OwnerId, OpenMode.ForWrite);
                                 btr.dtAppendEntity(_tr, myEnt);
                                 btr.Close();
-                                _Return.Add(myEnt);
+                                _Return.Add(myEnt.ObjectId);
                             }
                             catch { }
                         }
+                    }
+                    if (_EraseBlockReference)
+                    {
+                        try
+                        {
+                            _br.Erase(true);
+                        }
+                        catch { }
                     }
                 }
                 catch { }
@@ -311,7 +319,10 @@ namespace AcObjectExtensions
                     Entity ent = (Entity)_tr.GetObject((ObjectId)obj, OpenMode.ForWrite);
                     if (ent.GetType() == (typeof(BlockReference)))
                     {
-                        ((BlockReference)ent).dtGetClippedObjects(_tr, out _EntitiesAussen, out _EntitiesInnen, _recursiv);
+                        List<Entity> innen, aussen;
+                        ((BlockReference)ent).dtGetClippedObjects(_tr, out innen, out aussen, _recursiv);
+                        _EntitiesInnen.AddRange(innen);
+                        _EntitiesAussen.AddRange(aussen);
                     }
                 }
             }
@@ -324,6 +335,7 @@ namespace AcObjectExtensions
             {
                 foreach (object obj in objColA)
                 {
+                    if (((ObjectId)obj).IsErased) continue;                 // verschachtelter Block, schon aufgelöst
                     Entity ent = (Entity)_tr.GetObject((ObjectId)obj, OpenMode.ForWrite);
                     _EntitiesInnen.Add(ent);
                 }
@@ -337,6 +349,7 @@ namespace AcObjectExtensions
                 
                 foreach (object obj in objColA)
                 {
+                    if (((ObjectId)obj).IsErased) continue;                 // verschachtelter Block, schon aufgelöst
                     Entity ent = (Entity)_tr.GetObject((ObjectId)obj, OpenMode.ForWrite);
                     List<Entity> insideEntities = new List<Entity>();
                     List<Entity> outsideEntities = new List<Entity>();

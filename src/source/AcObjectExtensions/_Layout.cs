@@ -56,7 +56,7 @@ namespace AcObjectExtensions {
             cIdMapping.DestinationDatabase = cTek;
 
             try {
-                cTek.WblockCloneObjects(cOids, cTek.LayoutDictionaryId, cIdMapping, DuplicateRecordCloning.Ignore, false);
+                _cLayout.Database.WblockCloneObjects(cOids, cTek.LayoutDictionaryId, cIdMapping, DuplicateRecordCloning.Ignore, false);
             }
             catch {
             }
@@ -69,13 +69,14 @@ namespace AcObjectExtensions {
                 Layout cLay = (Layout)cTra.GetObject(LayoutDict[_cLayout.LayoutName], OpenMode.ForWrite);
                 cLay.LayoutName = _NewName;
                 cLay.Close();
+                cTra.Commit();
                 cTra.Dispose();
             }
             cIdMapping = new IdMapping();
             Database cDb = _cLayout.Database;
             cIdMapping.DestinationDatabase = cDb;
             try {
-                cDb.WblockCloneObjects(cOids, cDb.LayoutDictionaryId, cIdMapping, DuplicateRecordCloning.Ignore, false);
+                cTek.WblockCloneObjects(cOids, cDb.LayoutDictionaryId, cIdMapping, DuplicateRecordCloning.Ignore, false);
             }
             catch {
             }

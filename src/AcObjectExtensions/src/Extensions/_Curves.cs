@@ -102,7 +102,7 @@ namespace AcObjectExtensions
                 while (_c != null)
                 {
                     bool _reverse = !_c.StartPoint.IsEqualTo(_end);
-                    double _bulge = _c is Arc _a ? Math.Tan((_a.EndAngle - _a.StartAngle) / 4) * (_reverse ? -1 : 1) : 0;
+                    double _bulge = _c is Arc _a ? Math.Tan(_a.TotalAngle / 4) * (_reverse ? -1 : 1) : 0;
                     _pl.AddVertexAt(_pl.NumberOfVertices, new Point2d(_end.X, _end.Y), _bulge, 0, 0);
                     _end = _reverse ? _c.StartPoint : _c.EndPoint;
                     Point3d _e = _end;

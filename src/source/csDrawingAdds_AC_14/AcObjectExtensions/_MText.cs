@@ -18,7 +18,7 @@ namespace AcObjectExtensions {
 
         internal static void dtRemoveFormats(this MText _mText, bool _IncludeBackground) {
             _mText.Contents = _mText.dtGetTextSting(true);
-            _mText.dtRemoveBackground();
+            if (_IncludeBackground) _mText.dtRemoveBackground();
         }
 
         internal static void dtRemoveBackground(this MText _mText) {

@@ -48,9 +48,8 @@ namespace AcObjectExtensions
                     {                                                            //遍歷邊界路徑中的所有曲線
                         Point3dCollection SGVX = new Point3dCollection();                                   //曲線分割後的點
 
-                        for (double j = seg.GetParameterOf(seg.StartPoint); j <= seg.GetParameterOf(seg.EndPoint); j++)
-                        {             //由起點參數往終點參數取點
-                            Point2d pt = seg.EvaluatePoint(j);
+                        foreach (Point2d pt in seg.GetSamplePoints(seg is LineSegment2d ? 2 : 33))
+                        {             //由起點參數往終點參數取點（含終點）
                             SGVX.Add(pt.dtToPoint3d());                                                     //將分割點以3D點形式加入清單
                             if (lastPline == null) keyVertex.Add(pt.dtToPoint3d());                           //第一段曲線的點加入關鍵點
                         }
@@ -71,6 +70,7 @@ namespace AcObjectExtensions
                                 }
                                 else
                                 {
+                                    for (int k = 1; k < SGVX.Count; k++) keyVertex.Add(SGVX[k]);                //若為曲線則其點為新的關鍵點
                                     POLOW.Add(PL);                                                              //若為曲線則短段記錄
                                 }
                             }
@@ -112,7 +112,7 @@ namespace AcObjectExtensions
                     }
                     Polyline2d pl = new Polyline2d(Poly2dType.SimplePoly, pts, 0, true, 0, 0, bus);                 //將Polyline轉成Polyline2d
                     Region rg = pl.dtConvertToRegion();                                                       //Polyline2d再轉成Region  
-                    if (loop.LoopType.CompareTo(HatchLoopTypes.External) > 0) OuterLoops.Add(rg);               //區域依邊界型態加入外圍/內圍清單
+                    if ((loop.LoopType & (HatchLoopTypes.External | HatchLoopTypes.Outermost)) != 0) OuterLoops.Add(rg); //區域依邊界型態加入外圍/內圍清單
                     else InnerLoops.Add(rg);
                 }
                 else
@@ -129,8 +129,20 @@ namespace AcObjectExtensions
                         else if (seg.GetType() == typeof(CircularArc2d))
                         {                                                                 //曲線
                             CircularArc2d AS = (CircularArc2d)seg;
-                            Arc AR = new Arc(AS.Center.dtToPoint3d(), AS.Radius, AS.StartAngle, AS.EndAngle);      //新增對應的曲線
+                            double SA = ((AS.IsClockWise ? AS.EndPoint : AS.StartPoint) - AS.Center).Angle;         //逆時針起點的角度（相對X軸）
+                            double SW = AS.EndAngle - AS.StartAngle;                                                  //圓心角
+                            if (SW >= 2 * Math.PI - 1e-9)
+                            {                                                                                       //整圓：分成兩個半圓
+                                collect.Add(new Arc(AS.Center.dtToPoint3d(), AS.Radius, SA, SA + Math.PI));
+                                SA += Math.PI; SW = Math.PI;
+                            }
+                            Arc AR = new Arc(AS.Center.dtToPoint3d(), AS.Radius, SA, SA + SW);                        //新增對應的曲線
                             collect.Add(AR);
+                        }
+                        else
+                        {                                                                                   //橢圓/樣條：取點成直線段
+                            Point2d[] SP = seg.GetSamplePoints(33);
+                            for (int k = 1; k < SP.Length; k++) collect.Add(new Line(SP[k - 1].dtToPoint3d(), SP[k].dtToPoint3d()));
                         }
                     }
                     var Joindclct = collect.dtJoinToPolyLine();                                                 //將多段曲線組成多段線
@@ -138,7 +150,8 @@ namespace AcObjectExtensions
                     {
                         var regions = Region.CreateFromCurves(Joindclct);
                         var region = (Region)regions[0];
-                        OuterLoops.Add(region);
+                        if ((loop.LoopType & (HatchLoopTypes.External | HatchLoopTypes.Outermost)) != 0) OuterLoops.Add(region);
+                        else InnerLoops.Add(region);
                     }
                     catch { }//有可能在邊組成Region時就失敗
                 }
