@@ -95,6 +95,21 @@ namespace meldaNix.Tests
         }
 
         [Fact]
+        public void Default_bolting_of_PN100_and_PN65_flanges_and_the_M20_washer_follow_EN_1092_1_and_DIN_125()
+        {
+            var reg = new meldaNix.pxRegistry.PX_RegistryRead(mInitialize._pipeVersion)
+                { FLANSCHSVDATA = Path.Combine(Path.GetTempPath(), "f20flansch.xml"), SCHEIBENDATAFILE = Path.Combine(Path.GetTempPath(), "f20scheibe.xml") };
+            var flansch = new meldaNix.FlanschSVData.Flansch_SV_Datas(true, reg);
+            var scheibe = new meldaNix.ScheibeData.Scheibe_Datas(true, reg).GetBy_Name("M20");
+            File.Delete(reg.FLANSCHSVDATA); File.Delete(reg.SCHEIBENDATAFILE);
+            Func<int, int, string> F = (dn, pn) => { var d = flansch.GetBy_DN_PN(dn, pn); return d.Anzahl + "x" + d.Name + " " + d.LockkreisDRM; };
+            Assert.Equal(new[] { "4xM16 90", "4xM16 100", "4xM20 110", "4xM20 125", "4xM24 145", "8xM24 170", "8xM24 180", "8xM27 210", "8xM30 250", "12xM30 290", "12xM33 360", "12xM36 430" },
+                new[] { 20, 25, 32, 40, 50, 65, 80, 100, 125, 150, 200, 250 }.Select(dn => F(dn, 100)));
+            Assert.Equal(new[] { "4xM20 135", "8xM20 160", "8xM20 170", "8xM24 200", "8xM27 240", "8xM30 280" }, new[] { 50, 65, 80, 100, 125, 150 }.Select(dn => F(dn, 65)));
+            Assert.Equal((21.0, 37.0, 3.0), (scheibe.DI, scheibe.DA, scheibe.Dicke));
+        }
+
+        [Fact]
         public void SvStk_sums_washers_nuts_and_bolts_of_all_joints()
         {
             var ids = Blöcke(new Point3d(0, 0, 0), new Point3d(100, 0, 0), new Point3d(200, 0, 0));

@@ -125,12 +125,12 @@ namespace meldaNix.FlanschSVData
             this.Add(new Flansch_SV_Data(4, "M12",15, 75, 65));
             this.Add(new Flansch_SV_Data(4, "M16",25, 100, 65));
             this.Add(new Flansch_SV_Data(4, "M20",40, 125, 65));
-            this.Add(new Flansch_SV_Data(4, "M24",50, 145, 65));
-            this.Add(new Flansch_SV_Data(8, "M24",65, 170, 65));
-            this.Add(new Flansch_SV_Data(8, "M24",80, 180, 65));
-            this.Add(new Flansch_SV_Data(8, "M27",100, 210, 65));
-            this.Add(new Flansch_SV_Data(8, "M30",125, 250, 65));
-            this.Add(new Flansch_SV_Data(12, "M30",150, 290, 65));
+            this.Add(new Flansch_SV_Data(4, "M20",50, 135, 65));
+            this.Add(new Flansch_SV_Data(8, "M20",65, 160, 65));
+            this.Add(new Flansch_SV_Data(8, "M20",80, 170, 65));
+            this.Add(new Flansch_SV_Data(8, "M24",100, 200, 65));
+            this.Add(new Flansch_SV_Data(8, "M27",125, 240, 65));
+            this.Add(new Flansch_SV_Data(8, "M30",150, 280, 65));
             this.Add(new Flansch_SV_Data(12, "M33",200, 345, 65));
             this.Add(new Flansch_SV_Data(12, "M33",250, 400, 65));
             this.Add(new Flansch_SV_Data(16, "M33",300, 460, 65));
@@ -140,18 +140,18 @@ namespace meldaNix.FlanschSVData
             // PN 100
             this.Add(new Flansch_SV_Data(4, "M12",10, 70, 100));
             this.Add(new Flansch_SV_Data(4, "M12",15, 75, 100));
-            this.Add(new Flansch_SV_Data(4, "M12",20, 100, 100));
-            this.Add(new Flansch_SV_Data(4, "M16",25, 125, 100));
-            this.Add(new Flansch_SV_Data(4, "M20",32, 145, 100));
-            this.Add(new Flansch_SV_Data(4, "M20",40, 170, 100));
-            this.Add(new Flansch_SV_Data(4, "M24",50, 180, 100));
-            this.Add(new Flansch_SV_Data(8, "M24",65, 210, 100));
-            this.Add(new Flansch_SV_Data(8, "M24",80, 250, 100));
-            this.Add(new Flansch_SV_Data(8, "M27",100, 290, 100));
-            this.Add(new Flansch_SV_Data(8, "M30",125, 360, 100));
-            this.Add(new Flansch_SV_Data(12, "M30",150, 430, 100));
-            this.Add(new Flansch_SV_Data(12, "M33",200, 500, 100));
-            this.Add(new Flansch_SV_Data(12, "M36",250, 560, 100));
+            this.Add(new Flansch_SV_Data(4, "M16",20, 90, 100));
+            this.Add(new Flansch_SV_Data(4, "M16",25, 100, 100));
+            this.Add(new Flansch_SV_Data(4, "M20",32, 110, 100));
+            this.Add(new Flansch_SV_Data(4, "M20",40, 125, 100));
+            this.Add(new Flansch_SV_Data(4, "M24",50, 145, 100));
+            this.Add(new Flansch_SV_Data(8, "M24",65, 170, 100));
+            this.Add(new Flansch_SV_Data(8, "M24",80, 180, 100));
+            this.Add(new Flansch_SV_Data(8, "M27",100, 210, 100));
+            this.Add(new Flansch_SV_Data(8, "M30",125, 250, 100));
+            this.Add(new Flansch_SV_Data(12, "M30",150, 290, 100));
+            this.Add(new Flansch_SV_Data(12, "M33",200, 360, 100));
+            this.Add(new Flansch_SV_Data(12, "M36",250, 430, 100));
 
             Interop.Serialize.ToXMLfile(this, (_reg.FLANSCHSVDATA));
         }

@@ -31,7 +31,7 @@ namespace meldaNix.ScheibeData
 
             this.Add(new Scheibe_Data("M12", 12, 24, 13, 2.5, "DIN 125 Form A"));
             this.Add(new Scheibe_Data("M16", 16, 30, 17, 3, "DIN 125 Form A"));
-            this.Add(new Scheibe_Data("M20", 20, 39, 23, 3, "DIN 125 Form A"));
+            this.Add(new Scheibe_Data("M20", 20, 37, 21, 3, "DIN 125 Form A"));
             this.Add(new Scheibe_Data("M24", 24, 44,  25, 4, "DIN 125 Form A"));
             this.Add(new Scheibe_Data("M27", 27, 50,  28, 4, "DIN 125 Form A"));
             this.Add(new Scheibe_Data("M30", 30, 56,  31, 4, "DIN 125 Form A"));
