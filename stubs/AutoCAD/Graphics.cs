@@ -151,7 +151,8 @@ namespace Autodesk.AutoCAD.GraphicsInterface
 
     public abstract partial class DrawableOverrule : Overrule
     {
-        public virtual bool WorldDraw(Drawable drawable, WorldDraw wd) => true;
+        /// <summary>Draws the drawable itself, as AutoCAD does when an overrule hands it on (printed as one "drawable" line).</summary>
+        public virtual bool WorldDraw(Drawable drawable, WorldDraw wd) => wd.Geometry.Draw(drawable);
         public virtual void ViewportDraw(Drawable drawable, ViewportDraw vd) { }
         public virtual int SetAttributes(Drawable drawable, DrawableTraits traits) => 0;
     }

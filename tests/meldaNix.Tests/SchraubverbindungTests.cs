@@ -205,6 +205,19 @@ namespace meldaNix.Tests
         }
 
         [Fact]
+        public void SvShow_draws_the_joint_blocks_themselves_besides_the_name()
+        {
+            var ids = Blöcke(new Point3d(0, 0, 0), new Point3d(100, 0, 0));
+            SVTool.AddToDictionary("8xM16x65", Teil(ids, 0, 2));
+            try
+            {
+                string regen = _host.Run("px-SV-Show", "REGEN");
+                foreach (ObjectId id in ids) Assert.Contains("regen " + id.Handle + ": drawable BlockReference", regen);
+            }
+            finally { _host.Run("px-SV-Hide"); }
+        }
+
+        [Fact]
         public void Marking_applies_only_to_the_blocks_of_joints()
         {
             var ids = Blöcke(new Point3d(0, 0, 0), new Point3d(100, 0, 0));

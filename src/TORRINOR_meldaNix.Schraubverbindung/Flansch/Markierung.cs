@@ -155,7 +155,7 @@ namespace meldaNix.Schraubverbindung
 			_ozTextStyle.TextSize = _Txt_Height;
 
 
-			bool retVal = false;
+			bool retVal = base.WorldDraw(drawable, wd);
 
 			var _OldFillType = wd.SubEntityTraits.FillType;
 			var _OldTransparency = wd.SubEntityTraits.Transparency;
@@ -185,18 +185,18 @@ namespace meldaNix.Schraubverbindung
 
 						geom.PushOrientationTransform(OrientationBehavior.DoNotOrient);
 						geom.Text(_TxtPoint, Vector3d.ZAxis, Vector3d.XAxis, _ozValue, true, _ozTextStyle);
+						geom.PopModelTransform();
 
 						wd.SubEntityTraits.Color = _HighlightColor;
 
 					}
 				}
 				catch { }
+				geom.PopModelTransform();
 			}
 			wd.SubEntityTraits.FillType = _OldFillType;
 			wd.SubEntityTraits.Color = _OldColor;
 			wd.SubEntityTraits.LineWeight = _OldLineWeight;
-
-			geom.PopModelTransform();
 
 
 			return (retVal);
