@@ -95,6 +95,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public void SetViewDirection(OrthographicView view)
         {
+            // As in AutoCAD: a viewport of the drawing changes only while it is open (here: while a transaction runs), not after its transaction ended.
+            if (_db != null && _db.TransactionManager.TopTransaction == null) throw new Runtime.Exception(Runtime.ErrorStatus.NotOpenForWrite);
             var dirs = new[] { ViewDirection, Vector3d.ZAxis, -Vector3d.ZAxis, -Vector3d.YAxis, Vector3d.YAxis, -Vector3d.XAxis, Vector3d.XAxis };
             ViewDirection = dirs[(int)view];
         }

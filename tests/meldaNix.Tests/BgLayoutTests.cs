@@ -122,6 +122,42 @@ namespace meldaNix.Tests
         }
 
         [Fact]
+        public void Views_made_on_their_own_are_set_up_and_the_back_view_is_centred_on_the_assembly()
+        {
+            HostFixture.InNewDrawing(_db =>
+            {
+                NewDrawingWithBox(_db);
+                AcApp.SetSystemVariable("TILEMODE", 0);
+                new BGViewPort_BackView(new Point3d(100, 25, 40), new Point3d(0, 0, 0), new Point3d(90, 60, 0));
+                _host.Session.Answer("100,0", "190,60");
+                new BGViewPort_FrontView(new Point3d(100, 25, 40));
+                var _new = Viewports(_db).Skip(2).ToArray();
+                // Seen from behind, the drawing's X axis points to the left of the view.
+                Assert.Equal((new Vector3d(0, 1, 0), new Point2d(-100, 40), true), (_new[0].ViewDirection, _new[0].ViewCenter, _new[0].Locked));
+                Assert.Equal((new Vector3d(0, -1, 0), new Point2d(100, 40), new Point3d(145, 30, 0)), (_new[1].ViewDirection, _new[1].ViewCenter, _new[1].CenterPoint));
+            });
+        }
+
+        [Fact]
+        public void A_view_whose_corner_prompt_is_cancelled_makes_no_viewport_and_takes_no_settings()
+        {
+            HostFixture.InNewDrawing(_db =>
+            {
+                NewDrawingWithBox(_db);
+                AcApp.SetSystemVariable("TILEMODE", 0);
+                var _front = new BGViewPort_FrontView(new Point3d(100, 25, 40));
+                var _iso = new BGViewPort_NonOrthoView(new Point3d(100, 25, 40), new Vector3d(1, 1, 1));
+                _front.SetScale(200, 50, 80);
+                _front.SetScale(0.5);
+                _front.SetLayer(_db.LayerZero);
+                _iso.SetScale(200, 50, 80);
+                Assert.Equal((-1, -1), (_front.Number, _iso.Number));
+                _front.Close();
+                Assert.Equal(2, Viewports(_db).Length);
+            });
+        }
+
+        [Fact]
         public void Cancelled_points_or_an_empty_selection_make_no_block()
         {
             HostFixture.InNewDrawing(_db =>

@@ -33,7 +33,7 @@ namespace pxCommands.ViewPortBaugruppe
             set { _Scale = value; }
         }
 
-        public int Number { get { return _ViewPortObject.Number; } }
+        public int Number { get { return this._IsInitialized ? _ViewPortObject.Number : -1; } }
 
         #region "Constructor"
             /// <summary>
@@ -196,13 +196,15 @@ namespace pxCommands.ViewPortBaugruppe
             }
 
             this._ViewDirection = _ViewDir;
+            using (Transaction TransMgr = ToolMain.mInitialize._db.TransactionManager.StartTransaction())
             if (this._IsInitialized)
             {
+                _ViewPortObject = (Viewport)TransMgr.GetObject(_ViewPortObject.ObjectId, OpenMode.ForWrite);
                 _ViewPortObject.SetViewDirection(this._ViewDirection);
                 switch (this._ViewDirection)
                 {
                     case OrthographicView.BackView:
-                        _UseMSCenterPoint = new Point2d(_MSCenterPoint.X, _MSCenterPoint.Z);
+                        _UseMSCenterPoint = new Point2d(-_MSCenterPoint.X, _MSCenterPoint.Z);
                         break;
                     case OrthographicView.FrontView:
                         _UseMSCenterPoint = new Point2d(_MSCenterPoint.X, _MSCenterPoint.Z);
@@ -246,6 +248,7 @@ namespace pxCommands.ViewPortBaugruppe
                 _ViewPortObject.ShadePlot = ShadePlotType.Hidden;
                 _ViewPortObject.Locked = true;
                 _ViewPortObject.UpdateDisplay();
+                TransMgr.Commit();
             }
         }
         #endregion
@@ -253,11 +256,13 @@ namespace pxCommands.ViewPortBaugruppe
         #region "Methods"
             public void SetLayer(ObjectId _TargetLayer)
             {
+                if(this._IsInitialized != true) { return; }
                 _ViewPortObject.LayerId = _TargetLayer;
             }
 
             public void SetScale(double _uScale)
             {
+                if(this._IsInitialized != true) { return; }
                 this._Scale = _uScale;
                 _ViewPortObject.CustomScale = _uScale;
                 _ViewPortObject.UpdateDisplay();
@@ -302,6 +307,7 @@ namespace pxCommands.ViewPortBaugruppe
 
         public void Close()
         {
+            if(this._IsInitialized != true) { return; }
             this._ViewPortObject.Close();
         }
     }
@@ -647,6 +653,7 @@ namespace pxCommands.ViewPortBaugruppe
             /// <param name="_maxMsZ"></param>
             public void SetScale(double _maxMsX, double _maxMsY, double _maxMsZ)
             {
+                if(this._ViewPortObject == null) { return; }
                 Vector3d n = this._ViewPortObject.ViewDirection;
                 Plane p;
 
