@@ -120,7 +120,7 @@ namespace meldaNix.pxGAEB.GAEB_StlWriter
         }
         public static string GetGAEB_KurzText(string _text)
         {
-            return _ZeileText.Replace("TEXT", _text) + _ZeilenUmbruch;
+            return _ZeileText.Replace("TEXT", System.Security.SecurityElement.Escape(_text)) + _ZeilenUmbruch;
 
         }
     }
@@ -203,10 +203,10 @@ namespace meldaNix.pxGAEB.GAEB_StlWriter
             sFile = sFile.Replace("#HH#", hh);
             sFile = sFile.Replace("#MIN#", mm);
             sFile = sFile.Replace("#SS#", ss);
-            sFile = sFile.Replace("#PROJEKTNR#", _projNummer);
+            sFile = sFile.Replace("#PROJEKTNR#", System.Security.SecurityElement.Escape(_projNummer));
             maxLength = _projBezeichnung.Length;
             if (maxLength > 60) { maxLength = 60; }
-            sFile = sFile.Replace("#PROJEKTBEZEICHNUNG#", _projBezeichnung.Substring(0, maxLength));
+            sFile = sFile.Replace("#PROJEKTBEZEICHNUNG#", System.Security.SecurityElement.Escape(_projBezeichnung.Substring(0, maxLength)));
             maxLength = maxLength + _dwg.Length;
             if (maxLength>55)
             {
@@ -214,11 +214,11 @@ namespace meldaNix.pxGAEB.GAEB_StlWriter
             }
 
             sFile = sFile.Replace(" (#DWGNAME#)", _dwg.Substring(0, 0));
-            sFile = sFile.Replace("#LVNR#", _lvNummer);
-            sFile = sFile.Replace("#LVBEZEICHNUNG#", _lvBezeichnung);
+            sFile = sFile.Replace("#LVNR#", System.Security.SecurityElement.Escape(_lvNummer));
+            sFile = sFile.Replace("#LVBEZEICHNUNG#", System.Security.SecurityElement.Escape(_lvBezeichnung));
             maxLength = _Auftraggeber.Length;
             if (maxLength > 40) { maxLength = 40; }
-            sFile = sFile.Replace("#AUFTRAGGEBER#", _Auftraggeber.Substring(0,maxLength));
+            sFile = sFile.Replace("#AUFTRAGGEBER#", System.Security.SecurityElement.Escape(_Auftraggeber.Substring(0,maxLength)));
 
             sFile = sFile.Replace("#ITEMLIST#", manual);
 
@@ -249,7 +249,7 @@ namespace meldaNix.pxGAEB.GAEB_StlWriter
 
         private void Write(string _FileName, string _fileContent)
         {
-            if (_FileName == "") { _FileName = @"M:\Downloads\GAEB\XMLchecker\Testdateien\GeabTest.x81"; }
+            if (_FileName == "") { _FileName = Path.Combine(Path.GetTempPath(), "GeabTest.x81"); }
             StreamWriter _file = new StreamWriter(_FileName, false, Encoding.UTF8);
             _file.Write(_fileContent);
             _file.Close();

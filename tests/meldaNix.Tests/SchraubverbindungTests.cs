@@ -168,6 +168,32 @@ namespace meldaNix.Tests
         }
 
         [Fact]
+        public void ExportGAEB_keeps_ampersands_and_angle_brackets_of_the_texts_and_the_settings()
+        {
+            var st = meldaNix.Properties.Settings.Default;
+            st.Auftraggeber = "Müller & Söhne"; st.ProjektName = "Pumpwerk <Nord>";
+            var items = new GAEB_Items { new GAEB_Item(new List<string> { "BENENNUNG: Flansch & Dichtung <DN100>" }, "Flansch & Dichtung, DN100()", 2, 1, 11) };
+            string datei = Path.Combine(Path.GetTempPath(), "f20gaeb.x81");
+            items.WriteTo(datei, "ANLAGE.dwg");
+            var x = XDocument.Load(datei);
+            File.Delete(datei);
+            XNamespace g = "http://www.gaeb.de/GAEB_DA_XML/DA81/3.2";
+            Assert.Equal(("Müller & Söhne", "Pumpwerk <Nord>"), (x.Descendants(g + "Name1").Single().Value, x.Descendants(g + "LblPrj").Single().Value));
+            Assert.Equal("BENENNUNG: Flansch & Dichtung <DN100>", x.Descendants(g + "DetailTxt").Descendants(g + "span").Single().Value);
+            Assert.Equal("Flansch & Dichtung, DN100()", x.Descendants(g + "TextOutlTxt").Single().Value);
+        }
+
+        [Fact]
+        public void GAEB_sample_writer_without_a_file_name_writes_into_the_temp_folder()
+        {
+            string datei = Path.Combine(Path.GetTempPath(), "GeabTest.x81");
+            File.Delete(datei);
+            new GAEB_Writer();
+            Assert.Equal(2, XDocument.Load(datei).Descendants(XName.Get("Item", "http://www.gaeb.de/GAEB_DA_XML/DA81/3.2")).Count());
+            File.Delete(datei);
+        }
+
+        [Fact]
         public void ExportGAEB_writes_an_X81_file_with_one_position_per_record_and_the_project_settings()
         {
             var st = meldaNix.Properties.Settings.Default;
