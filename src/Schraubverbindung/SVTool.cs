@@ -24,6 +24,7 @@ class SVTool : acMain.acMain
             using (DBDictionary _BaseDictionary = (DBDictionary)_t.GetObject(_DictID, OpenMode.ForWrite))
             {
                 string _k = System.DateTime.Now.Ticks.ToString();
+                while (_BaseDictionary.Contains(_k)) { _k = (System.Convert.ToInt64(_k) + 1).ToString(); }
                 object[] _SCE_Data = new object[_oids.Count + 1];
                 _SCE_Data[0] = _SVName;
                 int _i = 0;
@@ -175,8 +176,10 @@ class SVTool : acMain.acMain
                             {
                                 foreach (acSvData _sv in _svs)
                                 {
+                                    if (_sv.Oids.Count == 0 || _sv.Oids[0].IsErased) { continue; }
                                     using (BlockReference _br = _t.GetObject(_sv.Oids[0], OpenMode.ForRead) as BlockReference)
                                     {
+                                        if (_br == null) { continue; }
                                         Point3d     _nP     = _br.Position.TransformBy(_mInv);
 
                                         using (MLeader _mL = new MLeader())

@@ -168,6 +168,46 @@ namespace meldaNix.Tests
         }
 
         [Fact]
+        public void SvBeschriften_labels_the_joints_whose_first_object_is_a_block_and_skips_the_others()
+        {
+            var ids = Blöcke(new Point3d(0, 0, 0), new Point3d(100, 0, 0));
+            var linie = new ObjectIdCollection();
+            using (var t = Db.TransactionManager.StartTransaction())
+            {
+                var l = new Line(new Point3d(0, 0, 0), new Point3d(10, 0, 0));
+                linie.Add(((BlockTableRecord)t.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(Db), OpenMode.ForWrite)).AppendEntity(l));
+                t.AddNewlyCreatedDBObject(l, true);
+                t.GetObject(ids[0], OpenMode.ForWrite).Erase();
+                t.Commit();
+            }
+            SVTool.AddToDictionary("8xM16x65", Teil(ids, 0, 1));
+            SVTool.AddToDictionary("4xM20x80", Teil(ids, 1, 1));
+            SVTool.AddToDictionary("4xM12x50", new ObjectIdCollection());
+            SVTool.AddToDictionary("4xM24x90", linie);
+            long vorher = linie[0].Handle.Value;
+            Application.SetSystemVariable("TILEMODE", 0);
+            try
+            {
+                SVTool.Beschriftung();
+                using (var t = Db.TransactionManager.StartTransaction())
+                {
+                    var objekte = ((BlockTableRecord)t.GetObject(SymbolUtilityServices.GetBlockPaperSpaceId(Db), OpenMode.ForRead)).Cast<ObjectId>().Select(i => t.GetObject(i, OpenMode.ForRead)).ToList();
+                    Assert.Equal(Enumerable.Repeat("4xM20x80", objekte.OfType<Viewport>().Count()), objekte.OfType<MLeader>().Select(m => m.MText.Contents));
+                }
+            }
+            finally
+            {
+                using (var t = Db.TransactionManager.StartTransaction())
+                {
+                    foreach (ObjectId i in (BlockTableRecord)t.GetObject(SymbolUtilityServices.GetBlockPaperSpaceId(Db), OpenMode.ForRead))
+                        if (i.Handle.Value > vorher) t.GetObject(i, OpenMode.ForWrite).Erase();
+                    t.Commit();
+                }
+                Application.SetSystemVariable("TILEMODE", 1);
+            }
+        }
+
+        [Fact]
         public void ExportGAEB_keeps_ampersands_and_angle_brackets_of_the_texts_and_the_settings()
         {
             var st = meldaNix.Properties.Settings.Default;
