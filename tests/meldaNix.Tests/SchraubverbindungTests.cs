@@ -95,6 +95,21 @@ namespace meldaNix.Tests
         }
 
         [Fact]
+        public void Default_bolting_of_PN100_and_PN65_flanges_and_the_M20_washer_follow_EN_1092_1_and_DIN_125()
+        {
+            var reg = new meldaNix.pxRegistry.PX_RegistryRead(mInitialize._pipeVersion)
+                { FLANSCHSVDATA = Path.Combine(Path.GetTempPath(), "f20flansch.xml"), SCHEIBENDATAFILE = Path.Combine(Path.GetTempPath(), "f20scheibe.xml") };
+            var flansch = new meldaNix.FlanschSVData.Flansch_SV_Datas(true, reg);
+            var scheibe = new meldaNix.ScheibeData.Scheibe_Datas(true, reg).GetBy_Name("M20");
+            File.Delete(reg.FLANSCHSVDATA); File.Delete(reg.SCHEIBENDATAFILE);
+            Func<int, int, string> F = (dn, pn) => { var d = flansch.GetBy_DN_PN(dn, pn); return d.Anzahl + "x" + d.Name + " " + d.LockkreisDRM; };
+            Assert.Equal(new[] { "4xM16 90", "4xM16 100", "4xM20 110", "4xM20 125", "4xM24 145", "8xM24 170", "8xM24 180", "8xM27 210", "8xM30 250", "12xM30 290", "12xM33 360", "12xM36 430" },
+                new[] { 20, 25, 32, 40, 50, 65, 80, 100, 125, 150, 200, 250 }.Select(dn => F(dn, 100)));
+            Assert.Equal(new[] { "4xM20 135", "8xM20 160", "8xM20 170", "8xM24 200", "8xM27 240", "8xM30 280" }, new[] { 50, 65, 80, 100, 125, 150 }.Select(dn => F(dn, 65)));
+            Assert.Equal((21.0, 37.0, 3.0), (scheibe.DI, scheibe.DA, scheibe.Dicke));
+        }
+
+        [Fact]
         public void SvStk_sums_washers_nuts_and_bolts_of_all_joints()
         {
             var ids = Blöcke(new Point3d(0, 0, 0), new Point3d(100, 0, 0), new Point3d(200, 0, 0));
@@ -153,6 +168,72 @@ namespace meldaNix.Tests
         }
 
         [Fact]
+        public void SvBeschriften_labels_the_joints_whose_first_object_is_a_block_and_skips_the_others()
+        {
+            var ids = Blöcke(new Point3d(0, 0, 0), new Point3d(100, 0, 0));
+            var linie = new ObjectIdCollection();
+            using (var t = Db.TransactionManager.StartTransaction())
+            {
+                var l = new Line(new Point3d(0, 0, 0), new Point3d(10, 0, 0));
+                linie.Add(((BlockTableRecord)t.GetObject(SymbolUtilityServices.GetBlockModelSpaceId(Db), OpenMode.ForWrite)).AppendEntity(l));
+                t.AddNewlyCreatedDBObject(l, true);
+                t.GetObject(ids[0], OpenMode.ForWrite).Erase();
+                t.Commit();
+            }
+            SVTool.AddToDictionary("8xM16x65", Teil(ids, 0, 1));
+            SVTool.AddToDictionary("4xM20x80", Teil(ids, 1, 1));
+            SVTool.AddToDictionary("4xM12x50", new ObjectIdCollection());
+            SVTool.AddToDictionary("4xM24x90", linie);
+            long vorher = linie[0].Handle.Value;
+            Application.SetSystemVariable("TILEMODE", 0);
+            try
+            {
+                SVTool.Beschriftung();
+                using (var t = Db.TransactionManager.StartTransaction())
+                {
+                    var objekte = ((BlockTableRecord)t.GetObject(SymbolUtilityServices.GetBlockPaperSpaceId(Db), OpenMode.ForRead)).Cast<ObjectId>().Select(i => t.GetObject(i, OpenMode.ForRead)).ToList();
+                    Assert.Equal(Enumerable.Repeat("4xM20x80", objekte.OfType<Viewport>().Count()), objekte.OfType<MLeader>().Select(m => m.MText.Contents));
+                }
+            }
+            finally
+            {
+                using (var t = Db.TransactionManager.StartTransaction())
+                {
+                    foreach (ObjectId i in (BlockTableRecord)t.GetObject(SymbolUtilityServices.GetBlockPaperSpaceId(Db), OpenMode.ForRead))
+                        if (i.Handle.Value > vorher) t.GetObject(i, OpenMode.ForWrite).Erase();
+                    t.Commit();
+                }
+                Application.SetSystemVariable("TILEMODE", 1);
+            }
+        }
+
+        [Fact]
+        public void ExportGAEB_keeps_ampersands_and_angle_brackets_of_the_texts_and_the_settings()
+        {
+            var st = meldaNix.Properties.Settings.Default;
+            st.Auftraggeber = "Müller & Söhne"; st.ProjektName = "Pumpwerk <Nord>";
+            var items = new GAEB_Items { new GAEB_Item(new List<string> { "BENENNUNG: Flansch & Dichtung <DN100>" }, "Flansch & Dichtung, DN100()", 2, 1, 11) };
+            string datei = Path.Combine(Path.GetTempPath(), "f20gaeb.x81");
+            items.WriteTo(datei, "ANLAGE.dwg");
+            var x = XDocument.Load(datei);
+            File.Delete(datei);
+            XNamespace g = "http://www.gaeb.de/GAEB_DA_XML/DA81/3.2";
+            Assert.Equal(("Müller & Söhne", "Pumpwerk <Nord>"), (x.Descendants(g + "Name1").Single().Value, x.Descendants(g + "LblPrj").Single().Value));
+            Assert.Equal("BENENNUNG: Flansch & Dichtung <DN100>", x.Descendants(g + "DetailTxt").Descendants(g + "span").Single().Value);
+            Assert.Equal("Flansch & Dichtung, DN100()", x.Descendants(g + "TextOutlTxt").Single().Value);
+        }
+
+        [Fact]
+        public void GAEB_sample_writer_without_a_file_name_writes_into_the_temp_folder()
+        {
+            string datei = Path.Combine(Path.GetTempPath(), "GeabTest.x81");
+            File.Delete(datei);
+            new GAEB_Writer();
+            Assert.Equal(2, XDocument.Load(datei).Descendants(XName.Get("Item", "http://www.gaeb.de/GAEB_DA_XML/DA81/3.2")).Count());
+            File.Delete(datei);
+        }
+
+        [Fact]
         public void ExportGAEB_writes_an_X81_file_with_one_position_per_record_and_the_project_settings()
         {
             var st = meldaNix.Properties.Settings.Default;
@@ -187,6 +268,19 @@ namespace meldaNix.Tests
             aus = aus.Replace("\r", "");
             Assert.Contains("Command: (px-SV-Get 100 16)\nnil\nCommand: px-SV-Stk\nCommand: (px-SV-Stk)\n()\n", aus);
             Assert.Contains("** pipeXPRESS\nFür dieses Programm liegt keine gültige Lizenz vor.\nnil", aus);
+        }
+
+        [Fact]
+        public void SvShow_draws_the_joint_blocks_themselves_besides_the_name()
+        {
+            var ids = Blöcke(new Point3d(0, 0, 0), new Point3d(100, 0, 0));
+            SVTool.AddToDictionary("8xM16x65", Teil(ids, 0, 2));
+            try
+            {
+                string regen = _host.Run("px-SV-Show", "REGEN");
+                foreach (ObjectId id in ids) Assert.Contains("regen " + id.Handle + ": drawable BlockReference", regen);
+            }
+            finally { _host.Run("px-SV-Hide"); }
         }
 
         [Fact]
