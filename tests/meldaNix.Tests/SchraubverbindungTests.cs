@@ -50,6 +50,18 @@ namespace meldaNix.Tests
 
         static ObjectIdCollection Teil(ObjectIdCollection ids, int von, int anzahl) => new ObjectIdCollection(ids.Cast<ObjectId>().Skip(von).Take(anzahl).ToArray());
 
+        /// <summary>Erases what a test added to paper space after the given handle and returns to model space.</summary>
+        static void PapierbereichZurück(long vorher)
+        {
+            using (var t = Db.TransactionManager.StartTransaction())
+            {
+                foreach (ObjectId i in (BlockTableRecord)t.GetObject(SymbolUtilityServices.GetBlockPaperSpaceId(Db), OpenMode.ForRead))
+                    if (i.Handle.Value > vorher) t.GetObject(i, OpenMode.ForWrite).Erase();
+                t.Commit();
+            }
+            Application.SetSystemVariable("TILEMODE", 1);
+        }
+
         [Fact]
         public void SvAdd_stores_two_joints_that_read_back()
         {
@@ -155,16 +167,7 @@ namespace meldaNix.Tests
                     Assert.Subset(new HashSet<string>(labels), new HashSet<string> { "4xM20x80 125,90", "4xM20x80 300,100", "8xM16x65 250,100", "8xM16x65 75,90" });
                 }
             }
-            finally
-            {
-                using (var t = Db.TransactionManager.StartTransaction())
-                {
-                    foreach (ObjectId i in (BlockTableRecord)t.GetObject(SymbolUtilityServices.GetBlockPaperSpaceId(Db), OpenMode.ForRead))
-                        if (i.Handle.Value > vorher) t.GetObject(i, OpenMode.ForWrite).Erase();
-                    t.Commit();
-                }
-                Application.SetSystemVariable("TILEMODE", 1);
-            }
+            finally { PapierbereichZurück(vorher); }
         }
 
         [Fact]
@@ -195,16 +198,7 @@ namespace meldaNix.Tests
                     Assert.Equal(Enumerable.Repeat("4xM20x80", objekte.OfType<Viewport>().Count()), objekte.OfType<MLeader>().Select(m => m.MText.Contents));
                 }
             }
-            finally
-            {
-                using (var t = Db.TransactionManager.StartTransaction())
-                {
-                    foreach (ObjectId i in (BlockTableRecord)t.GetObject(SymbolUtilityServices.GetBlockPaperSpaceId(Db), OpenMode.ForRead))
-                        if (i.Handle.Value > vorher) t.GetObject(i, OpenMode.ForWrite).Erase();
-                    t.Commit();
-                }
-                Application.SetSystemVariable("TILEMODE", 1);
-            }
+            finally { PapierbereichZurück(vorher); }
         }
 
         [Fact]
