@@ -15,7 +15,7 @@ using AcApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace meldaNix.Tests
 {
-    /// <summary>Line layers and basic layers (issue 3), each job on a new drawing.</summary>
+    /// <summary>Line layers and basic layers, each job on a new drawing.</summary>
     [Collection("host")]
     public class LayerTests
     {

@@ -16,7 +16,7 @@ using AcApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace meldaNix.Tests
 {
-    /// <summary>Issue 5: catalogue pipe bends (drag and snap), simple socket bend, pxOsnap, pump dialog, LISP geometry helpers.</summary>
+    /// <summary>Catalogue pipe bends (drag and snap), simple socket bend, pxOsnap, pump dialog, LISP geometry helpers.</summary>
     [Collection("host")]
     public class RohrbogenTests
     {
