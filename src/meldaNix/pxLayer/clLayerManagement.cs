@@ -47,10 +47,10 @@ namespace meldaNix.pxLayer
                         string _Key; ObjectId _Value;
                         Xrecord _Record;
 
-                        int _Nummer;
+                        int _Farbe;
                         string _Layer;
                         string _LayerDescription;
-                        bool _IsName = false;
+                        bool _IsDescription = false;
 
                         foreach (DBDictionaryEntry _entry in NOD)
                         {
@@ -59,25 +59,25 @@ namespace meldaNix.pxLayer
 
                             _Record = (Xrecord)trans.GetObject(_Value, OpenMode.ForRead);
 
-                            _Nummer = 0;
+                            _Farbe = 0;
                             _Layer = "";
                             _LayerDescription = "";
-                            _IsName = false;
+                            _IsDescription = false;
                             foreach (TypedValue _val in _Record.Data)
                             {
                                 if (_val.TypeCode == 90)
                                 {
-                                    _Nummer = (int)_val.Value;
-                                    _IsName = true;
+                                    _Farbe = (int)_val.Value;
+                                    _IsDescription = true;
                                 }
 
-                                else if (_val.TypeCode == 1 && !_IsName)
+                                else if (_val.TypeCode == 1 && !_IsDescription)
                                 {
                                     _Layer = (string)_val.Value;
                                 }
                                 else if (_val.TypeCode == 1)
                                 {
-                                    if (_IsName)
+                                    if (_IsDescription)
                                     {
                                         _LayerDescription = (string)_val.Value;
                                     }
@@ -85,7 +85,7 @@ namespace meldaNix.pxLayer
                             }
 
                             int _KeyInt = System.Convert.ToInt32(_Key);
-                            clLeitungLayer _sl = new clLeitungLayer(_KeyInt, _Layer, _Nummer, _LayerDescription);
+                            clLeitungLayer _sl = new clLeitungLayer(_KeyInt, _Layer, _Farbe, _LayerDescription);
                             _LeitungLayers.Add(_sl);
 
                             _Record.Close();
