@@ -54,13 +54,13 @@ namespace meldaNix.pxLayer {
 											}
 										} finally {
 											if (_owner != null) {
-												((IDisposable)_owner).Dispose();
+												_owner.Dispose();
 											}
 										}
 									}
 								} finally {
 									if (_el != null) {
-										((IDisposable)_el).Dispose();
+										_el.Dispose();
 									}
 								}
 							}
@@ -126,7 +126,7 @@ namespace meldaNix.pxLayer {
 										brTemp.RecordGraphicsModified(true);
 									} finally {
 										if (brTemp != null) {
-											((IDisposable)brTemp).Dispose();
+											brTemp.Dispose();
 										}
 									}
 								}
