@@ -74,7 +74,7 @@ namespace meldaNix.ToolMain
         public void torrinorSvAdd(ResultBuffer _RBargs)
         {
             ResultBuffer rb = new ResultBuffer();
-            TypedValue tv = new TypedValue(AcTorrinorDataType.LRes, -1);
+            TypedValue tv = new TypedValue((int)LispDataType.Nil, -1);
             rb.Add(tv);
 
             if (mInitialize._LizenzInProgress)
@@ -89,7 +89,7 @@ namespace meldaNix.ToolMain
 
                     if (tva.Length > 2)
                     {
-                        if (tva[0].TypeCode == AcTorrinorDataType.Text & tva[1].TypeCode == AcTorrinorDataType.ListBegin)
+                        if (tva[0].TypeCode == (int)LispDataType.Text & tva[1].TypeCode == (int)LispDataType.ListBegin)
                         {
                             string _id = (string)tva[0].Value;
                             ObjectIdCollection _coll = new ObjectIdCollection();
@@ -121,7 +121,7 @@ namespace meldaNix.ToolMain
         {
             ResultBuffer rb = new ResultBuffer();
 
-            TypedValue tv = new TypedValue(AcTorrinorDataType.LRes, -1);
+            TypedValue tv = new TypedValue((int)LispDataType.Nil, -1);
             rb.Add(tv);
             if (mInitialize._LizenzInProgress)
             {
@@ -143,64 +143,64 @@ namespace meldaNix.ToolMain
                     meldaNix.SVdata.Schraubverbindung_Data sv = mInitialize._SVdatas.GetBy_Name(fsvd.Name);
 
                     rb = new ResultBuffer();
-                    TypedValue tvOpen = new TypedValue(AcTorrinorDataType.ListBegin, -1);
+                    TypedValue tvOpen = new TypedValue((int)LispDataType.ListBegin, -1);
                     rb.Add(tvOpen);
                     rb.Add(tvOpen);
-                    rb.Add(new TypedValue(AcTorrinorDataType.Text     , "NAME"));
-                    rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32 , -1));
-                    rb.Add(new TypedValue(AcTorrinorDataType.Text     , fsvd.Name));
-                    rb.Add(new TypedValue(AcTorrinorDataType.ListEnd  , -1));
+                    rb.Add(new TypedValue((int)LispDataType.Text     , "NAME"));
+                    rb.Add(new TypedValue((int)LispDataType.DottedPair , -1));
+                    rb.Add(new TypedValue((int)LispDataType.Text     , fsvd.Name));
+                    rb.Add(new TypedValue((int)LispDataType.ListEnd  , -1));
                     rb.Add(tvOpen);
-                    rb.Add(new TypedValue(AcTorrinorDataType.Text     , "ANZAHL"));
-                    rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32 , -1));
+                    rb.Add(new TypedValue((int)LispDataType.Text     , "ANZAHL"));
+                    rb.Add(new TypedValue((int)LispDataType.DottedPair , -1));
                     rb.Add(new TypedValue((int)LispDataType.Int16, fsvd.Anzahl));
-                    rb.Add(new TypedValue(AcTorrinorDataType.ListEnd  , -1));
+                    rb.Add(new TypedValue((int)LispDataType.ListEnd  , -1));
                     rb.Add(tvOpen);
-                    rb.Add(new TypedValue(AcTorrinorDataType.Text     , "LOCHKREIS"));
-                    rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32 , -1));
+                    rb.Add(new TypedValue((int)LispDataType.Text     , "LOCHKREIS"));
+                    rb.Add(new TypedValue((int)LispDataType.DottedPair , -1));
                     rb.Add(new TypedValue((int)LispDataType.Double, fsvd.LockkreisDRM));
-                    rb.Add(new TypedValue(AcTorrinorDataType.ListEnd  , -1));
+                    rb.Add(new TypedValue((int)LispDataType.ListEnd  , -1));
                     rb.Add(tvOpen);
-                    rb.Add(new TypedValue(AcTorrinorDataType.Text     , "L-MUTTER"));
-                    rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32 , -1));
+                    rb.Add(new TypedValue((int)LispDataType.Text     , "L-MUTTER"));
+                    rb.Add(new TypedValue((int)LispDataType.DottedPair , -1));
                     rb.Add(new TypedValue((int)LispDataType.Double, sv.Mutter_Länge));
-                    rb.Add(new TypedValue(AcTorrinorDataType.ListEnd  , -1));
+                    rb.Add(new TypedValue((int)LispDataType.ListEnd  , -1));
                     rb.Add(tvOpen);
-                    rb.Add(new TypedValue(AcTorrinorDataType.Text     , "L-SCHRAUBE"));
-                    rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32 , -1));
+                    rb.Add(new TypedValue((int)LispDataType.Text     , "L-SCHRAUBE"));
+                    rb.Add(new TypedValue((int)LispDataType.DottedPair , -1));
                     rb.Add(new TypedValue((int)LispDataType.Double, sv.Schraube_Länge_delta));
-                    rb.Add(new TypedValue(AcTorrinorDataType.ListEnd  , -1));
+                    rb.Add(new TypedValue((int)LispDataType.ListEnd  , -1));
                     rb.Add(tvOpen);
-                    rb.Add(new TypedValue(AcTorrinorDataType.Text     , "LMAX-SCHRAUBE"));
-                    rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32 , -1));
+                    rb.Add(new TypedValue((int)LispDataType.Text     , "LMAX-SCHRAUBE"));
+                    rb.Add(new TypedValue((int)LispDataType.DottedPair , -1));
                     rb.Add(new TypedValue((int)LispDataType.Double, sv.Schraube_Länge_max));
-                    rb.Add(new TypedValue(AcTorrinorDataType.ListEnd  , -1));
+                    rb.Add(new TypedValue((int)LispDataType.ListEnd  , -1));
                     rb.Add(tvOpen);
-                    rb.Add(new TypedValue(AcTorrinorDataType.Text     , "STEIGUNG"));
-                    rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32 , -1));
+                    rb.Add(new TypedValue((int)LispDataType.Text     , "STEIGUNG"));
+                    rb.Add(new TypedValue((int)LispDataType.DottedPair , -1));
                     rb.Add(new TypedValue((int)LispDataType.Double, sv.Steigung));
-                    rb.Add(new TypedValue(AcTorrinorDataType.ListEnd  , -1));
+                    rb.Add(new TypedValue((int)LispDataType.ListEnd  , -1));
                     rb.Add(tvOpen);
-                    rb.Add(new TypedValue(AcTorrinorDataType.Text     , "DIN-MUTTER"));
-                    rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32 , -1));
-                    rb.Add(new TypedValue(AcTorrinorDataType.Text     , sv.DIN_Mutter));
-                    rb.Add(new TypedValue(AcTorrinorDataType.ListEnd  , -1));
+                    rb.Add(new TypedValue((int)LispDataType.Text     , "DIN-MUTTER"));
+                    rb.Add(new TypedValue((int)LispDataType.DottedPair , -1));
+                    rb.Add(new TypedValue((int)LispDataType.Text     , sv.DIN_Mutter));
+                    rb.Add(new TypedValue((int)LispDataType.ListEnd  , -1));
                     rb.Add(tvOpen);
-                    rb.Add(new TypedValue(AcTorrinorDataType.Text     , "DIN-SCHRAUBE"));
-                    rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32 , -1));
-                    rb.Add(new TypedValue(AcTorrinorDataType.Text     , sv.DIN_Schraube));
-                    rb.Add(new TypedValue(AcTorrinorDataType.ListEnd  , -1));
+                    rb.Add(new TypedValue((int)LispDataType.Text     , "DIN-SCHRAUBE"));
+                    rb.Add(new TypedValue((int)LispDataType.DottedPair , -1));
+                    rb.Add(new TypedValue((int)LispDataType.Text     , sv.DIN_Schraube));
+                    rb.Add(new TypedValue((int)LispDataType.ListEnd  , -1));
                     rb.Add(tvOpen);
-                    rb.Add(new TypedValue(AcTorrinorDataType.Text     , "L-SCHEIBE"));
-                    rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32 , -1));
+                    rb.Add(new TypedValue((int)LispDataType.Text     , "L-SCHEIBE"));
+                    rb.Add(new TypedValue((int)LispDataType.DottedPair , -1));
                     rb.Add(new TypedValue((int)LispDataType.Double, scei.Dicke ));
-                    rb.Add(new TypedValue(AcTorrinorDataType.ListEnd  , -1));
+                    rb.Add(new TypedValue((int)LispDataType.ListEnd  , -1));
                     rb.Add(tvOpen);
-                    rb.Add(new TypedValue(AcTorrinorDataType.Text     , "DIN-SCHEIBE"));
-                    rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32 , -1));
-                    rb.Add(new TypedValue(AcTorrinorDataType.Text     , scei.DIN));
-                    rb.Add(new TypedValue(AcTorrinorDataType.ListEnd  , -1));
-                    rb.Add(new TypedValue(AcTorrinorDataType.ListEnd  , -1));
+                    rb.Add(new TypedValue((int)LispDataType.Text     , "DIN-SCHEIBE"));
+                    rb.Add(new TypedValue((int)LispDataType.DottedPair , -1));
+                    rb.Add(new TypedValue((int)LispDataType.Text     , scei.DIN));
+                    rb.Add(new TypedValue((int)LispDataType.ListEnd  , -1));
+                    rb.Add(new TypedValue((int)LispDataType.ListEnd  , -1));
 
                 }
             }
@@ -333,7 +333,7 @@ namespace meldaNix.ToolMain
                         PropertyInfo _pInfo = _kvp.Value;
                         object pt = _kvp.Value.PropertyType;
 
-                        if (tva.Length > _lPos && tva[_lPos].TypeCode != AcTorrinorDataType.LRes && tva[_lPos].TypeCode != (int)LispDataType.T_atom)
+                        if (tva.Length > _lPos && tva[_lPos].TypeCode != (int)LispDataType.Nil && tva[_lPos].TypeCode != (int)LispDataType.T_atom)
                         {
                             if (_filterInfo1.ContainsKey(_pInfo))
                             {
@@ -396,126 +396,126 @@ namespace meldaNix.ToolMain
                 if (mInitialize._IsLizensiert)
                 {
                     meldaNix.SVdata.SV_Stückliste stk = meldaNix.Schraubverbindung.SVTool.CreateStückliste(true);
-                    rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
+                    rb.Add(new TypedValue((int)LispDataType.ListBegin));
                     foreach (meldaNix.SVdata.stkDS sr in stk)
                     {
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "ANZ"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, sr.Anzahl.ToString()));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "BENENNUNG"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "ANZ"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, sr.Anzahl.ToString()));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "BENENNUNG"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
 
                         if (sr.GetType() == typeof(meldaNix.SVdata.stkSchraube))
                         {
-                            rb.Add(new TypedValue(AcTorrinorDataType.Text, sr.TypeName + ", " + sr.Name + "x" + ((meldaNix.SVdata.stkSchraube)sr).Länge.ToString()));
+                            rb.Add(new TypedValue((int)LispDataType.Text, sr.TypeName + ", " + sr.Name + "x" + ((meldaNix.SVdata.stkSchraube)sr).Länge.ToString()));
                         }
                         else
                         {
-                            rb.Add(new TypedValue(AcTorrinorDataType.Text, sr.TypeName + ", " + sr.Name));
+                            rb.Add(new TypedValue((int)LispDataType.Text, sr.TypeName + ", " + sr.Name));
                         }
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "LAENGE1"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, ""));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "DN1"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, ""));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "DN2"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, ""));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "PN"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, ""));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "NORM"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, sr.DIN));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "WERKSTOFF"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, ""));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "MKL"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, ""));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "S1"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, ""));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "S2"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, ""));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "DA1"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, ""));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "DA2"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, ""));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "HERSTELLER"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, ""));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "BESTELLNR"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, ""));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "GEWICHT"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, ""));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "E-NUMMER"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, ""));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "FREI1"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, ""));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "FREI2"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, ""));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "FREI3"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, ""));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListBegin));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, "BLKNAME"));
-                        rb.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
-                        rb.Add(new TypedValue(AcTorrinorDataType.Text, ""));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
-                        rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "LAENGE1"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, ""));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "DN1"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, ""));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "DN2"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, ""));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "PN"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, ""));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "NORM"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, sr.DIN));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "WERKSTOFF"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, ""));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "MKL"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, ""));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "S1"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, ""));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "S2"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, ""));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "DA1"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, ""));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "DA2"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, ""));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "HERSTELLER"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, ""));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "BESTELLNR"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, ""));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "GEWICHT"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, ""));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "E-NUMMER"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, ""));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "FREI1"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, ""));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "FREI2"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, ""));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "FREI3"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, ""));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListBegin));
+                        rb.Add(new TypedValue((int)LispDataType.Text, "BLKNAME"));
+                        rb.Add(new TypedValue((int)LispDataType.DottedPair));
+                        rb.Add(new TypedValue((int)LispDataType.Text, ""));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
+                        rb.Add(new TypedValue((int)LispDataType.ListEnd));
                     }
-                    rb.Add(new TypedValue(AcTorrinorDataType.ListEnd));
+                    rb.Add(new TypedValue((int)LispDataType.ListEnd));
                 }
             }
 
@@ -673,7 +673,7 @@ namespace meldaNix.ToolMain
                         PropertyInfo _pInfo = _kvp.Value;
                         object pt = _kvp.Value.PropertyType;
 
-                        if (tva.Length > _lPos && tva[_lPos].TypeCode != AcTorrinorDataType.LRes && tva[_lPos].TypeCode != (int)LispDataType.T_atom)
+                        if (tva.Length > _lPos && tva[_lPos].TypeCode != (int)LispDataType.Nil && tva[_lPos].TypeCode != (int)LispDataType.T_atom)
                         {
                             if (_filterInfo1.ContainsKey(_pInfo))
                             {
@@ -875,7 +875,7 @@ namespace meldaNix.ToolMain
                     }
                     else
                     {
-                        TypedValue tv = new TypedValue(AcTorrinorDataType.LRes);
+                        TypedValue tv = new TypedValue((int)LispDataType.Nil);
                         rb.Add(tv);
                     }
 
@@ -1491,7 +1491,7 @@ namespace meldaNix.ToolMain
             switch (_tvarrlen)
             {
                 case 1:
-                    if (tvarr[0].TypeCode == AcTorrinorDataType.Text)
+                    if (tvarr[0].TypeCode == (int)LispDataType.Text)
                     {
                         _LayerNummer = pxLayer.clLayerManagement.cmdGetLayer( (System.Convert.ToString(tvarr[0].Value))).PXLeitungNummer;
                     }
@@ -1688,7 +1688,7 @@ namespace meldaNix.ToolMain
 
             foreach (TypedValue _pt in tvarr)
             {
-                if (_pt.TypeCode == AcTorrinorDataType.Text)
+                if (_pt.TypeCode == (int)LispDataType.Text)
                 {
                     _BlockName = (string)_pt.Value;
                     break;
@@ -1998,14 +1998,14 @@ namespace meldaNix.ToolMain
                             if (_kvp.Value.Length != 0.0)
                             {
 
-                                retRB.Add(new TypedValue(AcTorrinorDataType.ListBegin));
+                                retRB.Add(new TypedValue((int)LispDataType.ListBegin));
                                 TypedValue tv = new TypedValue((int)(LispDataType.Point3d), _kvp.Key);
                                 retRB.Add(tv);
-                                retRB.Add(new TypedValue(AcTorrinorDataType.T_UInt32));
+                                retRB.Add(new TypedValue((int)LispDataType.DottedPair));
                                 TypedValue tv1 = new TypedValue((int)(LispDataType.Point3d), new Point3d(_kvp.Value.X, _kvp.Value.Y, _kvp.Value.Z));
                                 retRB.Add(tv1);
 
-                                retRB.Add(new TypedValue(AcTorrinorDataType.ListEnd));
+                                retRB.Add(new TypedValue((int)LispDataType.ListEnd));
                             }
                             else
                             {
