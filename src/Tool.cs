@@ -212,7 +212,7 @@ namespace meldaNix
           string origName = "";
           foreach (TypedValue tv in xrec.Data)
           {
-            if (tv.TypeCode == 1) origName = (string)tv.Value;
+            if (tv.TypeCode == (int)DxfCode.Text) origName = (string)tv.Value;
           }
           nameTable.Add(newName, origName);
         }

@@ -99,30 +99,30 @@ namespace meldaNix.ToolMain
             TypedValue[] v = _arg.AsArray();
 
             if ((v.Length == 1) && 
-                (v[0].TypeCode == 5005))
+                (v[0].TypeCode == (int)LispDataType.Text))
             {
                 string sString = v[0].Value.ToString();
             }
             else if ((v.Length == 2) && 
-                     (v[0].TypeCode == 5005) && 
-                     (v[1].TypeCode == 5005))
+                     (v[0].TypeCode == (int)LispDataType.Text) && 
+                     (v[1].TypeCode == (int)LispDataType.Text))
             {
                 string sString = v[0].Value.ToString();
                 string sKanal  = v[1].Value.ToString();
             }
             else if ((v.Length == 3) &&
-                     (v[0].TypeCode == 5005) && 
-                     (v[1].TypeCode == 5005) && 
-                     ((v[2].TypeCode == 5019) || (v[2].TypeCode == 5021) ))
+                     (v[0].TypeCode == (int)LispDataType.Text) && 
+                     (v[1].TypeCode == (int)LispDataType.Text) && 
+                     ((v[2].TypeCode == (int)LispDataType.Nil) || (v[2].TypeCode == (int)LispDataType.T_atom) ))
             {
                 string sString    = v[0].Value.ToString();
                 string sKanal     = v[1].Value.ToString();
                 int    iTypeCode2 = v[2].TypeCode;
             }
             else if ((v.Length == 3) &&
-                     (v[0].TypeCode == 5005) && 
-                     (v[1].TypeCode == 5005) && 
-                     (v[2].TypeCode == 5005))
+                     (v[0].TypeCode == (int)LispDataType.Text) && 
+                     (v[1].TypeCode == (int)LispDataType.Text) && 
+                     (v[2].TypeCode == (int)LispDataType.Text))
             {
                 string sString       = v[0].Value.ToString();
                 string sKanal        = v[1].Value.ToString();
@@ -132,19 +132,19 @@ namespace meldaNix.ToolMain
                 if ((sKlasse_Upper == "BYBLOCK" ) || (sKlasse_Upper == "VONBLOCK")  ) {}     // oder da
             }
             else if ((v.Length == 3) &&
-                     (v[0].TypeCode == 5005) && 
-                     (v[1].TypeCode == 5005) && 
-                     (v[2].TypeCode == 5003))
+                     (v[0].TypeCode == (int)LispDataType.Text) && 
+                     (v[1].TypeCode == (int)LispDataType.Text) && 
+                     (v[2].TypeCode == (int)LispDataType.Int16))
             {
                 string sString = v[0].Value.ToString();
                 string sKanal  = v[1].Value.ToString();
                 int iFarbe     = Convert.ToInt16(v[2].Value);
             }
             else if ((v.Length == 4) &&
-                     (v[0].TypeCode == 5005) && 
-                     (v[1].TypeCode == 5005) && 
-                     ((v[2].TypeCode == 5019) || (v[2].TypeCode == 5021)) && 
-                     ((v[3].TypeCode == 5019) || (v[3].TypeCode == 5021)) )
+                     (v[0].TypeCode == (int)LispDataType.Text) && 
+                     (v[1].TypeCode == (int)LispDataType.Text) && 
+                     ((v[2].TypeCode == (int)LispDataType.Nil) || (v[2].TypeCode == (int)LispDataType.T_atom)) && 
+                     ((v[3].TypeCode == (int)LispDataType.Nil) || (v[3].TypeCode == (int)LispDataType.T_atom)) )
             {
                 string sString    = v[0].Value.ToString();
                 string sKanal     = v[1].Value.ToString();
@@ -152,10 +152,10 @@ namespace meldaNix.ToolMain
                 int    iTypeCode3 = v[3].TypeCode;
             }
             else if ((v.Length == 4) &&
-                     (v[0].TypeCode == 5005) && 
-                     (v[1].TypeCode == 5005) && 
-                     (v[2].TypeCode == 5005) && 
-                     ((v[3].TypeCode == 5019) || (v[3].TypeCode == 5021)) )
+                     (v[0].TypeCode == (int)LispDataType.Text) && 
+                     (v[1].TypeCode == (int)LispDataType.Text) && 
+                     (v[2].TypeCode == (int)LispDataType.Text) && 
+                     ((v[3].TypeCode == (int)LispDataType.Nil) || (v[3].TypeCode == (int)LispDataType.T_atom)) )
             {
                 string sString       = v[0].Value.ToString();
                 string sKanal        = v[1].Value.ToString();
@@ -166,10 +166,10 @@ namespace meldaNix.ToolMain
                 int    iTypeCode3    = v[3].TypeCode;
             }
             else if ((v.Length == 4) &&
-                     (v[0].TypeCode == 5005) && 
-                     (v[1].TypeCode == 5005) && 
-                     (v[2].TypeCode == 5003) && 
-                     ((v[3].TypeCode == 5019) || (v[3].TypeCode == 5021)) )
+                     (v[0].TypeCode == (int)LispDataType.Text) && 
+                     (v[1].TypeCode == (int)LispDataType.Text) && 
+                     (v[2].TypeCode == (int)LispDataType.Int16) && 
+                     ((v[3].TypeCode == (int)LispDataType.Nil) || (v[3].TypeCode == (int)LispDataType.T_atom)) )
             {
                 string sString = v[0].Value.ToString();
                 string sKanal  = v[1].Value.ToString();
@@ -177,10 +177,10 @@ namespace meldaNix.ToolMain
                 int    iTypeCode3 = v[3].TypeCode;
             }
             else if ((v.Length == 4) &&
-                     (v[0].TypeCode == 5005) && 
-                     (v[1].TypeCode == 5005) && 
-                     (v[2].TypeCode == 5005) && 
-                     (v[3].TypeCode == 5005) )
+                     (v[0].TypeCode == (int)LispDataType.Text) && 
+                     (v[1].TypeCode == (int)LispDataType.Text) && 
+                     (v[2].TypeCode == (int)LispDataType.Text) && 
+                     (v[3].TypeCode == (int)LispDataType.Text) )
             {
                 string sString        = v[0].Value.ToString();
                 string sKanal         = v[1].Value.ToString();
@@ -194,10 +194,10 @@ namespace meldaNix.ToolMain
                 if ((sVariante_Upper== "BYBLOCK" ) || (sVariante_Upper== "VONBLOCK")  ) {}     // oder da
             }
             else if ((v.Length == 4) &&
-                     (v[0].TypeCode == 5005) && 
-                     (v[1].TypeCode == 5005) && 
-                     ((v[2].TypeCode == 5019) || (v[2].TypeCode == 5021)) && 
-                      (v[3].TypeCode == 5005) )
+                     (v[0].TypeCode == (int)LispDataType.Text) && 
+                     (v[1].TypeCode == (int)LispDataType.Text) && 
+                     ((v[2].TypeCode == (int)LispDataType.Nil) || (v[2].TypeCode == (int)LispDataType.T_atom)) && 
+                      (v[3].TypeCode == (int)LispDataType.Text) )
             {
                 string sString = v[0].Value.ToString();
                 string sKanal  = v[1].Value.ToString();
@@ -208,10 +208,10 @@ namespace meldaNix.ToolMain
                 if ((sVariante_Upper== "BYBLOCK" ) || (sVariante_Upper== "VONBLOCK")  ) {}     // oder da
             }
             else if ((v.Length == 4) &&
-                     (v[0].TypeCode == 5005) && 
-                     (v[1].TypeCode == 5005) && 
-                     (v[2].TypeCode == 5003) && 
-                      (v[3].TypeCode == 5005) )
+                     (v[0].TypeCode == (int)LispDataType.Text) && 
+                     (v[1].TypeCode == (int)LispDataType.Text) && 
+                     (v[2].TypeCode == (int)LispDataType.Int16) && 
+                      (v[3].TypeCode == (int)LispDataType.Text) )
             {
                 string sString = v[0].Value.ToString();
                 string sKanal  = v[1].Value.ToString();
@@ -327,7 +327,7 @@ namespace meldaNix.ToolMain
                     var iPosition       = paar.Key;
                     var oProperty       = paar.Value;
                     var oType           = paar.Value.PropertyType;
-                    if ((tvArgs.Length > iPosition) && (tvArgs[iPosition].TypeCode != 5019) && (tvArgs[iPosition].TypeCode != 5021))
+                    if ((tvArgs.Length > iPosition) && (tvArgs[iPosition].TypeCode != (int)LispDataType.Nil) && (tvArgs[iPosition].TypeCode != (int)LispDataType.T_atom))
                     {
                         oExplizitDict.Add(oProperty, tvArgs[iPosition].Value);
                     }
