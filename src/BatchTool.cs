@@ -100,9 +100,9 @@ namespace meldaNix
             frmsExtensions.DirectorySelector _dwgDirs = new frmsExtensions.DirectorySelector("Zeichnungsverzeichnis wählen", "Zeichnungen die bearbeitet werden sollen:");
             if (_dwgDirs.ShowDialog() == DialogResult.OK)
             {
-                string _DllPath = _dwgDirs.SelectedPath;
-                _DllPath += _DllPath.EndsWith("\\") ? "" : "\\";
-                string _logPath = _DllPath + "" + @"pipeXPRESS_LOG_" + DateTime.Now.ToLongDateString().Replace(".", "") + "_" + DateTime.Now.ToLongTimeString().Replace(":", "") + ".txt";
+                string _logDir = _dwgDirs.SelectedPath;
+                _logDir += _logDir.EndsWith("\\") ? "" : "\\";
+                string _logPath = _logDir + "" + @"pipeXPRESS_LOG_" + DateTime.Now.ToLongDateString().Replace(".", "") + "_" + DateTime.Now.ToLongTimeString().Replace(":", "") + ".txt";
                 StreamWriter _logWriter = new StreamWriter(_logPath);
 
                 List<string> _dwgFullPaths = _dwgDirs.DwgFiles;

@@ -382,7 +382,7 @@ namespace meldaNix.ToolMain
         // "pxStahlbau" Kommando
         //--------------------------------------------------------------
         [CommandMethod("pxStahlbau")]
-        public void cmdShowDemoPalette()
+        public void cmdpxStahlbau()
         {
             if (ToolMain.mInitialize._LizenzInProgress)
                 Application.ShowAlertDialog("pipeXPRESS\n" + meldaNix.Resources.Res.LicenseInProgress);
