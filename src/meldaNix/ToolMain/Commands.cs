@@ -326,7 +326,6 @@ namespace meldaNix.ToolMain
                 {
                     var iPosition       = paar.Key;
                     var oProperty       = paar.Value;
-                    var oType           = paar.Value.PropertyType;
                     if ((tvArgs.Length > iPosition) && (tvArgs[iPosition].TypeCode != (int)LispDataType.Nil) && (tvArgs[iPosition].TypeCode != (int)LispDataType.T_atom))
                     {
                         oExplizitDict.Add(oProperty, tvArgs[iPosition].Value);

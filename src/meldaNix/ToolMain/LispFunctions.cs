@@ -331,7 +331,6 @@ namespace meldaNix.ToolMain
                     {
                         int _lPos = _kvp.Key;
                         PropertyInfo _pInfo = _kvp.Value;
-                        object pt = _kvp.Value.PropertyType;
 
                         if (tva.Length > _lPos && tva[_lPos].TypeCode != (int)LispDataType.Nil && tva[_lPos].TypeCode != (int)LispDataType.T_atom)
                         {
@@ -671,7 +670,6 @@ namespace meldaNix.ToolMain
                     {
                         int _lPos = _kvp.Key;
                         PropertyInfo _pInfo = _kvp.Value;
-                        object pt = _kvp.Value.PropertyType;
 
                         if (tva.Length > _lPos && tva[_lPos].TypeCode != (int)LispDataType.Nil && tva[_lPos].TypeCode != (int)LispDataType.T_atom)
                         {
@@ -1812,14 +1810,11 @@ namespace meldaNix.ToolMain
                         string _Title1 = "";
                         string _value1 = "";
                         int _i = 0;
-                        int _tmpLV;
 
                         #region Wertermittlung
                         foreach (TypedValue _val in _tv)
                         {
-                            _tmpLV = _val.TypeCode;
-
-                            switch (_tmpLV)
+                            switch (_val.TypeCode)
                             {
                                 case (int)LispDataType.ListBegin:
 
@@ -1910,7 +1905,7 @@ namespace meldaNix.ToolMain
                                 }
                             }
 
-                            _gItems.Add(new pxGAEB.GAEB_StlWriter.GAEB_Item( _desc, _d1["BENENNUNG"] + ", DN" + _d1["DN1"] + "(" + _d1["HERSTELLER"] + ")" , (int)Convert.ToInt16(  _d1["ANZ"] ) , _key, _key + 10));
+                            _gItems.Add(new pxGAEB.GAEB_StlWriter.GAEB_Item( _desc, _d1["BENENNUNG"] + ", DN" + _d1["DN1"] + "(" + _d1["HERSTELLER"] + ")" , Convert.ToInt16(  _d1["ANZ"] ) , _key, _key + 10));
                             
                         }
 
