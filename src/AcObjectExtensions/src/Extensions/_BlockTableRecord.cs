@@ -97,21 +97,21 @@ namespace AcObjectExtensions
         {
             ObjectId _return = ObjectId.Null;
             BlockReference _blkRef = new BlockReference(_ipt, _btr.ObjectId);
-            Database _doturninfDb = _Owner.Database;
-            using (Transaction _tr = _doturninfDb.TransactionManager.StartTransaction())
+            Database _db = _Owner.Database;
+            using (Transaction _tr = _db.TransactionManager.StartTransaction())
             {
                 ObjectId _doLayerOid = ObjectId.Null;
-                if (_LayerName == "") _doLayerOid = _doturninfDb.Clayer;
+                if (_LayerName == "") _doLayerOid = _db.Clayer;
                 else
                 {
-                    _doLayerOid = _Database.dtGetLayerTableRecordId(_doturninfDb, _tr, _LayerName);
+                    _doLayerOid = _Database.dtGetLayerTableRecordId(_db, _tr, _LayerName);
                     if (_doLayerOid == ObjectId.Null)
                     {
-                        _doLayerOid = _Database.dtAddLayer(_doturninfDb, _tr, _LayerName);
+                        _doLayerOid = _Database.dtAddLayer(_db, _tr, _LayerName);
                         if (_doLayerOid == ObjectId.Null)
                         {
                             AcMain.ErrorHandler.PrintError(new System.Exception("Layer konnte nicht erzeugt werden"));
-                            _doLayerOid = _doturninfDb.Clayer;
+                            _doLayerOid = _db.Clayer;
                         }
                     }
                 }
@@ -128,21 +128,21 @@ namespace AcObjectExtensions
             ObjectId _return = ObjectId.Null;
             BlockReference _blkRef = new BlockReference(_ipt, _btr.ObjectId);
             
-            Database _doturninfDb = _Owner.Database;
-            using (Transaction _tr = _doturninfDb.TransactionManager.StartTransaction())
+            Database _db = _Owner.Database;
+            using (Transaction _tr = _db.TransactionManager.StartTransaction())
             {
                 ObjectId _doLayerOid = ObjectId.Null;
-                if (_LayerName == "") _doLayerOid = _doturninfDb.Clayer;
+                if (_LayerName == "") _doLayerOid = _db.Clayer;
                 else
                 {
-                    _doLayerOid = _Database.dtGetLayerTableRecordId(_doturninfDb, _tr, _LayerName);
+                    _doLayerOid = _Database.dtGetLayerTableRecordId(_db, _tr, _LayerName);
                     if (_doLayerOid == ObjectId.Null)
                     {
-                        _doLayerOid = _Database.dtAddLayer(_doturninfDb, _tr, _LayerName);
+                        _doLayerOid = _Database.dtAddLayer(_db, _tr, _LayerName);
                         if (_doLayerOid == ObjectId.Null)
                         {
                             AcMain.ErrorHandler.PrintError(new System.Exception("Layer konnte nicht erzeugt werden"));
-                            _doLayerOid = _doturninfDb.Clayer;
+                            _doLayerOid = _db.Clayer;
                         }
                     }
                 }
@@ -160,8 +160,8 @@ namespace AcObjectExtensions
             ObjectId _return = ObjectId.Null;
             BlockReference _blkRef = new BlockReference(_ipt, _btr.ObjectId);
             _blkRef.Rotation = _rotation;
-            Database _doturninfDb = _Owner.Database;
-            using (Transaction _tr = _doturninfDb.TransactionManager.StartTransaction())
+            Database _db = _Owner.Database;
+            using (Transaction _tr = _db.TransactionManager.StartTransaction())
             {
                 _return = _Owner.dtAppendEntity(_tr, _blkRef);
                 _blkRef.dtAddBlockAttributes(_tr);
@@ -178,8 +178,8 @@ namespace AcObjectExtensions
 
             _blkRef.Rotation = _rotation;
             _blkRef.ScaleFactors = _scale;
-            Database _doturninfDb = _Owner.Database;
-            using (Transaction _tr = _doturninfDb.TransactionManager.StartTransaction())
+            Database _db = _Owner.Database;
+            using (Transaction _tr = _db.TransactionManager.StartTransaction())
             {
                 _return = _Owner.dtAppendEntity(_tr, _blkRef);
                 _blkRef.dtAddBlockAttributes(_tr);
@@ -374,12 +374,12 @@ namespace AcObjectExtensions
             ObjectIdCollection _blkrefs = _btr.GetBlockReferenceIds(true, true);
             if (_IncludeDynamicReferencies)
             {
-                ObjectIdCollection _anoTownIds = _btr.GetAnonymousBlockIds();
-                foreach (ObjectId _anoTownId in _anoTownIds)
+                ObjectIdCollection _anonymousBtrIds = _btr.GetAnonymousBlockIds();
+                foreach (ObjectId _anonymousBtrId in _anonymousBtrIds)
                 {
-                    BlockTableRecord _AnoTown = (BlockTableRecord)_tr.GetObject(_anoTownId, OpenMode.ForRead);
-                    foreach (ObjectId _blkrefId in _AnoTown.GetBlockReferenceIds(true, true)) _blkrefs.Add(_blkrefId);
-                    _AnoTown.Close();
+                    BlockTableRecord _anonymousBtr = (BlockTableRecord)_tr.GetObject(_anonymousBtrId, OpenMode.ForRead);
+                    foreach (ObjectId _blkrefId in _anonymousBtr.GetBlockReferenceIds(true, true)) _blkrefs.Add(_blkrefId);
+                    _anonymousBtr.Close();
                 }
             }
             return _blkrefs;
@@ -418,12 +418,12 @@ namespace AcObjectExtensions
             ObjectId _msId = SymbolUtilityServices.GetBlockModelSpaceId(_db);
             if (!_Layouts.Contains(_msId)) _Layouts.Add(_msId);
 
-            foreach (ObjectId _BlockTableRecordId in _btr.dtGetBlockreferencies(_tr, _IncludeDynamicReferencies))
+            foreach (ObjectId _BlockReferenceId in _btr.dtGetBlockreferencies(_tr, _IncludeDynamicReferencies))
             {
                 ObjectIdCollection _allOwners = new ObjectIdCollection();
-                using (BlockReference _br = (BlockReference)_tr.GetObject(_BlockTableRecordId, OpenMode.ForRead))
+                using (BlockReference _br = (BlockReference)_tr.GetObject(_BlockReferenceId, OpenMode.ForRead))
                 {
-                    _allOwners.Add(_BlockTableRecordId);
+                    _allOwners.Add(_BlockReferenceId);
                     GetOwners(_tr, _br, _Layouts, ref _allOwners);
                 }
                 _ret += _allOwners.Count;

@@ -21,8 +21,8 @@ namespace AcObjectExtensions
         {                                   //取得Preferences路徑
             var _ACAD = Application.AcadApplication;
             var _pref = _ACAD.GetType().InvokeMember("Preferences", BindingFlags.GetProperty, null, _ACAD, null);
-            var _sot = _pref.GetType().InvokeMember("Files", BindingFlags.GetProperty, null, _pref, null);
-            var _buf = (string)_sot.GetType().InvokeMember(_NAME, BindingFlags.GetProperty, null, _sot, null);
+            var _files = _pref.GetType().InvokeMember("Files", BindingFlags.GetProperty, null, _pref, null);
+            var _buf = (string)_files.GetType().InvokeMember(_NAME, BindingFlags.GetProperty, null, _files, null);
             return _buf;                                                                                 //回傳路徑
         }
     }

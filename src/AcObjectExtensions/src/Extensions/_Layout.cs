@@ -51,19 +51,19 @@ namespace AcObjectExtensions {
             ObjectIdCollection cOids = new ObjectIdCollection();
             cOids.Add(_cLayout.ObjectId);
 
-            Database cTek = new Database(true, true);
+            Database cTempDb = new Database(true, true);
             IdMapping cIdMapping = new IdMapping();
-            cIdMapping.DestinationDatabase = cTek;
+            cIdMapping.DestinationDatabase = cTempDb;
 
             try {
-                _cLayout.Database.WblockCloneObjects(cOids, cTek.LayoutDictionaryId, cIdMapping, DuplicateRecordCloning.Ignore, false);
+                _cLayout.Database.WblockCloneObjects(cOids, cTempDb.LayoutDictionaryId, cIdMapping, DuplicateRecordCloning.Ignore, false);
             }
             catch {
             }
             cOids = new ObjectIdCollection();
 
-            using (Transaction cTra = cTek.TransactionManager.StartTransaction()) {
-                Dictionary<string, ObjectId> LayoutDict = cTek.dtGetLayouts(cTra);
+            using (Transaction cTra = cTempDb.TransactionManager.StartTransaction()) {
+                Dictionary<string, ObjectId> LayoutDict = cTempDb.dtGetLayouts(cTra);
                 cOids.Add(LayoutDict[_cLayout.LayoutName]);
 
                 Layout cLay = (Layout)cTra.GetObject(LayoutDict[_cLayout.LayoutName], OpenMode.ForWrite);
@@ -76,11 +76,11 @@ namespace AcObjectExtensions {
             Database cDb = _cLayout.Database;
             cIdMapping.DestinationDatabase = cDb;
             try {
-                cTek.WblockCloneObjects(cOids, cDb.LayoutDictionaryId, cIdMapping, DuplicateRecordCloning.Ignore, false);
+                cTempDb.WblockCloneObjects(cOids, cDb.LayoutDictionaryId, cIdMapping, DuplicateRecordCloning.Ignore, false);
             }
             catch {
             }
-            cTek.Dispose();
+            cTempDb.Dispose();
         }
 
         internal static bool dtReplacePC3(this Layout _layout, string _StandardPC3) {

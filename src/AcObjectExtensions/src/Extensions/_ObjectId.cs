@@ -64,13 +64,13 @@ namespace AcObjectExtensions {
         internal static void dtToBlock(this ObjectIdCollection _oids, string _Name) {
             Database cDB = _oids[0].Database;
             using (Transaction cTO = cDB.TransactionManager.StartTransaction()) {
-                var eTnOr = new List<Entity>();
+                var cEntities = new List<Entity>();
                 foreach (ObjectId item in _oids) {
                     using (var cEnt = (Entity)cTO.GetObject(item, OpenMode.ForRead)) {
-                        eTnOr.Add((Entity)cEnt.Clone());
+                        cEntities.Add((Entity)cEnt.Clone());
                     }
                 }
-                cDB.dtAddNamedBlock(cTO, _Name, eTnOr, Point3d.Origin);
+                cDB.dtAddNamedBlock(cTO, _Name, cEntities, Point3d.Origin);
                 cTO.Commit();
             }
         }
