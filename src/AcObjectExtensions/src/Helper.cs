@@ -119,7 +119,7 @@ namespace AcObjectExtensions
             }
             else if (_type == typeof(int))
             {
-                return new TypedValue((int)_IntegerAsDxfCode + _Offset, (int)_obj);
+                return new TypedValue(_IntegerAsDxfCode + _Offset, (int)_obj);
             }
             else if (_type == typeof(short))
             {

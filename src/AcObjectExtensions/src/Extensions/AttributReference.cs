@@ -10,8 +10,8 @@ namespace AcObjectExtensions
         {
             DBText _dbText = new DBText();
 
-            object _source = (object)_att;
-            object _target = (object)_dbText;
+            object _source = _att;
+            object _target = _dbText;
 
             CopyObjectProperties(ref _source, ref _target);
 

@@ -656,7 +656,7 @@ namespace AcObjectExtensions
                 while (arecord.MoveNext())
                 {
                     ObjectId objectid;
-                    objectid = (ObjectId)arecord.Current;
+                    objectid = arecord.Current;
                     using (DBObject dbObj = objectid.Open(OpenMode.ForRead, false))
                     {
                         if (typeof(AttributeDefinition) == dbObj.GetType())

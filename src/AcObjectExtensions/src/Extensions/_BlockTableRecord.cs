@@ -323,7 +323,7 @@ namespace AcObjectExtensions
                 {
                     if (_doDBDictionaryKey.ToUpper() == "ACAD_ENHANCEDBLOCK")
                     {
-                        DBObject _doDBObj = (DBObject)_tr.GetObject(_doDbDictionary.GetAt(_doDBDictionaryKey), OpenMode.ForRead);
+                        DBObject _doDBObj = _tr.GetObject(_doDbDictionary.GetAt(_doDBDictionaryKey), OpenMode.ForRead);
                         if (_doDBObj.GetType() == typeof(EvalGraph))
                         {
                             EvalGraph _doEvalGraph = (EvalGraph)_doDBObj;
@@ -335,8 +335,8 @@ namespace AcObjectExtensions
                                 if ("AcDbBlockVisibilityParameter".ToUpper() == _doNode.GetRXClass().Name.ToUpper())
                                 {
                                     Block1PointParameter _doBParam = (Block1PointParameter)_doNode;
-                                    BlockParameterPropertyDescriptorCollection _doPropDesc = (BlockParameterPropertyDescriptorCollection)((BlockParameter)_doBParam).PropertyDescription.SyncRoot;
-                                    foreach (BlockParameterPropertyDescriptor _doVisibilityState in ((BlockParameter)_doBParam).PropertyDescription)
+                                    BlockParameterPropertyDescriptorCollection _doPropDesc = (BlockParameterPropertyDescriptorCollection)_doBParam.PropertyDescription.SyncRoot;
+                                    foreach (BlockParameterPropertyDescriptor _doVisibilityState in _doBParam.PropertyDescription)
                                     {
                                         for (int _i = 0; _i < _doVisibilityState.ValueSetValues.Length; _i++)
                                         {
