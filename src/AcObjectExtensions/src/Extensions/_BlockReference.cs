@@ -19,7 +19,6 @@ namespace AcObjectExtensions
 
         internal static List<object> dtBurst(this BlockReference _br, Transaction _tr, bool _EraseBlockReference, bool _CreateNewObjects)
         {
-            Database db = _br.Database;
             string AktLayer = _br.Layer;
             List<object> _Return = new List<object>();
             List<Entity> MyEntitys = new List<Entity>();
@@ -147,7 +146,6 @@ namespace AcObjectExtensions
 
         internal static List<object> dtBurstRecursiv(this BlockReference _br, Transaction _tr, bool _EraseBlockReference, bool _CreateNewObjects, ref List<object> _return)
         {
-            Database db = _br.Database;
             List<object> MyEntitys = _br.dtBurst(_tr, _EraseBlockReference, _CreateNewObjects);
 
             if (_CreateNewObjects)
@@ -375,20 +373,17 @@ namespace AcObjectExtensions
 
         internal static Dictionary<string, string> dtGetAttributes(this BlockReference _br, Transaction _tr)
         {
-            Dictionary<string, string> _Return = _br.AttributeCollection.dtGetAttributes(_tr);
-            return _Return;
+            return _br.AttributeCollection.dtGetAttributes(_tr);
         }
 
         internal static Dictionary<string, object> dtGetAttributes(this BlockReference _br, Transaction _tr, bool _AsObjectId)
         {
-            Dictionary<string, object> _Return = _br.AttributeCollection.dtGetAttributes(_tr, true);
-            return _Return;
+            return _br.AttributeCollection.dtGetAttributes(_tr, true);
         }
 
         internal static AttributeReference dtGetAttributeObject(this BlockReference _br, Transaction _tr, string _AttributeName)
         {
-            AttributeReference _Return = _br.dtGetAttributeObject(_tr, _AttributeName, false);
-            return _Return;
+            return _br.dtGetAttributeObject(_tr, _AttributeName, false);
         }
 
         internal static AttributeReference dtGetAttributeObject(this BlockReference _br, Transaction _tr, string _AttributeName, bool _OpenForRead)

@@ -331,7 +331,6 @@ namespace AcObjectExtensions
                             {
                                 uint _doNodeId1 = (uint)_doENode1;
                                 DBObject _doNode = _doEvalGraph.GetNode(_doNodeId1, OpenMode.ForRead, _tr);
-                                String _doClassName = _doNode.GetRXClass().Name;
                                 if ("AcDbBlockVisibilityParameter".ToUpper() == _doNode.GetRXClass().Name.ToUpper())
                                 {
                                     Block1PointParameter _doBParam = (Block1PointParameter)_doNode;

@@ -238,7 +238,6 @@ namespace AcObjectExtensions {
         }
 
         internal static bool dtExist(this Database _db, Transaction _tr, string _LayoutName) {
-            ObjectId cOid = ObjectId.Null;
             {
                 Dictionary<string, ObjectId> cloKVPs = _db.dtGetLayouts(_tr);
                 cloKVPs = cloKVPs.dtKeyToUpper();

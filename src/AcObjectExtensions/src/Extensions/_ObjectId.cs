@@ -16,9 +16,7 @@ namespace AcObjectExtensions {
         }
 
         internal static string dtToHandleString(this ObjectId _oid) {
-            string cResult = "";
-            cResult = _oid.Handle.ToString();
-            return cResult;
+            return _oid.Handle.ToString();
         }
 
         internal static ObjectIdCollection dtToObjectIdCollection(this List<ObjectId> _oids) {
