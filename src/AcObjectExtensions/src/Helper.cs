@@ -17,7 +17,7 @@ namespace AcObjectExtensions
             {
                 if (_dat != null)
                 {
-                    _resbuf.Add(Helper.GetTypedValue(_dat, false, 90));//AsXData:=false to be bright DXF
+                    _resbuf.Add(Helper.GetTypedValue(_dat, false, (int)DxfCode.Int32));//AsXData:=false to be bright DXF
                 }
             }
             _result.Data = _resbuf;
