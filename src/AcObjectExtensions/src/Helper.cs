@@ -17,7 +17,7 @@ namespace AcObjectExtensions
             {
                 if (_dat != null)
                 {
-                    _resbuf.Add(Helper.GetTypedValue(_dat, false, 90));//AsXData:=false to be bright DXF
+                    _resbuf.Add(Helper.GetTypedValue(_dat, false, (int)DxfCode.Int32));//AsXData:=false to be bright DXF
                 }
             }
             _result.Data = _resbuf;
@@ -119,7 +119,7 @@ namespace AcObjectExtensions
             }
             else if (_type == typeof(int))
             {
-                return new TypedValue((int)_IntegerAsDxfCode + _Offset, (int)_obj);
+                return new TypedValue(_IntegerAsDxfCode + _Offset, (int)_obj);
             }
             else if (_type == typeof(short))
             {
