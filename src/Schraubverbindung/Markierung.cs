@@ -163,7 +163,7 @@ namespace meldaNix.Schraubverbindung
 			LineWeight _OldLineWeight = wd.SubEntityTraits.LineWeight;
 
 			wd.SubEntityTraits.Color = _HighlightColor;
-			wd.SubEntityTraits.LineWeight = (LineWeight)100;
+			wd.SubEntityTraits.LineWeight = LineWeight.LineWeight100;
 
 
 			Entity _dimObj = drawable as Entity;

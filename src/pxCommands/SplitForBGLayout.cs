@@ -359,11 +359,11 @@ namespace pxCommands
                     List<double> _DList = new List<double>();
                     foreach (var itm1 in _Xrecord.Data)
                     {
-                        if (itm1.TypeCode == 1)
+                        if (itm1.TypeCode == (int)DxfCode.Text)
                         {
                             string strValue = (string)itm1.Value;
                         }
-                        if (itm1.TypeCode == 1040)
+                        if (itm1.TypeCode == (int)DxfCode.ExtendedDataReal)
                         {
                             _DList.Add(Convert.ToDouble(itm1.Value));
                         }
