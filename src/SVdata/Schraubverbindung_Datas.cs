@@ -36,15 +36,13 @@ public class Schraubverbindung_Datas : List<Schraubverbindung_Data>
         string _file = _reg.SCHRAUBVERBINDUNGDATAFILE;
         if (File.Exists(_file))
         {
-            Schraubverbindung_Datas _SVds = (Schraubverbindung_Datas)Interop.Deserialize.FromXMLfile(typeof(Schraubverbindung_Datas), _file);
-            return _SVds;
+            return (Schraubverbindung_Datas)Interop.Deserialize.FromXMLfile(typeof(Schraubverbindung_Datas), _file);
         }
         else
         {
             try
             {
-                Schraubverbindung_Datas _SVds = new Schraubverbindung_Datas(true, _reg);
-                return _SVds;
+                return new Schraubverbindung_Datas(true, _reg);
             }
             catch
             {

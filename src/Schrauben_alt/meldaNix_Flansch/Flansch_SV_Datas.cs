@@ -161,15 +161,13 @@ namespace meldaNix.FlanschSVData
             var _fname = _reg.FLANSCHSVDATA;
             if (System.IO.File.Exists(_fname))
             {
-                var _awlist = (Flansch_SV_Datas)Interop.Deserialize.FromXMLfile(typeof(Flansch_SV_Datas), _fname);
-                return _awlist;
+                return (Flansch_SV_Datas)Interop.Deserialize.FromXMLfile(typeof(Flansch_SV_Datas), _fname);
             }
             else
             {
                 try
                 {
-                    var _create = new Flansch_SV_Datas(true, _reg);
-                    return _create;
+                    return new Flansch_SV_Datas(true, _reg);
                 }
                 catch
                 {

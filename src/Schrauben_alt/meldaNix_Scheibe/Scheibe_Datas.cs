@@ -46,14 +46,12 @@ namespace meldaNix.ScheibeData
             var _fname = _reg.SCHEIBENDATAFILE;
             if(System.IO.File.Exists(_fname))
             {
-                var _awlist = (Scheibe_Datas)Interop.Deserialize.FromXMLfile(typeof(Scheibe_Datas), _fname);
-                return _awlist;
+                return (Scheibe_Datas)Interop.Deserialize.FromXMLfile(typeof(Scheibe_Datas), _fname);
             }
             else
             {
                 try {
-                    var _create = new Scheibe_Datas(true, _reg);
-                    return _create;
+                    return new Scheibe_Datas(true, _reg);
                 }
                 catch {
                     Application.ShowAlertDialog("Die Scheiben - Datendatei wurde nicht gefunden!\n\nABBRUCH!");
