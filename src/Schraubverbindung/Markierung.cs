@@ -172,7 +172,6 @@ namespace meldaNix.Schraubverbindung
 				try
 				{
 					geom.PushOrientationTransform(OrientationBehavior.DoNotOrient);
-					short _HighlightColor = this._HighlightColor;
 					var _ozValue = "";
 					_ozValue = GetOZByEEDs(_dimObj.ObjectId);
 					if (_ozValue != "" && !IsMark(_dimObj.ObjectId))

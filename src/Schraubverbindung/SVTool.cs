@@ -162,8 +162,6 @@ class SVTool : acMain.acMain
                             Point2d     _iViewCenter    = _oVP.ViewCenter;
                             Point3d     _iViewTarget    = _oVP.ViewTarget;
                             double      _iTwistAngle    = _oVP.TwistAngle;
-                            double      _iViewWidth     = _oVP.ViewHeight;
-                            double      _iViewHeight    = _oVP.ViewHeight * _oVP.Width / _oVP.Height;
 
                             Matrix3d    _mPlane     = Matrix3d.PlaneToWorld(_iViewDirection);
                             Matrix3d    _mTarget    = _mPlane.PreMultiplyBy(Matrix3d.Displacement(_iViewTarget - Point3d.Origin));

@@ -162,7 +162,6 @@ namespace pxCommands
 
                 if (_AddVec.Length == 0.0)
                 {
-                    var ptCenter = new Autodesk.AutoCAD.Geometry.Point3d(_CurPnt.X, _CurPnt.Y, _CurPnt.Z);
                     _AddVec = mInitialize._db.Extmin.GetVectorTo(mInitialize._db.Extmax).MultiplyBy(1);
                     SaveToDictionary(t, _AddVec);
                 }
@@ -352,7 +351,6 @@ namespace pxCommands
 
                 foreach (var itm in _Dict)
                 {
-                    string Key = itm.Key;
                     var Value = itm.Value;
 
                     var _Xrecord = (Xrecord)_t.GetObject(Value, OpenMode.ForRead);
