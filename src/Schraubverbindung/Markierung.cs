@@ -68,11 +68,11 @@ namespace meldaNix.Schraubverbindung
 			}
 		}
 
-		public void StartOverruling(short _Color, short _TxtColor, acSvDatas _ToMarkGaebIds, Double _cMarkWidth, Double _TextHöhe)
+		public void StartOverruling(short _Color, short _TxtColor, acSvDatas _ToMarkSvs, Double _cMarkWidth, Double _TextHöhe)
 		{
 			_ColorVariable = false;
 			_GaebIdsToMark = new Dictionary<string, int>();
-			_svs = _ToMarkGaebIds;
+			_svs = _ToMarkSvs;
 			_HighlightColor = _Color;
 			_TextColor = _TxtColor;
 			_TextHeight = _TextHöhe;
@@ -172,9 +172,9 @@ namespace meldaNix.Schraubverbindung
 				try
 				{
 					geom.PushOrientationTransform(OrientationBehavior.DoNotOrient);
-					var _ozValue = "";
-					_ozValue = GetOZByEEDs(_dimObj.ObjectId);
-					if (_ozValue != "" && !IsMark(_dimObj.ObjectId))
+					var _svName = "";
+					_svName = GetSvName(_dimObj.ObjectId);
+					if (_svName != "" && !IsMark(_dimObj.ObjectId))
 					{
 						Point3d _PicPoint = ((BlockReference)_dimObj).Position;
 						_PicPoint = _PicPoint.Add(Vector3d.XAxis.RotateBy(((BlockReference)_dimObj).Rotation, ((BlockReference)_dimObj).Normal));
@@ -183,7 +183,7 @@ namespace meldaNix.Schraubverbindung
 						Point3d _TxtPoint = GetPosition(_dimObj.ObjectId);
 
 						geom.PushOrientationTransform(OrientationBehavior.DoNotOrient);
-						geom.Text(_TxtPoint, Vector3d.ZAxis, Vector3d.XAxis, _ozValue, true, _ozTextStyle);
+						geom.Text(_TxtPoint, Vector3d.ZAxis, Vector3d.XAxis, _svName, true, _ozTextStyle);
 						geom.PopModelTransform();
 
 						wd.SubEntityTraits.Color = _HighlightColor;
@@ -242,27 +242,27 @@ namespace meldaNix.Schraubverbindung
 			return (retVal);
 		}
 
-		private Point3d GetPosition(ObjectId _tvs)
+		private Point3d GetPosition(ObjectId _oid)
 		{
-			if (_svs.Where(s => s.Oids.Contains(_tvs)).Count() > 0)
+			if (_svs.Where(s => s.Oids.Contains(_oid)).Count() > 0)
 			{
-				return (_svs.Where(s => s.Oids.Contains(_tvs)).FirstOrDefault().TextPosition);
+				return (_svs.Where(s => s.Oids.Contains(_oid)).FirstOrDefault().TextPosition);
 			}
 			return (Point3d.Origin);
 		}
-		private string GetOZByEEDs(ObjectId _tvs)
+		private string GetSvName(ObjectId _oid)
 		{
-			if (_svs.Where(s => s.Oids.Contains(_tvs)).Count() > 0)
+			if (_svs.Where(s => s.Oids.Contains(_oid)).Count() > 0)
 			{
-				return (_svs.Where(s => s.Oids.Contains(_tvs)).FirstOrDefault().Name);
+				return (_svs.Where(s => s.Oids.Contains(_oid)).FirstOrDefault().Name);
 			}
 			return ("");
 		}
 
-		private bool IsMark(ObjectId _tvs)
+		private bool IsMark(ObjectId _oid)
 		{
 			// der erste Block der Schraubverbindung schreibt den Namen, bei jeder Regenerierung
-			return _svs.Where(s => s.Oids.Contains(_tvs)).FirstOrDefault().Oids[0] != _tvs;
+			return _svs.Where(s => s.Oids.Contains(_oid)).FirstOrDefault().Oids[0] != _oid;
 		}
 
 		private static Markierung _usedInstance;
