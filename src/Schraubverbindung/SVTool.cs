@@ -25,13 +25,13 @@ class SVTool : acMain.acMain
             {
                 string _k = System.DateTime.Now.Ticks.ToString();
                 while (_BaseDictionary.Contains(_k)) { _k = (System.Convert.ToInt64(_k) + 1).ToString(); }
-                object[] _SCE_Data = new object[_oids.Count + 1];
-                _SCE_Data[0] = _SVName;
+                object[] _SvRecordData = new object[_oids.Count + 1];
+                _SvRecordData[0] = _SVName;
                 int _i = 0;
                 foreach (ObjectId _b in _oids)
-                { _i += 1; _SCE_Data[_i] = _b; }
+                { _i += 1; _SvRecordData[_i] = _b; }
 
-                using (Xrecord _xRec = AcObjectExtensions.Helper.MakeXRecord(_SCE_Data))
+                using (Xrecord _xRec = AcObjectExtensions.Helper.MakeXRecord(_SvRecordData))
                 {
                     _BaseDictionary.SetAt(_k, _xRec);
                 }
@@ -146,9 +146,9 @@ class SVTool : acMain.acMain
 
         using (Transaction _t = ToolMain.mInitialize._db.TransactionManager.StartTransaction())
         {
-            using (BlockTableRecord _MSpace = AcObjectExtensions._Database.dtGetCurrentSpace(ToolMain.mInitialize._db, _t))
+            using (BlockTableRecord _CurSpace = AcObjectExtensions._Database.dtGetCurrentSpace(ToolMain.mInitialize._db, _t))
             { 
-                foreach(ObjectId _oid in _MSpace)
+                foreach(ObjectId _oid in _CurSpace)
                 {
                     using (DBObject _dbo = _t.GetObject(_oid, OpenMode.ForRead))
                     {

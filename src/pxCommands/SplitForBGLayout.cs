@@ -247,7 +247,7 @@ namespace pxCommands
                 nViewPortNrToBeActivated.Add(BottomView.Number);
 
 
-                var List = new List<Autodesk.AutoCAD.Geometry.Vector3d>() { new Autodesk.AutoCAD.Geometry.Vector3d(1, 1, 1), new Autodesk.AutoCAD.Geometry.Vector3d(-1, 1, 1), new Autodesk.AutoCAD.Geometry.Vector3d(1, -1, 1), new Autodesk.AutoCAD.Geometry.Vector3d(-1, -1, 1) };
+                var IsoViewDirections = new List<Autodesk.AutoCAD.Geometry.Vector3d>() { new Autodesk.AutoCAD.Geometry.Vector3d(1, 1, 1), new Autodesk.AutoCAD.Geometry.Vector3d(-1, 1, 1), new Autodesk.AutoCAD.Geometry.Vector3d(1, -1, 1), new Autodesk.AutoCAD.Geometry.Vector3d(-1, -1, 1) };
 
                 ScaleList.Sort();
                 var ScaleCommon = ScaleList[0];
@@ -273,7 +273,7 @@ namespace pxCommands
                     CenterPnt.Add(VecTowardTop).Add(VecTowardRight.Negate())
                 };
 
-                foreach (Autodesk.AutoCAD.Geometry.Vector3d itm2 in List)
+                foreach (Autodesk.AutoCAD.Geometry.Vector3d itm2 in IsoViewDirections)
                 {
                     var Position = ViewPosition[i];
                     i++;

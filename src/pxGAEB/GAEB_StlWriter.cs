@@ -180,7 +180,7 @@ namespace meldaNix.pxGAEB.GAEB_StlWriter
             string sFile = GAEB_Writer.GetRessourceFileAsString("GAEBVORLAGE");
 
             DateTime date = DateTime.Now;
-            string year, month, day, hh, mm, ss, manual;
+            string year, month, day, hh, mm, ss, itemText;
             int maxLength;
             year = date.Year.ToString();
             month = date.Month.ToString("00");
@@ -189,11 +189,11 @@ namespace meldaNix.pxGAEB.GAEB_StlWriter
             mm = date.Minute.ToString("00");
             ss = date.Second.ToString("00");
 
-            manual = "";
+            itemText = "";
 
             foreach (GAEB_Item gi in this)
             {
-                manual += gi.AsText();
+                itemText += gi.AsText();
             }
 
 
@@ -220,7 +220,7 @@ namespace meldaNix.pxGAEB.GAEB_StlWriter
             if (maxLength > 40) { maxLength = 40; }
             sFile = sFile.Replace("#AUFTRAGGEBER#", System.Security.SecurityElement.Escape(_Auftraggeber.Substring(0,maxLength)));
 
-            sFile = sFile.Replace("#ITEMLIST#", manual);
+            sFile = sFile.Replace("#ITEMLIST#", itemText);
 
             Write(_FileName, sFile);
 
