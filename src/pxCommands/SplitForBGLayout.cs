@@ -162,7 +162,6 @@ namespace pxCommands
 
                 if (_AddVec.Length == 0.0)
                 {
-                    var ptCenter = new Autodesk.AutoCAD.Geometry.Point3d(_CurPnt.X, _CurPnt.Y, _CurPnt.Z);
                     _AddVec = mInitialize._db.Extmin.GetVectorTo(mInitialize._db.Extmax).MultiplyBy(1);
                     SaveToDictionary(t, _AddVec);
                 }
@@ -248,7 +247,7 @@ namespace pxCommands
                 nViewPortNrToBeActivated.Add(BottomView.Number);
 
 
-                var List = new List<Autodesk.AutoCAD.Geometry.Vector3d>() { new Autodesk.AutoCAD.Geometry.Vector3d(1, 1, 1), new Autodesk.AutoCAD.Geometry.Vector3d(-1, 1, 1), new Autodesk.AutoCAD.Geometry.Vector3d(1, -1, 1), new Autodesk.AutoCAD.Geometry.Vector3d(-1, -1, 1) };
+                var IsoViewDirections = new List<Autodesk.AutoCAD.Geometry.Vector3d>() { new Autodesk.AutoCAD.Geometry.Vector3d(1, 1, 1), new Autodesk.AutoCAD.Geometry.Vector3d(-1, 1, 1), new Autodesk.AutoCAD.Geometry.Vector3d(1, -1, 1), new Autodesk.AutoCAD.Geometry.Vector3d(-1, -1, 1) };
 
                 ScaleList.Sort();
                 var ScaleCommon = ScaleList[0];
@@ -274,7 +273,7 @@ namespace pxCommands
                     CenterPnt.Add(VecTowardTop).Add(VecTowardRight.Negate())
                 };
 
-                foreach (Autodesk.AutoCAD.Geometry.Vector3d itm2 in List)
+                foreach (Autodesk.AutoCAD.Geometry.Vector3d itm2 in IsoViewDirections)
                 {
                     var Position = ViewPosition[i];
                     i++;
@@ -352,18 +351,17 @@ namespace pxCommands
 
                 foreach (var itm in _Dict)
                 {
-                    string Key = itm.Key;
                     var Value = itm.Value;
 
                     var _Xrecord = (Xrecord)_t.GetObject(Value, OpenMode.ForRead);
                     List<double> _DList = new List<double>();
                     foreach (var itm1 in _Xrecord.Data)
                     {
-                        if (itm1.TypeCode == 1)
+                        if (itm1.TypeCode == (int)DxfCode.Text)
                         {
                             string strValue = (string)itm1.Value;
                         }
-                        if (itm1.TypeCode == 1040)
+                        if (itm1.TypeCode == (int)DxfCode.ExtendedDataReal)
                         {
                             _DList.Add(Convert.ToDouble(itm1.Value));
                         }
