@@ -31,7 +31,7 @@ namespace meldaNix.pxHelper
         foreach (string _Key in _Daten.Keys)
         {
             _Rb.Add(_TypedStart);
-            _Rb.Add(new TypedValue((Int32)LispDataType.Text, (Object)_Key));
+            _Rb.Add(new TypedValue((Int32)LispDataType.Text, _Key));
             _Rb.Add(_TypedDotted);
             _Rb.Add(new TypedValue((Int32)LispDataType.Double, Convert.ToDouble(_Daten[_Key])));
             _Rb.Add(_TypedEnde);
