@@ -29,7 +29,7 @@ namespace meldaNix.pxPumpe
             FlowLayoutPanel _buttons = new FlowLayoutPanel { AutoSize = true, Anchor = AnchorStyles.Right };
             _buttons.Controls.Add(_ok); _buttons.Controls.Add(_cancel);
             _tbl.Controls.Add(_buttons, 0, 5);
-            _tbl.SetColumnSpan(_buttons, 6);
+            _tbl.SetColumnSpan(_buttons, _tbl.ColumnCount);
             Controls.Add(_tbl);
             AcceptButton = _ok; CancelButton = _cancel;
             _ok.Click += (sender, e) =>
