@@ -637,18 +637,18 @@ namespace meldaNix.Daten
                     ObjectId _otherredefinedbtrId = _db.dtGetBlockTableRecordId(_tr, _blockName1);
                     if (_otherredefinedbtrId == ObjectId.Null)
                     {
-                        ObjectId CheckSumparameterblockid = _db.dtGetBlockTableRecordId(_tr, _AttributsatzBlock);
-                        if (CheckSumparameterblockid == ObjectId.Null)
+                        ObjectId _AttributsatzBlockId = _db.dtGetBlockTableRecordId(_tr, _AttributsatzBlock);
+                        if (_AttributsatzBlockId == ObjectId.Null)
                         {
-                            _db.dtImportBlockDWG(_tr, _AttributsatzDWG, out CheckSumparameterblockid);
+                            _db.dtImportBlockDWG(_tr, _AttributsatzDWG, out _AttributsatzBlockId);
                         }
 
                         List<AttributeDefinition> _atts = new List<AttributeDefinition>();
-                        if (CheckSumparameterblockid != ObjectId.Null)
+                        if (_AttributsatzBlockId != ObjectId.Null)
                         {
-                            BlockTableRecord _checksumBLR = (BlockTableRecord)_tr.GetObject(CheckSumparameterblockid, OpenMode.ForRead);
+                            BlockTableRecord _AttributsatzBTR = (BlockTableRecord)_tr.GetObject(_AttributsatzBlockId, OpenMode.ForRead);
 
-                            foreach (ObjectId _objid in _checksumBLR)
+                            foreach (ObjectId _objid in _AttributsatzBTR)
                             {
                                 Entity _ent = _tr.GetObject(_objid, OpenMode.ForRead) as Entity;
 
@@ -660,7 +660,7 @@ namespace meldaNix.Daten
                                 _ent.Close();
                             }
 
-                            _checksumBLR.Close();
+                            _AttributsatzBTR.Close();
                         }
 
                         BlockTableRecord _btr = (BlockTableRecord)_tr.GetObject(_btrId, OpenMode.ForWrite);
