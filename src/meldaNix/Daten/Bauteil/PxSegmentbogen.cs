@@ -93,16 +93,16 @@ namespace meldaNix.Daten.Bauteil
 												 .Displacement(_BauTeilLagePunkt.GetVectorTo(Point3d.Origin));
 			var _TheNewStartPunkt = new DBPoint(_BauTeilLagePunkt);
 			SetLayerHilfspunkt(_TheNewStartPunkt);
-			var _TheNewStartPunkt2 = new DBPoint(_EndPoint);
-			SetLayerHilfspunkt(_TheNewStartPunkt2);
-			var _TheNewStartPunkt1a = new DBPoint(_ArcScharnier1a);
-			SetLayerHilfspunkt(_TheNewStartPunkt1a);
+			var _TheNewEndPunkt = new DBPoint(_EndPoint);
+			SetLayerHilfspunkt(_TheNewEndPunkt);
+			var _TheNewScharnierPunkt = new DBPoint(_ArcScharnier1a);
+			SetLayerHilfspunkt(_TheNewScharnierPunkt);
 
 			_TheNewStartPunkt.TransformBy(mat2);
-			_TheNewStartPunkt1a.TransformBy(mat2);
-			_TheNewStartPunkt2.TransformBy(mat2);
+			_TheNewScharnierPunkt.TransformBy(mat2);
+			_TheNewEndPunkt.TransformBy(mat2);
 
-			LineLinePosition = _TheNewStartPunkt1a.Position;
+			LineLinePosition = _TheNewScharnierPunkt.Position;
 
 			var _PointCol = new Point3dCollection();
 
@@ -144,9 +144,9 @@ namespace meldaNix.Daten.Bauteil
 			SetLayerIsoLine(_Line2);
 			_Line2.TransformBy(mat2);
 
-			return new List<Entity>()            {             _TheNewStartPunkt1a
+			return new List<Entity>()            {             _TheNewScharnierPunkt
 							,_TheNewStartPunkt
-							, _TheNewStartPunkt2
+							, _TheNewEndPunkt
 							, _Kr
 							,_Kr2
 							,_Line
