@@ -95,8 +95,8 @@ namespace meldaNix.Daten.Jigs
                     _UsedPoint = _LinkerPunkt;
 
                     var _Plane = new Plane(_LinkerPunkt, _UsedNormalVector);
-                    var _ccc = _Plane.GetCoordinateSystem();
-                    var _Matrix = Matrix3d.AlignCoordinateSystem(new Point3d(0, 0, 0), Vector3d.XAxis, Vector3d.YAxis, Vector3d.ZAxis, _LinkerPunkt, _ccc.Xaxis, _RechtePunkt.GetVectorTo(_LinkerPunkt).GetNormal(), _ccc.Yaxis);
+                    var _Plcs = _Plane.GetCoordinateSystem();
+                    var _Matrix = Matrix3d.AlignCoordinateSystem(new Point3d(0, 0, 0), Vector3d.XAxis, Vector3d.YAxis, Vector3d.ZAxis, _LinkerPunkt, _Plcs.Xaxis, _RechtePunkt.GetVectorTo(_LinkerPunkt).GetNormal(), _Plcs.Yaxis);
                     _Kegel.TransformBy(_Matrix);
 
                     base.Entity.CopyFrom(_Kegel);
