@@ -57,17 +57,17 @@ namespace meldaNix.pxHelper
     {
         _AcadVersion = "";
         bool _return = false;
-        string _Promt = "";
+        string _RootKey = "";
 
 		if (HostApplicationServices.Current.GetType().GetProperty("RegistryProductRootKey") != null) {
-			_Promt = HostApplicationServices.Current.GetType ().GetProperty ("RegistryProductRootKey").
+			_RootKey = HostApplicationServices.Current.GetType ().GetProperty ("RegistryProductRootKey").
 			GetValue (HostApplicationServices.Current, null).ToString ();
 		} else {
-			_Promt = HostApplicationServices.Current.GetType ().GetProperty ("MachineRegistryProductRootKey").
+			_RootKey = HostApplicationServices.Current.GetType ().GetProperty ("MachineRegistryProductRootKey").
 			GetValue (HostApplicationServices.Current, null).ToString ();
 		}
 
-		var _lit = _Promt.Split (char.Parse ("\\"));
+		var _lit = _RootKey.Split (char.Parse ("\\"));
 		var k = new System.Collections.Generic.List<string>();
 
         k.AddRange(_lit);
@@ -113,16 +113,16 @@ namespace meldaNix.pxHelper
     {
 		_pipeVersion = "WS-PIPE";
         bool _return = false;
-        string _Promt = "";
+        string _RootKey = "";
 		if (HostApplicationServices.Current.GetType().GetProperty("RegistryProductRootKey") != null) {
-			_Promt = HostApplicationServices.Current.GetType ().GetProperty ("RegistryProductRootKey").
+			_RootKey = HostApplicationServices.Current.GetType ().GetProperty ("RegistryProductRootKey").
 			GetValue (HostApplicationServices.Current, null).ToString ();
 		} else {
-			_Promt = HostApplicationServices.Current.GetType ().GetProperty ("MachineRegistryProductRootKey").
+			_RootKey = HostApplicationServices.Current.GetType ().GetProperty ("MachineRegistryProductRootKey").
 			GetValue (HostApplicationServices.Current, null).ToString ();
 		}
 
-        var _lit = _Promt.Split(char.Parse("\\"));
+        var _lit = _RootKey.Split(char.Parse("\\"));
         var k = new System.Collections.Generic.List<string>();
         k.AddRange(_lit);
 		if (k.Contains ("R17.2")) {
