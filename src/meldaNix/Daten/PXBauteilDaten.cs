@@ -79,7 +79,7 @@ namespace meldaNix.Daten
             get { return _Hilfspunkte; }
             set { _Hilfspunkte = value; }
         }
-        public pxLayer.clBasicLayer _3DGeometrie1
+        public pxLayer.clBasicLayer Geometrie3D
         {
             get { return _3DGeometrie; }
             set { _3DGeometrie = value; }
