@@ -17,12 +17,12 @@ namespace AcStbProfiles.acProfile
     {
         #region private
         private meldaNix.pxStahlbauprofile.acProfileData.acI _i = null;
-        private double H { get { return Convert.ToDouble(_i.H); } }
-        private double B { get { return Convert.ToDouble(_i.B); } }
-        private double Ts { get { return Convert.ToDouble(_i.Ts); } }
-        private double Tg { get { return Convert.ToDouble(_i.Tg); } }
-        private double R2 { get { return Convert.ToDouble(_i.R2); } }
-        private double R1 { get { return Convert.ToDouble(_i.R1); } }
+        private double H { get { return _i.H; } }
+        private double B { get { return _i.B; } }
+        private double Ts { get { return _i.Ts; } }
+        private double Tg { get { return _i.Tg; } }
+        private double R2 { get { return _i.R2; } }
+        private double R1 { get { return _i.R1; } }
         private double B1 { get { return B / 4; } }
         private double W { get { return Math.Atan(0.14); } }
 

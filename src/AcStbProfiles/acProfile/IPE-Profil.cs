@@ -17,11 +17,11 @@ namespace AcStbProfiles.acProfile
     {
         #region private
         private meldaNix.pxStahlbauprofile.acProfileData.acIPE _ipe = null;
-        private double H { get { return Convert.ToDouble(_ipe.H); } }
-        private double B { get { return Convert.ToDouble(_ipe.B); } }
-        private double Ts { get { return Convert.ToDouble(_ipe.Ts); } }
-        private double Tg { get { return Convert.ToDouble(_ipe.Tg); } }
-        private double R { get { return Convert.ToDouble(_ipe.R1); } }
+        private double H { get { return _ipe.H; } }
+        private double B { get { return _ipe.B; } }
+        private double Ts { get { return _ipe.Ts; } }
+        private double Tg { get { return _ipe.Tg; } }
+        private double R { get { return _ipe.R1; } }
         /// <summary>
         /// Bulge-Abschnitt im Polylienpunkt erzeugen
         /// </summary>

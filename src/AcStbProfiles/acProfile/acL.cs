@@ -11,11 +11,11 @@ namespace AcStbProfiles.acProfile
     class acL : acStbProfile
     {
         private meldaNix.pxStahlbauprofile.acProfileData.acL _L;
-        double H { get { return Convert.ToDouble(_L.H); } }
-        double B { get { return Convert.ToDouble(_L.B); } }
-        double Ts { get { return Convert.ToDouble(_L.Ts); } }
-        double R1 { get { return Convert.ToDouble(_L.R1); } }
-        double R2 { get { return Convert.ToDouble(_L.R2); } }
+        double H { get { return _L.H; } }
+        double B { get { return _L.B; } }
+        double Ts { get { return _L.Ts; } }
+        double R1 { get { return _L.R1; } }
+        double R2 { get { return _L.R2; } }
 
         double Bulge { get { if (Draw_AsSimple && _Draw_Is3dInProgress) { return 0; } else { return Math.Tan(Math.PI / 8); } } }
 

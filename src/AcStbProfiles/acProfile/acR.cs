@@ -11,8 +11,8 @@ namespace AcStbProfiles.acProfile
     class acR : acStbProfile
     {
         private meldaNix.pxStahlbauprofile.acProfileData.acR _R;
-        double Da { get { return Convert.ToDouble(_R.Da); } }
-        double S { get { return Convert.ToDouble(_R.S); } }
+        double Da { get { return _R.Da; } }
+        double S { get { return _R.S; } }
 
         public acR(meldaNix.pxStahlbauprofile.acProfileData.acR _cR)
         {

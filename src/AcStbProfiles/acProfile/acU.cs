@@ -14,42 +14,42 @@ namespace AcStbProfiles.acProfile
         {
             get
             {
-                return Convert.ToDouble(_U.H);
+                return _U.H;
             }
         }
         double B
         {
             get
             {
-                return Convert.ToDouble(_U.B);
+                return _U.B;
             }
         }
         double Ts
         {
             get
             {
-                return Convert.ToDouble(_U.Ts);
+                return _U.Ts;
             }
         }
         double Tg
         {
             get
             {
-                return Convert.ToDouble(_U.Tg);
+                return _U.Tg;
             }
         }
         double R1
         {
             get
             {
-                return Convert.ToDouble(_U.R1);
+                return _U.R1;
             }
         }
         double R2
         {
             get
             {
-                return Convert.ToDouble(_U.R2);
+                return _U.R2;
             }
         }
 
