@@ -330,7 +330,7 @@ namespace meldaNix.lorviRo
 
             #endregion
             #region set Layer & return
-            var _Color = Color.FromColorIndex(ColorMethod.ByBlock, (short)0);
+            var _Color = Color.FromColorIndex(ColorMethod.ByBlock, 0);
             foreach (Entity _ent in _Solid3dList)
             {
                 _ent.LayerId = meldaNix.ToolMain.mInitialize._db.LayerZero;

@@ -101,7 +101,7 @@ namespace meldaNix.lorviRo
             PromptPointResult Result = mInitialize._ed.GetPoint(Prompt);
             if (Result.Status == PromptStatus.Cancel) { return; }               // FRAGE 1: Wurde Vorgang abgebrochen ?
             
-            Point3d RichtungsPoint = (Point3d)Result.Value;       // Erfolgreiche Punkteingabe, wird aktuell ausgewählter Punkt-Editor-Input
+            Point3d RichtungsPoint = Result.Value;       // Erfolgreiche Punkteingabe, wird aktuell ausgewählter Punkt-Editor-Input
             RichtungsPoint = RichtungsPoint.TransformBy(mInitialize._ed.CurrentUserCoordinateSystem);
 
 
@@ -111,7 +111,7 @@ namespace meldaNix.lorviRo
             if (DirectionResult.Status != PromptStatus.OK) { return; }  // FRAGE 2: Wurde Eingabe abgebrochen ?
 
             _fp1 = nJig.Position.TransformBy(mInitialize._ed.CurrentUserCoordinateSystem.Inverse());
-            _fp2 = (Point3d)Result.Value;      // Erfolgreiche Punkteingabe, wird aktuell ausgewählter Punkt-Editor-Input
+            _fp2 = Result.Value;      // Erfolgreiche Punkteingabe, wird aktuell ausgewählter Punkt-Editor-Input
             
         }
         #endregion
