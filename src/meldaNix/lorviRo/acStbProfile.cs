@@ -314,7 +314,7 @@ namespace meldaNix.lorviRo
                 Dictionary<String, PropertyInfo> _GetOtherOptions = GetOtherOptions();
 
                 List<Polyline> _pls = new List<Polyline>();
-                List<Polyline> _plsOync = new List<Polyline>();
+                List<Polyline> _plsInner = new List<Polyline>();
                 foreach (Entity _ent in _GetEntities)
                 {
                     if (_ent.GetType() == typeof(Polyline))
@@ -434,7 +434,7 @@ namespace meldaNix.lorviRo
                 #endregion defAttrs
 
                 List<Polyline> _pls = new List<Polyline>(); 
-                List<Polyline> _plsOync = new List<Polyline>();
+                List<Polyline> _plsInner = new List<Polyline>();
                 Color _LineCOlor = Color.FromColorIndex(ColorMethod.ByBlock, 0);
                 foreach (Entity _ent in _GetEntities)
                 {
@@ -1005,7 +1005,7 @@ namespace meldaNix.lorviRo
         {
             List<Entity> _Entities = _createFunc.Invoke(new Point3d(0,0,0));
             List<Polyline> _QuerschnittPolyLines = new List<Polyline>();
-            List<Polyline> _plsOync = new List<Polyline>();
+            List<Polyline> _plsInner = new List<Polyline>();
 
             foreach (Entity _ent in _Entities)
             {
@@ -1017,7 +1017,7 @@ namespace meldaNix.lorviRo
                     }
                     else
                     {
-                        _plsOync.Add((Polyline)_ent);
+                        _plsInner.Add((Polyline)_ent);
                     }
                 }
             }
@@ -1054,7 +1054,7 @@ namespace meldaNix.lorviRo
 
                 _s = GetAsSolid(_s, _pl, _PositionVector);
 
-                foreach (Polyline _pl_0 in _plsOync)
+                foreach (Polyline _pl_0 in _plsInner)
                 {
                     Polyline _plNeu = (Polyline)_pl_0.Clone();
                     _plNeu.TransformBy(_transform);
@@ -1085,7 +1085,7 @@ namespace meldaNix.lorviRo
             , Matrix3d _PositionMatrix)
         {
             List<Polyline> _plsNew = new List<Polyline>();
-            List<Polyline> _plsOync = new List<Polyline>();
+            List<Polyline> _plsInner = new List<Polyline>();
             foreach (Polyline _ent in _QuerschnittPolyLines)
             {
                 if (_ent.GetType() == typeof(Polyline))
@@ -1096,7 +1096,7 @@ namespace meldaNix.lorviRo
                     }
                     else
                     {
-                        _plsOync.Add(_ent);
+                        _plsInner.Add(_ent);
                     }
                 }
             }
@@ -1130,7 +1130,7 @@ namespace meldaNix.lorviRo
 
                 _s = GetAsSolid(_s, _pl, _PositionVector);
 
-                foreach (Polyline _pl_0 in _plsOync)
+                foreach (Polyline _pl_0 in _plsInner)
                 {
                     Polyline _plNeu = (Polyline)_pl_0.Clone();
                     _plNeu.TransformBy(_PositionMatrix);
@@ -1167,7 +1167,7 @@ namespace meldaNix.lorviRo
             , bool CreateBlockName)
         {
             List<Polyline>_plsNew = new List<Polyline>();
-            List<Polyline> _plsOync = new List<Polyline>();
+            List<Polyline> _plsInner = new List<Polyline>();
             foreach (Polyline _ent in _QuerschnittPolyLines)
             {
                 if (_ent.GetType() == typeof(Polyline))
@@ -1178,7 +1178,7 @@ namespace meldaNix.lorviRo
                     }
                     else
                     {
-                        _plsOync.Add(_ent);
+                        _plsInner.Add(_ent);
                     }
                 }
             }
@@ -1214,7 +1214,7 @@ namespace meldaNix.lorviRo
 
                 GetAsSolid(_s, _pl, _Laengenvektor);
 
-                foreach (Polyline _pl_0 in _plsOync)
+                foreach (Polyline _pl_0 in _plsInner)
                 {
                     Polyline _plNeu = (Polyline)_pl_0.Clone();
 
