@@ -162,8 +162,8 @@ namespace meldaNix.pxStahlbauprofile {
                     bR.BlockTableRecord = btrId;
                   }
                 }
-                using (BlockReference bRs2 = (BlockReference)tr.GetObject(bRefRS1.ObjectId, OpenMode.ForWrite, true, true)) {
-                  bRs2.RecordGraphicsModified(true);
+                using (BlockReference bRs1 = (BlockReference)tr.GetObject(bRefRS1.ObjectId, OpenMode.ForWrite, true, true)) {
+                  bRs1.RecordGraphicsModified(true);
                 }
               }
 
@@ -211,8 +211,8 @@ namespace meldaNix.pxStahlbauprofile {
                     bR.BlockTableRecord = btrId;
                   }
                 }
-                using (BlockReference bRs1 = (BlockReference)tr.GetObject(bRefRS2.ObjectId, OpenMode.ForWrite, true, true)) {
-                  bRs1.RecordGraphicsModified(true);
+                using (BlockReference bRs2 = (BlockReference)tr.GetObject(bRefRS2.ObjectId, OpenMode.ForWrite, true, true)) {
+                  bRs2.RecordGraphicsModified(true);
                 }
               }
               using (BlockTableRecord btr = (BlockTableRecord)tr.GetObject(btrId2, OpenMode.ForRead)) {
