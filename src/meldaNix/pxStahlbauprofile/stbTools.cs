@@ -274,10 +274,8 @@ namespace meldaNix.pxStahlbauprofile {
       using (Transaction tR = ToolMain.mInitialize._db.TransactionManager.StartTransaction()) {
         using (BlockReference bRef = (BlockReference)tR.GetObject(bRefRS.ObjectId, OpenMode.ForRead)) {
           rotation = bRef.Rotation;
-          Autodesk.AutoCAD.Geometry.Scale3d acScale = bRef.ScaleFactors;
-          sFactXY1 = acScale.X;
-          Autodesk.AutoCAD.Geometry.Scale3d acScale1 = bRef.ScaleFactors;
-          sFactXY2 = acScale1.Y;
+          sFactXY1 = bRef.ScaleFactors.X;
+          sFactXY2 = bRef.ScaleFactors.Y;
           double z = bRef.ScaleFactors.Z;
           m = bRef.BlockTransform;
           btrId = bRef.BlockTableRecord;

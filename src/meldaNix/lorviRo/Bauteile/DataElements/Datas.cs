@@ -161,7 +161,7 @@ namespace meldaNix.lorviRo.Bauteile.DataElements
             }
             else
             {
-                Datas CreateStandard = new Datas(true, _cFileName);
+                new Datas(true, _cFileName);
                 Application.ShowAlertDialog("Die Konfiguration wurde nicht gefunden!\n\nDie Konfiguration wurde unter Verwendung von Standardwerten erzeugt:\n" + _cFileName + "\n\nPassen Sie Konfiguration an, und starten den Befehl erneut!");
                 return null;
             }
