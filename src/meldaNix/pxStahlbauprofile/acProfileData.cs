@@ -128,14 +128,14 @@ namespace meldaNix.pxStahlbauprofile
                 double _UPh,
                 double _UPb,
                 double _UPts,
-                double _Uts,
+                double _UPtg,
                 double _UPr1,
                 double _UPr2)
             {
                 H = _UPh;
                 B = _UPb;
                 Ts = _UPts;
-                Tg = _Uts;
+                Tg = _UPtg;
                 R1 = _UPr1;
                 R2 = _UPr2;
             }
