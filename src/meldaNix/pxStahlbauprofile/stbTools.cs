@@ -162,8 +162,8 @@ namespace meldaNix.pxStahlbauprofile {
                     bR.BlockTableRecord = btrId;
                   }
                 }
-                using (BlockReference bRs2 = (BlockReference)tr.GetObject(bRefRS1.ObjectId, OpenMode.ForWrite, true, true)) {
-                  bRs2.RecordGraphicsModified(true);
+                using (BlockReference bRs1 = (BlockReference)tr.GetObject(bRefRS1.ObjectId, OpenMode.ForWrite, true, true)) {
+                  bRs1.RecordGraphicsModified(true);
                 }
               }
 
@@ -211,8 +211,8 @@ namespace meldaNix.pxStahlbauprofile {
                     bR.BlockTableRecord = btrId;
                   }
                 }
-                using (BlockReference bRs1 = (BlockReference)tr.GetObject(bRefRS2.ObjectId, OpenMode.ForWrite, true, true)) {
-                  bRs1.RecordGraphicsModified(true);
+                using (BlockReference bRs2 = (BlockReference)tr.GetObject(bRefRS2.ObjectId, OpenMode.ForWrite, true, true)) {
+                  bRs2.RecordGraphicsModified(true);
                 }
               }
               using (BlockTableRecord btr = (BlockTableRecord)tr.GetObject(btrId2, OpenMode.ForRead)) {
@@ -274,10 +274,8 @@ namespace meldaNix.pxStahlbauprofile {
       using (Transaction tR = ToolMain.mInitialize._db.TransactionManager.StartTransaction()) {
         using (BlockReference bRef = (BlockReference)tR.GetObject(bRefRS.ObjectId, OpenMode.ForRead)) {
           rotation = bRef.Rotation;
-          Autodesk.AutoCAD.Geometry.Scale3d acScale = bRef.ScaleFactors;
-          sFactXY1 = acScale.X;
-          Autodesk.AutoCAD.Geometry.Scale3d acScale1 = bRef.ScaleFactors;
-          sFactXY2 = acScale1.Y;
+          sFactXY1 = bRef.ScaleFactors.X;
+          sFactXY2 = bRef.ScaleFactors.Y;
           double z = bRef.ScaleFactors.Z;
           m = bRef.BlockTransform;
           btrId = bRef.BlockTableRecord;
