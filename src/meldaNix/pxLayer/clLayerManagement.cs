@@ -65,17 +65,17 @@ namespace meldaNix.pxLayer
                             _IsDescription = false;
                             foreach (TypedValue _val in _Record.Data)
                             {
-                                if (_val.TypeCode == 90)
+                                if (_val.TypeCode == (int)DxfCode.Int32)
                                 {
                                     _Farbe = (int)_val.Value;
                                     _IsDescription = true;
                                 }
 
-                                else if (_val.TypeCode == 1 && !_IsDescription)
+                                else if (_val.TypeCode == (int)DxfCode.Text && !_IsDescription)
                                 {
                                     _Layer = (string)_val.Value;
                                 }
-                                else if (_val.TypeCode == 1)
+                                else if (_val.TypeCode == (int)DxfCode.Text)
                                 {
                                     if (_IsDescription)
                                     {
@@ -125,12 +125,12 @@ namespace meldaNix.pxLayer
                     _LayerName = "";
                     foreach (TypedValue _val in _Record.Data)
                     {
-                        if (_val.TypeCode == 90)
+                        if (_val.TypeCode == (int)DxfCode.Int32)
                         {
                             _FarbIndex = (int)_val.Value;
                         }
 
-                        if (_val.TypeCode == 1)
+                        if (_val.TypeCode == (int)DxfCode.Text)
                         {
                             _LayerName = (string)_val.Value;
                         }
